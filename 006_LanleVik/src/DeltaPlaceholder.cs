@@ -1,0 +1,9 @@
+namespace LanleVik
+{
+    /// <summary>
+    /// Empty class with no members; nothing references it here.
+    /// </summary>
+    public class DeltaPlaceholder
+    {
+    }
+}
