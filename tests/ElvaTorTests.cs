@@ -60,7 +60,7 @@ namespace Zalmelia.Tests
         public void PathUtilsOnThisMachine()
         {
             string folder = Path.Combine(m_Dir, "Sub");
-            Assert.Equal((folder + "/").ToUpperInvariant(), PathUtils.ProcessPath(folder, false));
+            Assert.Equal(folder + "/", PathUtils.ProcessPath(folder, false));
             Assert.Equal(folder + "/f.txt", PathUtils.ProcessPath(folder + "/f.txt", true, true, false));
             Assert.Throws<ArgumentException>(() => PathUtils.ProcessPath("relative/f.txt", true));
             Assert.Throws<PathUtils.UtilsInvalidFilename>(() => PathUtils.ProcessPath(folder + "/", true));

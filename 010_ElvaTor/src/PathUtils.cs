@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Text;
 using System.Runtime.ConstrainedExecution;
@@ -58,7 +59,7 @@ namespace ElvaTor
         
         /// <summary>
         /// Appends a trailing separator to folders, checks characters and rootedness when asked,
-        /// and upper-cases with the invariant culture so that differently cased paths compare
+        /// and, where file names ignore case (Windows), upper-cases with the invariant culture so that differently cased paths compare
         /// equal.
         /// </summary>
         public static string ProcessPath(string path, bool isFile, bool includesPath, bool setUpperCase, bool doValidPathChecks)
@@ -122,11 +123,22 @@ namespace ElvaTor
                     }
                 }
             }
-            if (setUpperCase)
+            if (setUpperCase && Path.DirectorySeparatorChar == '\\')
             {
                 path = path.ToUpperInvariant();
             }
             return path;
+        }
+
+        /// <summary>
+        /// Puts the drive letter in place of the path's first character; a path rooted at '/' has no
+        /// drive letter and is returned unchanged.
+        /// </summary>
+        public static string SetDriveLetter(string path, char drive)
+        {
+            if (path.StartsWith("/", StringComparison.Ordinal))
+                return path;
+            return drive.ToString(CultureInfo.InvariantCulture) + path.Substring(1);
         }
 
         /// <summary>
