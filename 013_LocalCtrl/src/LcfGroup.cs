@@ -1051,8 +1051,13 @@ namespace LocalCtrl
           if (de.Key != 0 && fileSetList != null && !fileSetList.Contains((ushort)de.Key))
             continue;
 
-          if (m_LcfList[de.Key].IsInIncludedVersionedFileList(pathAndFilename, out version) == true)
+          // A later LCF without the file must not overwrite the version found.
+          uint lcfVersion;
+          if (m_LcfList[de.Key].IsInIncludedVersionedFileList(pathAndFilename, out lcfVersion) == true)
+          {
             retval = true;
+            version = lcfVersion;
+          }
         }
 
         return retval;
@@ -1237,8 +1242,12 @@ namespace LocalCtrl
           if (de.Key != 0 && fileSetList != null && !fileSetList.Contains((ushort)de.Key))
             continue;
 
-          if (m_LcfList[de.Key].IsInIncludedWildcardList(path, out wildcards) == true)
+          List<string> lcfWildcards;
+          if (m_LcfList[de.Key].IsInIncludedWildcardList(path, out lcfWildcards) == true)
+          {
             retval = true;
+            wildcards = lcfWildcards;
+          }
         }
 
         return retval;
@@ -1302,8 +1311,12 @@ namespace LocalCtrl
           if (de.Key != 0 && fileSetList != null && !fileSetList.Contains((ushort)de.Key))
             continue;
 
-          if (m_LcfList[de.Key].IsInExcludedWildcardList(path, out wildcards) == true)
+          List<string> lcfWildcards;
+          if (m_LcfList[de.Key].IsInExcludedWildcardList(path, out lcfWildcards) == true)
+          {
             retval = true;
+            wildcards = lcfWildcards;
+          }
         }
 
         return retval;
@@ -3100,11 +3113,12 @@ namespace LocalCtrl
       ///<param name="drive">The character representing the new drive for this lcf</param>
       public void SetDrive([MarshalAs(UnmanagedType.U2)] char drive)
       {
-        // We should only allow DOS drive letters
-        if ((drive >= (ushort)'A' && drive <= (ushort)'Z') || (drive >= (ushort)'a' && drive <= (ushort)'z'))
+        // We should only allow DOS drive letters, or the separator that roots paths without one ('/')
+        if ((drive >= (ushort)'A' && drive <= (ushort)'Z') || (drive >= (ushort)'a' && drive <= (ushort)'z') ||
+            drive == Path.DirectorySeparatorChar)
         {
-          // The letter is stored upper-case, so 'd' becomes 'D'. Only ASCII letters pass; anything
-          // else, '\0' included, throws ArgumentException and changes nothing.
+          // The letter is stored upper-case, so 'd' becomes 'D'. Only ASCII letters and the
+          // separator pass; anything else, '\0' included, throws ArgumentException and changes nothing.
           m_Drive = char.ToUpperInvariant(drive);
           foreach (KeyValuePair<uint, LocalCtrlFile> de in m_LcfList)
           {

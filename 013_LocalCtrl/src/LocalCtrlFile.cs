@@ -1346,46 +1346,40 @@ namespace LocalCtrl
 		public void SetDrive([MarshalAs(UnmanagedType.U2)] char drive)
 		{
 			// Every stored entry has its first character replaced, e.g. 'E' turns C:\Data\ into
-			// E:\Data\. An empty entry makes Substring(1) throw. RestorePath and PathAndFilename
+			// E:\Data\; entries rooted at '/' have no drive letter and stay as they are. An empty
+			// entry makes Substring(1) throw. RestorePath and PathAndFilename
 			// are left unchanged.
 			for (int i = 0; i < m_IncludedFiles.Count; i++)
 			{
-				m_IncludedFiles[i] = drive.ToString(CultureInfo.InvariantCulture) +
-					m_IncludedFiles[i].Substring(1);
+				m_IncludedFiles[i] = ElvaTor.PathUtils.SetDriveLetter(m_IncludedFiles[i], drive);
 			}
 
 			for (int i = 0; i < m_IncludedPaths.Count; i++)
 			{
-				m_IncludedPaths[i] = drive.ToString(CultureInfo.InvariantCulture) +
-					m_IncludedPaths[i].Substring(1);
+				m_IncludedPaths[i] = ElvaTor.PathUtils.SetDriveLetter(m_IncludedPaths[i], drive);
 			}
 
 			for (int i = 0; i < m_ExcludedFiles.Count; i++)
 			{
-				m_ExcludedFiles[i] = drive.ToString(CultureInfo.InvariantCulture) +
-					m_ExcludedFiles[i].Substring(1);
+				m_ExcludedFiles[i] = ElvaTor.PathUtils.SetDriveLetter(m_ExcludedFiles[i], drive);
 			}
 
 			for (int i = 0; i < m_ExcludedPaths.Count; i++)
 			{
-				m_ExcludedPaths[i] = drive.ToString(CultureInfo.InvariantCulture) +
-					m_ExcludedPaths[i].Substring(1);
+				m_ExcludedPaths[i] = ElvaTor.PathUtils.SetDriveLetter(m_ExcludedPaths[i], drive);
 			}
 
 			for (int i = 0; i < m_IncludedVersionedFiles.Count; i++)
 			{
-				m_IncludedVersionedFiles[i].Filename = drive.ToString(CultureInfo.InvariantCulture) +
-					m_IncludedVersionedFiles[i].Filename.Substring(1);
+				m_IncludedVersionedFiles[i].Filename = ElvaTor.PathUtils.SetDriveLetter(m_IncludedVersionedFiles[i].Filename, drive);
 			}
 			for (int i = 0; i < m_IncludedWildcards.Count; i++)
 			{
-				m_IncludedWildcards[i].Folder = drive.ToString(CultureInfo.InvariantCulture) +
-					m_IncludedWildcards[i].Folder.Substring(1);
+				m_IncludedWildcards[i].Folder = ElvaTor.PathUtils.SetDriveLetter(m_IncludedWildcards[i].Folder, drive);
 			}
 			for (int i = 0; i < m_ExcludedWildcards.Count; i++)
 			{
-				m_ExcludedWildcards[i].Folder = drive.ToString(CultureInfo.InvariantCulture) +
-					m_ExcludedWildcards[i].Folder.Substring(1);
+				m_ExcludedWildcards[i].Folder = ElvaTor.PathUtils.SetDriveLetter(m_ExcludedWildcards[i].Folder, drive);
 			}
 		}
 		#endregion
