@@ -142,6 +142,14 @@ namespace ElvaTor
         }
 
         /// <summary>
+        /// The root folder of a drive: "D:\" for a drive letter, "/" for this machine's '/' drive.
+        /// </summary>
+        public static string GetDriveRoot(char drive)
+        {
+            return drive == '/' ? "/" : drive.ToString(CultureInfo.InvariantCulture) + ":\\";
+        }
+
+        /// <summary>
         /// A separator at index 2 or less is kept, so "C:\file" gives "C:\" and not "C:", which
         /// would mean the current directory on the drive.
         /// </summary>

@@ -490,7 +490,7 @@ namespace ZalvoRix
 			// ending in a separator. DeleteBackupIndex relies on the same thing.
 			bkupFolder = PathUtils.ProcessPath (bkupFolder, false);
 
-			backupFilename = bkupFolder + folderName + "\\" + fileRecord.BkupFilename;
+			backupFilename = bkupFolder + folderName + Path.DirectorySeparatorChar + fileRecord.BkupFilename;
 
 			return backupFilename;
 		}
@@ -504,7 +504,7 @@ namespace ZalvoRix
 
 			bkupFolder = PathUtils.ProcessPath (bkupFolder, false);
 
-			backupFilename = bkupFolder + folderName + "\\" + fileRecord.GetBkupFilenameWildcard ();
+			backupFilename = bkupFolder + folderName + Path.DirectorySeparatorChar + fileRecord.GetBkupFilenameWildcard ();
 
 			return backupFilename;
 		}
@@ -527,7 +527,7 @@ namespace ZalvoRix
 			{
 				// Replace D: with C: as all external paths we use are D: but internally we
 				// use C: (referring to the VSS snapshot rather than live system)
-				folder = "C" + folder.Substring (1);
+				folder = PathUtils.SetDriveLetter (folder, 'C');
 
 				FileRecord fileRecord = new FileRecord (filename, folder, m_Secrets);
 				initialiseFileRecord (fileRecord);
@@ -606,7 +606,7 @@ namespace ZalvoRix
 				String srcFilePath = PathUtils.ProcessPath (fileRecord.SrcFilePath, false, true, false);
 				// srcFilePath keeps the processed path from before the drive swap and is used only
 				// to count folder levels.
-				fileRecord.SrcFilePath = "C" + fileRecord.SrcFilePath.Substring (1);
+				fileRecord.SrcFilePath = PathUtils.SetDriveLetter (fileRecord.SrcFilePath, 'C');
 
 				pFileRecordUM = managedToUnmanagedFileRecord (fileRecord);
 
@@ -1115,7 +1115,7 @@ namespace ZalvoRix
 			Monitor.Enter(m_LockObject);
 
 			RegistryRecordUM* pRegistryRecordUM=null;
-			UInt32 dataMemory;
+			UInt64 dataMemory;
 
 			try
 			{
@@ -1182,7 +1182,7 @@ namespace ZalvoRix
 				{
 					// The data block is freed apart from the record because copyToUnmanagedData
 					// allocated it separately.
-					dataMemory=(UInt32)pRegistryRecordUM->Data;
+					dataMemory=(UInt64)pRegistryRecordUM->Data;
 
 					if (dataMemory!=0)
 					{
@@ -1618,7 +1618,7 @@ namespace ZalvoRix
 			{
 				if (pRegistryRecordUM != null)
 				{
-					UInt32 dataMemory=(UInt32)pRegistryRecordUM->Data;
+					UInt64 dataMemory=(UInt64)pRegistryRecordUM->Data;
 
 					if (dataMemory!=0)
 					{

@@ -129,11 +129,11 @@ namespace ZalvoRix
 
 
                 // The first character of both forms is replaced with 'C', so "D:\Data" becomes
-                // "C:\Data". Substring(1) throws if ProcessPath returns an empty string.
+                // "C:\Data"; a path rooted at '/' has no drive letter and stays as it is.
                 PreppedCaseInsensitiveSubFolderName =
-                    "C" + PreppedCaseInsensitiveSubFolderName.Substring(1);
+                    PathUtils.SetDriveLetter(PreppedCaseInsensitiveSubFolderName, 'C');
                 initSrcFolderName =
-                    "C" + initSrcFolderName.Substring(1);
+                    PathUtils.SetDriveLetter(initSrcFolderName, 'C');
             }
             else
             {

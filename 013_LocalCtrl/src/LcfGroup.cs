@@ -2647,7 +2647,7 @@ namespace LocalCtrl
       {
         // For example, defaultDrive 'D' gives "D:\". An unknown id returns this root instead of
         // throwing.
-        string retVal = defaultDrive + @":\";
+        string retVal = ElvaTor.PathUtils.GetDriveRoot(defaultDrive);
 
         LocalCtrlFile lcf = GetLcf(lcfId);
 
@@ -2690,7 +2690,7 @@ namespace LocalCtrl
         // are no includes.
         //
         if (string.IsNullOrEmpty(retVal))
-          retVal = defaultDrive + @":\";
+          retVal = ElvaTor.PathUtils.GetDriveRoot(defaultDrive);
 
         // With no LCFs, the root of defaultDrive is returned.
         return retVal;

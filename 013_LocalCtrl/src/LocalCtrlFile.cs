@@ -1452,7 +1452,7 @@ namespace LocalCtrl
 			// With nothing included, the result is the default drive's root, e.g. 'D' gives D:\.
 			// Otherwise the first entry of the first non-empty list seeds the search, and every
 			// included entry is then folded in.
-			string commonFolder = defaultDrive + ":\\";
+			string commonFolder = ElvaTor.PathUtils.GetDriveRoot(defaultDrive);
 
 			if (m_IncludedFiles.Count > 0)
 			{
