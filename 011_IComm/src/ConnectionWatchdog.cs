@@ -12,7 +12,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 
 namespace IComm
 {
-	public class ConnectionWatchdog : ZalmeliaThread
+	public partial class ConnectionWatchdog : ZalmeliaThread
 	{
 		private bool m_PongReceived = false;
 		private ICommTxRxProxy m_Proxy;
@@ -39,7 +39,7 @@ namespace IComm
         private bool ping()
 		{
 			PeerMsg pingMsg = new PeerMsg(PeerMsg.Msg.Ping, m_MsgId++, 0);
-			if (m_Proxy.SendCtrlMsg(m_ChannelId, pingMsg, true, m_TxTimeoutInMilliseconds) != ICommProxy.OpResult.Success)
+			if (m_Proxy.SendCtrlMsg(m_ChannelId, pingMsg, true, m_TxTimeoutInMilliseconds) != ICommCtrlMsg.TxResult.Success)
 			{
 				if (AbortRequested == false)
 					signalWatchdogStatus(WatchdogStatus.TxFailed);
@@ -70,7 +70,7 @@ namespace IComm
 			formatter.Serialize(srMsgBuffer, pongMsg);
 			PeerMsg respMsg = new PeerMsg(PeerMsg.Msg.Pong, msgId, (Int32)srMsgBuffer.Length);
 			Array.Copy(srMsgBuffer.GetBuffer(), 0, respMsg.Buffer, 0, (Int32)srMsgBuffer.Length);
-			if (m_Proxy.SendCtrlMsg(m_ChannelId, respMsg, true, m_TxTimeoutInMilliseconds) != ICommProxy.OpResult.Success)
+			if (m_Proxy.SendCtrlMsg(m_ChannelId, respMsg, true, m_TxTimeoutInMilliseconds) != ICommCtrlMsg.TxResult.Success)
 			{
 				if (AbortRequested == false)
 					signalWatchdogStatus(WatchdogStatus.TxFailed);

@@ -13,6 +13,7 @@ namespace IComm
             Aborted,
             Failed,
             TimedOut ,
+            Ok = Success, OK = Success, TxSuccess = Success, Sent = Success, TxTimeout = TimedOut,
         }
 
         enum RxResult
@@ -23,6 +24,7 @@ namespace IComm
             Aborted,
             MsgSent,
             InvalidMsg,
+            Ok = Success, OK = Success, RxTimeout = Timeout, InvalidRspType = InvalidMsg,
         }
 
                 

@@ -77,6 +77,7 @@ namespace IComm
             Unknown,
             Aborted, // only applies to peer, not connection status to skype in general
             NotConnectable, // Not a connection state as such - network state rather than connection state. You cannot rx peer connection state and connectability at the same time.
+            Timeout = TimedOut, Invalid = NotConnectable, Error = ConnectFailed, Offline = Disconnected,
         }
 
         delegate void PeerTxCallback(ICommPeer peer, int channelId, PeerMsg msg, TxStatus result);

@@ -145,6 +145,7 @@ namespace IComm
             /// The application has incorrectly written an event handler! It has thrown an unexpected exception!
             /// </summary>
             FileDelegateException = 36,
+            Ok = Success, NotAttempted = Aborted,
         }
 
         /// <summary>
@@ -160,11 +161,23 @@ namespace IComm
             Partial = 1,
 
             InvalidDataReceived = 3,
+
+            Aborted = 4,
         }
 
         /// <summary>
         /// The returned MsgResult is the receiver's answer to the file start offer.
         /// </summary>
+        /// <summary>
+        /// What a receive call waits for: one file (GetFile), or files until the wait for the
+        /// next one ends (Start).
+        /// </summary>
+        public enum Get
+        {
+            FileOnly,
+            Start,
+        }
+
         public delegate PeerMsg.MsgResult FileStartDelegate(ICommPeer peer, int channelId, PeerMsg msg);
 
         public delegate void FileRxDelegate(ICommPeer peer, int channelId, string filename, long offset, long length, FileRxResult result);

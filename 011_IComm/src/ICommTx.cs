@@ -41,6 +41,7 @@ namespace IComm
             TimedOut = 27,
             InvalidMsg = 28,
             FileDelegateException = 29,
+            OperationAborted = Aborted, ConnectionLost = Disconnected, FailureDiskFull = OutOfDiskSpace,
         }
 
         /// <summary>

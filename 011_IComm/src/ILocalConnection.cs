@@ -31,6 +31,8 @@ namespace IComm
             ZalmeliaAttachedToCommsStack,
             ZalmeliaCommsObjectCreated,
             CommsStackAvailable,
+            AlreadyConnected,
+            AllowTimeout = PendingUserAuthorisation,
         }
 
         /// <summary>

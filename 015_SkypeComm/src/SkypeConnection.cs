@@ -114,6 +114,7 @@ namespace SkypeComm
         {
             // Disconnect
             DisconnectSync();
+            lock (m_DisposeMutex) m_Disposed = true;
 
             // Release the timer
             if (m_AttachTimer != null)
@@ -329,7 +330,7 @@ namespace SkypeComm
         {
             if (disposed)
             {
-                return Buddy.OnlineStatus.UNKNOWN;
+                return Buddy.OnlineStatus.Unknown;
             }
 
             // Same single-read pattern. UNKNOWN covers both a disposed connection and a missing
@@ -340,7 +341,7 @@ namespace SkypeComm
                 return lockBuddy.GetOnlineStatus(buddy);
             }
 
-            return Buddy.OnlineStatus.UNKNOWN;
+            return Buddy.OnlineStatus.Unknown;
         }
 
         /// <summary>
@@ -352,7 +353,7 @@ namespace SkypeComm
         {
             if (disposed)
             {
-                return Buddy.OnlineStatus.UNKNOWN;
+                return Buddy.OnlineStatus.Unknown;
             }
 
             SkypeBuddy lockBuddy = m_Buddy;
@@ -361,7 +362,7 @@ namespace SkypeComm
                 return lockBuddy.GetOnlineStatus(handle);
             }
 
-            return Buddy.OnlineStatus.UNKNOWN;
+            return Buddy.OnlineStatus.Unknown;
         }
 
         /// <summary>
@@ -521,7 +522,7 @@ namespace SkypeComm
                             {
                                 m_UserLoggedOn = false;
                                 // Logging off is reported as CONNECTING, not NOT_CONNECTED.
-                                signalStatusCallback(ILocalConnection.LocalConnectionStatus.CONNECTING);
+                                signalStatusCallback(ILocalConnection.LocalConnectionStatus.Connecting);
                             }
                             break;
                         default:
@@ -533,7 +534,7 @@ namespace SkypeComm
                                 // exists. Otherwise the change is recorded silently.
                                 if (m_SkypeConnected && m_ApplicationCreated)
                                 {
-                                    signalStatusCallback(ILocalConnection.LocalConnectionStatus.CONNECTED);
+                                    signalStatusCallback(ILocalConnection.LocalConnectionStatus.Connected);
                                 }
                             }
                             break;
@@ -590,19 +591,19 @@ namespace SkypeComm
             switch ((int)skypeStatus)
             {
                 case (int)TAttachmentStatus.apiAttachAvailable:
-                    return ILocalConnection.LocalConnectionStatus.INITIALISING;
+                    return ILocalConnection.LocalConnectionStatus.Available;
                 case (int)TAttachmentStatus.apiAttachSuccess:
-                    return ILocalConnection.LocalConnectionStatus.CONNECTED;
+                    return ILocalConnection.LocalConnectionStatus.Connected;
                 case (int)TAttachmentStatus.apiAttachNotAvailable:
-                    return ILocalConnection.LocalConnectionStatus.NOT_CONNECTED;
+                    return ILocalConnection.LocalConnectionStatus.NoConnectionAvailable;
                 case (int)TAttachmentStatus.apiAttachRefused:
-                    return ILocalConnection.LocalConnectionStatus.INITIALISATION_ERROR;
+                    return ILocalConnection.LocalConnectionStatus.Refused;
                 case (int)TAttachmentStatus.apiAttachPendingAuthorization:
-                    return ILocalConnection.LocalConnectionStatus.AWAITING_AUTHORISATION;
+                    return ILocalConnection.LocalConnectionStatus.PendingUserAuthorisation;
                 case (int)TAttachmentStatus.apiAttachUnknown:
-                    return ILocalConnection.LocalConnectionStatus.NOT_CONNECTED;
+                    return ILocalConnection.LocalConnectionStatus.NoConnectionAvailable;
                 default:
-                    return ILocalConnection.LocalConnectionStatus.STATUS_UNKNOWN;
+                    return ILocalConnection.LocalConnectionStatus.Unknown;
             }
         }
         #endregion

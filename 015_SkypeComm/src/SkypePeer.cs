@@ -31,11 +31,11 @@ namespace SkypeComm
             ICommPeer.PeerConnectionStatus connectStatus;
             if (!disposed)
             {
-                connectStatus = ICommPeer.PeerConnectionStatus.CONNECTING;
+                connectStatus = ICommPeer.PeerConnectionStatus.Connecting;
             }
             else
             {
-                connectStatus = ICommPeer.PeerConnectionStatus.NOT_CONNECTED;
+                connectStatus = ICommPeer.PeerConnectionStatus.Disconnected;
             }
             return connectStatus;
         }
@@ -66,7 +66,7 @@ namespace SkypeComm
             // A disposed peer reports BROKEN without touching the stream.
             if (disposed)
             {
-                return ICommPeer.TxStatus.BROKEN;
+                return ICommPeer.TxStatus.Disconnected;
             }
 
             return sendSkypeMsg(msg, timeoutInMilliseconds);
@@ -81,7 +81,7 @@ namespace SkypeComm
         {
             if (disposed)
             {
-                return ICommPeer.TxStatus.BROKEN;
+                return ICommPeer.TxStatus.Disconnected;
             }
 
             // 30 * 1000 = 30,000 ms, i.e. 30 s. The async send uses the same sendSkypeMsg path as
@@ -111,7 +111,7 @@ namespace SkypeComm
                         // included, drops the state to NotConnected. CONNECTED itself only sets
                         // m_SkypeConnected and leaves the connect state as it is. Either way the
                         // connection event is then set so waiting threads re-check.
-                        bool connectionStatus = (localStatus == ILocalConnection.LocalConnectionStatus.CONNECTED);
+                        bool connectionStatus = (localStatus == ILocalConnection.LocalConnectionStatus.Connected);
 
                         m_SkypeConnected = connectionStatus;
                         if (connectionStatus == false)
@@ -245,11 +245,11 @@ namespace SkypeComm
                 // except Connected, including the mid-connect ones, reads as NOT_CONNECTED here.
                 if (localState == ConnectState.Connected)
                 {
-                    connectionStatus = ICommPeer.PeerConnectionStatus.CONNECTED;
+                    connectionStatus = ICommPeer.PeerConnectionStatus.Connected;
                 }
                 else
                 {
-                    connectionStatus = ICommPeer.PeerConnectionStatus.NOT_CONNECTED;
+                    connectionStatus = ICommPeer.PeerConnectionStatus.Disconnected;
                 }
                 return connectionStatus;
             }
@@ -594,19 +594,19 @@ namespace SkypeComm
             switch (connectionState)
             {
                 case ConnectState.NotConnected:
-                    return ICommPeer.PeerConnectionStatus.NOT_CONNECTED;
+                    return ICommPeer.PeerConnectionStatus.Disconnected;
                 case ConnectState.ConnectIssued:
-                    return ICommPeer.PeerConnectionStatus.CONNECTING;
+                    return ICommPeer.PeerConnectionStatus.Connecting;
                 case ConnectState.Connecting:
-                    return ICommPeer.PeerConnectionStatus.CONNECTING;
+                    return ICommPeer.PeerConnectionStatus.Connecting;
                 case ConnectState.AwaitingStream:
-                    return ICommPeer.PeerConnectionStatus.CONNECTING;
+                    return ICommPeer.PeerConnectionStatus.Connecting;
                 case ConnectState.AwaitingConnect:
-                    return ICommPeer.PeerConnectionStatus.CONNECTING;
+                    return ICommPeer.PeerConnectionStatus.Connecting;
                 case ConnectState.Connected:
-                    return ICommPeer.PeerConnectionStatus.CONNECTED;
+                    return ICommPeer.PeerConnectionStatus.Connected;
                 default:
-                    return ICommPeer.PeerConnectionStatus.STATUS_UNKNOWN;
+                    return ICommPeer.PeerConnectionStatus.Unknown;
             }
         }
 

@@ -1,0 +1,61 @@
+// Stand-in for the Windows Service Control Manager, which this machine does not have. A service is a
+// ServiceBase program run by mono-service; mono-service writes its process id into the lock file
+// <temp>/<service name>.lock, which tells whether the service runs. Start runs mono-service on the service's
+// exe; Stop sends it SIGTERM, which mono-service turns into the service's OnStop.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.ServiceProcess;
+
+namespace ServiceControlManager
+{
+    public static class ServiceManager
+    {
+        public static string GetLockFile(string serviceName)
+        {
+            return Path.Combine(Path.GetTempPath(), serviceName + ".lock");
+        }
+
+        private static int getProcessId(string serviceName)
+        {
+            try
+            {
+                int pid;
+                if (Int32.TryParse(File.ReadAllText(GetLockFile(serviceName)).Trim(), out pid) && Directory.Exists("/proc/" + pid))
+                    return pid;
+            }
+            catch (IOException)
+            {
+            }
+            return 0;
+        }
+
+        public static ServiceControllerStatus GetStatus(string serviceName)
+        {
+            return getProcessId(serviceName) != 0 ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped;
+        }
+
+        /// <summary>
+        /// Starts the service's exe under mono-service; the exe is the service name + ".exe" in exeFolder.
+        /// </summary>
+        public static void Start(string serviceName, string exeFolder)
+        {
+            if (GetStatus(serviceName) == ServiceControllerStatus.Running)
+                return;
+            string exe = Path.Combine(exeFolder, serviceName + ".exe");
+            if (!File.Exists(exe))
+                throw new InvalidOperationException("Service not installed: " + exe);
+            ProcessStartInfo start = new ProcessStartInfo("mono-service",
+                String.Format("-l:\"{0}\" -d:\"{1}\" -m:{2} \"{3}\"", GetLockFile(serviceName), exeFolder, serviceName, exe));
+            start.UseShellExecute = false;
+            Process.Start(start).WaitForExit();
+        }
+
+        public static void Stop(string serviceName)
+        {
+            int pid = getProcessId(serviceName);
+            if (pid != 0)
+                Process.Start(new ProcessStartInfo("kill", "-TERM " + pid) { UseShellExecute = false }).WaitForExit();
+        }
+    }
+}
