@@ -80,8 +80,8 @@ namespace Zalmelia.Tests
 
                 FolderRecord folder;
                 Assert.True(index.GetFolder(m_A, out folder));
-                Assert.Equal(1u, folder.FileCount);
-                Assert.Equal(2u, folder.VersionCount);
+                Assert.Equal(2u, folder.FileCount);
+                Assert.Equal(3u, folder.VersionCount);
                 Assert.Equal(new ushort[] { 3 }, folder.FileSetList);
                 Assert.False(index.GetFolder(Path.Combine(m_Dir, "none"), out folder));
 

@@ -92,7 +92,7 @@ namespace BackupTasks
                 }
                 else
                 {
-                        m_DiffObject = new XDelta("r:\\3rdparty\\xdelta\\xdelta30q.exe");
+                        m_DiffObject = new XDelta(Properties.Settings.Default.DefaultDiffPathAndExeFilename);
                 }
             }
             else
@@ -130,7 +130,7 @@ namespace BackupTasks
 
             try
             {
-                fullSourcePathAndFilename = folder + "\\" + filename;
+                fullSourcePathAndFilename = Path.Combine(folder, filename);
                 fullBkupPathAndFilename = m_BkupIndex.BackupPath;
                 // The index decides the next version number. The backup filename is derived from
                 // the record it returns.

@@ -10,7 +10,7 @@ namespace BackupTasks
     /// Walks the backup index folder tree and flags backed-up files whose source no longer exists
     /// as deleted, in both the backup file header and the index.
     /// </summary>
-    public class CheckDeletedTask : ZalmeliaThread 
+    public partial class CheckDeletedTask : ZalmeliaThread 
     {
 		public delegate void ProgressDelegate(UInt32 percentageComplete);
   
@@ -119,7 +119,7 @@ namespace BackupTasks
             }
             // Confirms the redirector maps a default drive to an existing folder before any work
             // starts.
-            string test = @"C:\";
+            string test = PathUtils.GetDriveRoot(redirector.DefaultDrive);
             if (!Directory.Exists(redirector.Map(test)))
             {
                 throw new ArgumentException("Director default drive does not exist");

@@ -8,7 +8,7 @@ namespace BackupTasks
 {
 // ---------------------------------------------------------------------------
 
-	public class DeleteTask : ZalmeliaThread
+	public partial class DeleteTask : ZalmeliaThread
 	{
 		private char			            m_Drive;
 		private Redirector		            m_Redirector;
@@ -345,7 +345,7 @@ namespace BackupTasks
 
 							// The metadata file has the same directory and base name as the backup
 							// file, with the extension replaced by .xml.
-							string xmlFilename = System.IO.Path.GetDirectoryName(backupFilename) + '\\' + System.IO.Path.GetFileNameWithoutExtension(backupFilename) + ".xml";
+							string xmlFilename = System.IO.Path.ChangeExtension(backupFilename, ".xml");
 
 							if (System.IO.File.Exists(xmlFilename))
 							{

@@ -16,7 +16,7 @@ namespace BackupTasks
     /// two conversions or two restores must not run at once or they overwrite each other's
     /// diff.cku.
     /// </summary>
-    public class DiffCtrl
+    public partial class DiffCtrl
     {
         public delegate void ElevateDelegate(bool adminRequired);
 
@@ -43,7 +43,8 @@ namespace BackupTasks
             m_SignalElevate = signalElevate;
             using (WindowsIdentity serviceIdentity = WindowsIdentity.GetCurrent())
             {
-                m_ServiceUser = serviceIdentity.User;
+                // Mono has no SIDs (User throws there); the diff file then keeps its default access.
+                try { m_ServiceUser = serviceIdentity.User; } catch (NotImplementedException) { m_ServiceUser = null; }
             }
         }
 
@@ -71,7 +72,7 @@ namespace BackupTasks
             // Working folder shared by every conversion. Both diff.cku and full.cku live here, and
             // the full plaintext copy is deleted before the checks run.
             string tempDiffFile = Path.GetTempPath() + "ZalmeliaBkup";
-            string deltaFile = tempDiffFile + "\\diff.cku";
+            string deltaFile = Path.Combine(tempDiffFile, "diff.cku");
             string tempBackupFilename = null;
             string srcFilename = null;
             string tempFilename = null;
@@ -148,7 +149,7 @@ namespace BackupTasks
 
                 //first decompress decrypt the full backup version into a plaintext file
 
-                tempUnencryptedUncompressedFile = tempDiffFile + "\\full.cku";
+                tempUnencryptedUncompressedFile = Path.Combine(tempDiffFile, "full.cku");
                 // Writes the old full version as plaintext. The diff is then computed from the
                 // newer source file to this plaintext, so patching the newer file with it rebuilds
                 // the old version.
@@ -370,7 +371,7 @@ namespace BackupTasks
             //the tmpDiffFile will be applied to the attached src file to produce the final target file for replacement 
             string srcFilename;
             string tempDiffFile = Path.GetTempPath() + "ZalmeliaRestore";
-            string deltaFile = tempDiffFile + "\\diff.cku";
+            string deltaFile = Path.Combine(tempDiffFile, "diff.cku");
             byte[] encryptionHashAndKey = null;
             byte[] envelopeEncryptionHashAndKey;
             envelopeEncryptionHashAndKey = null;
@@ -478,8 +479,8 @@ namespace BackupTasks
             List<FileRecord> allBackupRecVersions;
             string srcFilename, srcFilename2;
             string tmpDiffFile = Path.GetTempPath() + "ZalmeliaRestore";
-            string tmpDiffFilename = tmpDiffFile + "\\v1_b.cku";
-            string deltaFile = tmpDiffFile + "\\diff.cku";
+            string tmpDiffFilename = Path.Combine(tmpDiffFile, "v1_b.cku");
+            string deltaFile = Path.Combine(tmpDiffFile, "diff.cku");
             int i;
             bool encrypted;
             bool compressed;
@@ -487,9 +488,9 @@ namespace BackupTasks
             FileRecord restoredFileRecord = null;
             byte[] encryptionHashAndKey = null;
             byte[] envelopeEncryptionHashAndKey = null;
-            tmpDiffFilename = tmpDiffFile + "\\v1_b.cku";
-            deltaFile = tmpDiffFile + "\\diff.cku";
-            srcFilename = tmpDiffFile + "\\v1_a.cku";
+            tmpDiffFilename = Path.Combine(tmpDiffFile, "v1_b.cku");
+            deltaFile = Path.Combine(tmpDiffFile, "diff.cku");
+            srcFilename = Path.Combine(tmpDiffFile, "v1_a.cku");
             srcFilename2 = null;
             if (!Directory.Exists(tmpDiffFile))
             {
@@ -653,8 +654,8 @@ namespace BackupTasks
             List<FileRecord> allBackupRecVersions;
             string srcFilename, srcFilename2;
             string tmpDiffFile = Path.GetTempPath() + "ZalmeliaRestore";
-            string tmpDiffFilename = tmpDiffFile + "\\v1_b.cku";
-            string deltaFile = tmpDiffFile + "\\diff.cku";
+            string tmpDiffFilename = Path.Combine(tmpDiffFile, "v1_b.cku");
+            string deltaFile = Path.Combine(tmpDiffFile, "diff.cku");
             int i;
             bool encrypted;
             bool compressed;
@@ -662,9 +663,9 @@ namespace BackupTasks
             FileRecord restoredFileRecord = null;
             byte[] encryptionHashAndKey = null;
             byte[] envelopeEncryptionHashAndKey = null;
-            tmpDiffFilename = tmpDiffFile + "\\v1_b.cku";
-            deltaFile = tmpDiffFile + "\\diff.cku";
-            srcFilename = tmpDiffFile + "\\v1_a.cku";
+            tmpDiffFilename = Path.Combine(tmpDiffFile, "v1_b.cku");
+            deltaFile = Path.Combine(tmpDiffFile, "diff.cku");
+            srcFilename = Path.Combine(tmpDiffFile, "v1_a.cku");
             srcFilename2 = null;
             if (!Directory.Exists(tmpDiffFile))
             {

@@ -6,7 +6,7 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Threading;
 using ElvaTor;
-using TaskMessages;
+using static BackupTasks.TaskMessages;
 
 namespace BackupTasks
 {
@@ -520,7 +520,7 @@ namespace BackupTasks
                 //Require Backup
                 return 0;
 
-            IndexChecks.CheckForOrphanVersions(m_BkupIndex, filebackuplist);
+            IndexChecks.CheckForOrphanVersions(m_BkupIndex, filebackuplist, true);
 
             filebackuplist = m_BkupIndex.GetFileBackupVersions(fileRecord);
 
@@ -552,7 +552,7 @@ namespace BackupTasks
                         sbkupfile = BackupIndex.GetBackupFilename(m_BkupIndex.BackupPath, recexist);
                         if (File.Exists(sbkupfile))
                             File.Delete(sbkupfile);
-                        string xmlname = Path.GetDirectoryName(sbkupfile) + @"\" + Path.GetFileNameWithoutExtension(sbkupfile) + ".xml";
+                        string xmlname = Path.Combine(Path.GetDirectoryName(sbkupfile), Path.GetFileNameWithoutExtension(sbkupfile) + ".xml");
                         if (File.Exists(xmlname))
                             File.Delete(xmlname);
                     }
@@ -586,7 +586,7 @@ namespace BackupTasks
 
                             if (File.Exists(sbkupfile))
                                 File.Delete(sbkupfile);
-                            xmlname = Path.GetDirectoryName(sbkupfile) + @"\" + Path.GetFileNameWithoutExtension(sbkupfile) + ".xml";
+                            xmlname = Path.Combine(Path.GetDirectoryName(sbkupfile), Path.GetFileNameWithoutExtension(sbkupfile) + ".xml");
                             if (File.Exists(xmlname))
                                 File.Delete(xmlname);
                         }

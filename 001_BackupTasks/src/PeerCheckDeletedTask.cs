@@ -8,7 +8,7 @@ using System.Threading;
 using ZalvoRix;
 using ElvaTor;
 using IComm;
-using TaskMessages;
+using static BackupTasks.TaskMessages;
 
 #endregion
 

@@ -247,7 +247,7 @@ namespace BackupTasks
                             if (System.IO.File.Exists(oldFilePath))
                                 System.IO.File.Delete(oldFilePath);
 
-                            xmlFilePath = System.IO.Path.GetDirectoryName(oldFilePath) + "\\" + System.IO.Path.GetFileNameWithoutExtension(oldFilePath) + ".xml";
+                            xmlFilePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(oldFilePath), System.IO.Path.GetFileNameWithoutExtension(oldFilePath) + ".xml");
                             // delete the backup XML if it exists
                             if (System.IO.File.Exists(xmlFilePath))
                                 System.IO.File.Delete(xmlFilePath);
@@ -337,7 +337,7 @@ namespace BackupTasks
             if (channelId != m_ChannelId) return;
             switch (result)
             {
-                case ICommRx.FileRxResult.Aborted:
+                case ICommRx.FileRxResult.Success:
                     if (m_Stream != null)
                     {
                         if (!updateFileRecords()) Stop(true);

@@ -5,7 +5,7 @@ using ZalvoRix;
 using Microsoft.Win32;
 using System.Security.Cryptography;
 using System.Threading;
-using Diff;
+using LanleVik;
 
 namespace BackupTasks
 {

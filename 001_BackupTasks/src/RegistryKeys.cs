@@ -174,6 +174,52 @@ namespace BackupTasks
         }
 
         /// <summary>
+        /// Records the file version being sent to a buddy, so an interrupted send resumes with it.
+        /// </summary>
+        public static void SetFileCurrentlyBeingBackedUpRemotely(BackupIndex backupIndex, FileRecord fileRecord, int buddyId)
+        {
+            MemoryStream ms = new MemoryStream();
+            try
+            {
+                new BinaryFormatter().Serialize(ms, new RBFileInProgressData(fileRecord.SrcFilename, fileRecord.SrcFilePath, fileRecord.Version));
+                RegistryRecord reg = new RegistryRecord(RegistryKeys.RBFileInProgress, (UInt32)buddyId, 0, ms.ToArray());
+                backupIndex.AddRegistryRecord(reg);
+                addCachedRegistryRecordForBuddy(reg);
+            }
+            finally
+            {
+                ms.Close();
+            }
+        }
+
+        /// <summary>
+        /// The file a send to this buddy was interrupted in, or null when none is recorded.
+        /// </summary>
+        public static RBFileInProgressData GetFileCurrentlyBeingBackedUpRemotely(BackupIndex backupIndex, int buddyId)
+        {
+            List<RegistryRecord> reg = backupIndex.GetRegistryRecords(RegistryKeys.RBFileInProgress, (UInt32)buddyId, 0);
+            if (reg == null || reg.Count < 1)
+                return null;
+            MemoryStream ms = new MemoryStream(reg[0].Data);
+            try
+            {
+                BinaryFormatter bFormatter = new BinaryFormatter();
+                bFormatter.Binder = new FileInProgressBinder();
+                return (RBFileInProgressData)bFormatter.Deserialize(ms);
+            }
+            finally
+            {
+                ms.Close();
+            }
+        }
+
+        public static void DeleteRBFileInProgressDataFlag(BackupIndex backupIndex, int buddyId)
+        {
+            backupIndex.RemoveRegistryRecords(RegistryKeys.RBFileInProgress, (UInt32)buddyId, 0);
+            removeCachedRegistryRecordForBuddy(RegistryKeys.RBFileInProgress, (UInt32)buddyId, 0);
+        }
+
+        /// <summary>
         /// Stored as a single byte, 1 for true and 0 for false; GetBool treats only 1 as true.
         /// </summary>
         public static void SetBool(BackupIndex backupIndex, UInt32 id, UInt32 type, UInt32 subType, bool value)

@@ -1,5 +1,3 @@
-using Utils;
-using BkupFileChangesLib;
 using ElvaTor;
 using ZalvoRix;
 using LocalCtrl;

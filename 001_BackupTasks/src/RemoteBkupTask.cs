@@ -326,7 +326,7 @@ namespace BackupTasks
             this.m_LastReportedProgress = -1L;
             this.m_LcfGroup = lcfGroup;
             int num = buddyId;
-            this.m_BuddyLcfGroupFilename = Path.GetDirectoryName(this.m_LcfGroup.PathAndFilename) + "\\" + Path.GetFileNameWithoutExtension(this.m_LcfGroup.PathAndFilename) + "_" + num.ToString() + ".LAS";
+            this.m_BuddyLcfGroupFilename = Path.Combine(Path.GetDirectoryName(this.m_LcfGroup.PathAndFilename), Path.GetFileNameWithoutExtension(this.m_LcfGroup.PathAndFilename) + "_" + num.ToString() + ".LAS");
             this.m_EstimatedStats = estimatedStats;
             this.m_RunSizingPhase = runSizingPhase;
             this.m_MinVersionOnThisPass = 0u;
@@ -372,7 +372,7 @@ namespace BackupTasks
             }
             if (diffPathAndExeFilename == null)
             {
-                this.m_DiffObject = new XDelta("r:\\3rdparty\\xdelta\\xdelta30q.exe");
+                this.m_DiffObject = new XDelta(Properties.Settings.Default.DefaultDiffPathAndExeFilename);
             }
             else
             {
@@ -1465,7 +1465,7 @@ namespace BackupTasks
             this.m_MinVersionOnThisPass = 0u;
             this.m_MaxVersionOnThisPass = 65535u;
             FolderRecord folderRecord;
-            if (this.m_BkupIndex.GetFolder("C:\\", out folderRecord) && folderRecord != null && !this.backupFiles(folderRecord))
+            if (!this.backupRootFolders())
             {
                 return false;
             }
@@ -1498,7 +1498,7 @@ namespace BackupTasks
                 this.m_MinVersionOnThisPass = 0u;
                 this.m_MaxVersionOnThisPass = 65535u;
                 FolderRecord folderRecord;
-                if (this.m_BkupIndex.GetFolder("C:\\", out folderRecord) && folderRecord != null && !this.backupFiles(folderRecord))
+                if (!this.backupRootFolders())
                 {
                     result2 = 0;
                 }

@@ -7,11 +7,11 @@ using System.Runtime.Serialization.Formatters.Binary;
 using ElvaTor;
 using IComm;
 using ZalvoRix;
-using TaskMessages;
+using static BackupTasks.TaskMessages;
 
 namespace BackupTasks
 {
-  public class RemoteCheckDeletedTask : ZalmeliaThread
+  public partial class RemoteCheckDeletedTask : ZalmeliaThread
   {
     public delegate void ProgressDelegate(uint percentageComplete);
 
@@ -101,12 +101,9 @@ namespace BackupTasks
         }
 
         m_NumFileRecords = 0;
-        if (m_BkupIndex.GetFolder(@"c:\", out curDir))
+        foreach (FolderRecord topDir in m_BkupIndex.GetFoldersInFolder(".", null))
         {
-          if (curDir != null)
-          {
-            m_NumFileRecords = (int)curDir.DeletedFileCount;
-          }
+          m_NumFileRecords += (int)topDir.DeletedFileCount;
         }
         ICommCtrlMsg.TxResult commsRes = sendCheckDeletedMsg(PeerMsg.MsgResult.Ok, m_PeerTimeout, m_NumFileRecords);
         if (commsRes != ICommCtrlMsg.TxResult.Ok)

@@ -23,7 +23,7 @@ namespace BackupTasks
     /// not meet the LCF (Local control file) criteria because it has been moved or the filename changed)
     /// then the purge is refused.
     /// </summary>
-    public class RemoteDeleteTask : ZalmeliaThread
+    public partial class RemoteDeleteTask : ZalmeliaThread
     {
         /// <summary>
         /// The default minimum number of records to send at once

@@ -1,4 +1,3 @@
-using Utils;
 using ElvaTor;
 using ZalvoRix;
 using LocalCtrl;

@@ -6,7 +6,7 @@ using ElvaTor;
 using System.Runtime.Serialization.Formatters.Binary;
 using LanleVik;
 using System.Globalization;
-using TaskMessages;
+using static BackupTasks.TaskMessages;
 using System.Collections;
 
 namespace BackupTasks
@@ -115,6 +115,7 @@ namespace BackupTasks
             try
             {
                 DiagHelper.LogMessage(DiagSeverity.Info, "Task started: " + m_Name);
+                TaskStarted = true;
 
                 if (m_Proxy != null)
                     m_Proxy.SetLocalChannelState(m_ChannelId, true);
@@ -147,8 +148,9 @@ namespace BackupTasks
                         // The saved estimate is dropped and sizing rerun if the index root folder
                         // or either LCF file was written after the estimate was saved, since its
                         // byte total may no longer match.
-                        ZalvoRix.FolderRecord rootFolderRecord = null;
-                        m_BkupIndex.GetFolder(@"C:\", out rootFolderRecord);
+                        uint numRootFolders = 0;
+                        List<ZalvoRix.FolderRecord> rootFolderRecords = m_BkupIndex.GetFoldersInFolder(".", 1, ref numRootFolders, null);
+                        ZalvoRix.FolderRecord rootFolderRecord = rootFolderRecords.Count > 0 ? rootFolderRecords[0] : null;
 
                         bool ignoreLastWriteTime = false;
                         if (rootFolderRecord != null && rootFolderRecord.LastRecordWriteTime > m_EstimatedStats.LastWriteTime)
@@ -1356,7 +1358,7 @@ namespace BackupTasks
             // A local file of the right size with no matching .xml file beside it is reused if its
             // header reads back; otherwise it is deleted and fetched again.
             if (File.Exists(outFilename) && new FileInfo(outFilename).Length == fileRecord.BackupFileSize &&
-                !File.Exists(Path.GetDirectoryName(outFilename) + @"\" + Path.GetFileNameWithoutExtension(outFilename) + ".xml"))
+                !File.Exists(Path.ChangeExtension(outFilename, ".xml")))
             {
                 // It is possible to get here if a previous RestoreTask failed (i.e. ctrl-m, ctrl-n, some connection error...) 
                 // without having closed the backup file, open in shared mode will not delete the file. 
@@ -1442,7 +1444,7 @@ namespace BackupTasks
 
                             // A .xml file beside the received file counts as not present, and the
                             // throw below is reached.
-                            if (!File.Exists(Path.GetDirectoryName(outFilename) + @"\" + Path.GetFileNameWithoutExtension(outFilename) + ".xml"))
+                            if (!File.Exists(Path.ChangeExtension(outFilename, ".xml")))
                                 return ICommRx.GetFileResult.Ok;
                         }
                         throw new ZalmeliaException("GetFileFromPeer: GetFile ok but file not present " + outFilename);

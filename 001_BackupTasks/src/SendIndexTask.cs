@@ -1,7 +1,7 @@
 using ZalvoRix;
 using ElvaTor;
 using IComm;
-using LCF;
+using LocalCtrl;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +15,7 @@ namespace BackupTasks
     /// over one channel of the proxy. It follows suspend, resume and abort requests that arrive on
     /// that channel for the current session.
     /// </summary>
-    public class SendIndexTask : ZalmeliaThread
+    public partial class SendIndexTask : ZalmeliaThread
     {
         public delegate void FileBkupDelegate(bool success, String fullSrcPathAndFilename, String fullBkupPathAndFilename, Exception exception, Int64 filesize, UInt32 version);
         public delegate void FolderBkupDelegate(FolderProgress progress, String folder, Exception exception);
@@ -300,7 +300,7 @@ namespace BackupTasks
                     {
                         // Inspect existing file. If an orphan has been found, remove it.
                         Boolean removedFromIndex = false;
-                        IndexChecks.CheckForOrphanVersion(m_BkupIndex, unsortedFile2, out removedFromIndex);
+                        IndexChecks.CheckForOrphanVersion(m_BkupIndex, unsortedFile2, ref removedFromIndex);
 
                         sentFiles.Add(unsortedFile2);
                         backupVersions = sentFiles;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
-using Utils;
 using ElvaTor;
 using ZalvoRix;
 using LocalCtrl;
@@ -14,7 +13,7 @@ namespace BackupTasks
 	/// Verifies every backed-up file version in one backup index, deleting failed copies and
 	/// marking them unavailable, then removing difference versions left without their base.
 	/// </summary>
-	public class VerifyRepairTask : ZalmeliaThread
+	public partial class VerifyRepairTask : ZalmeliaThread
 	{
 		/// <summary>
 		/// Selects which checks run per file version; every check is on until a caller turns it

@@ -191,7 +191,7 @@ namespace RalbeVel
 
             // Defaults to proceed and a logged Info entry. Each case below overrides these as
             // needed.
-            BkupTask.FileStartResult fileStartResult = BkupTask.FileStartResult.Proceed;
+            BkupTask.FileStartResult fileStartResult = BkupTask.FileStartResult.Success;
             bool sendLogMessage = true;
             bool isShadowFile = false;
             LogEntrySeverity logEntrySeverity = LogEntrySeverity.Info;
@@ -204,7 +204,7 @@ namespace RalbeVel
                     _taskDriveQuota -= size;
                     if (_taskDriveQuota <= 0)
                     {
-                        fileStartResult = BkupTask.FileStartResult.Skip;
+                        fileStartResult = BkupTask.FileStartResult.OutOfDiskSpace;
                     }
                     // Starts are not logged. Only the End or Error for each file is logged.
                     sendLogMessage = false;

@@ -169,7 +169,7 @@ namespace RalbeVel {
 			}
 			ReportFileProgress(TaskCommon.TranslateProgress(progress), srcPath, size, ex);
 
-			BkupTask.FileStartResult fileStartResult = BkupTask.FileStartResult.Go;
+			BkupTask.FileStartResult fileStartResult = BkupTask.FileStartResult.Success;
 			bool log = true;
             LogEntrySeverity excType = LogEntrySeverity.Info;
             switch (progress) {
@@ -178,7 +178,7 @@ namespace RalbeVel {
 					// file that takes the quota to zero or below is the one told to stop.
 					_taskDriveQuota -= size;
 					if (_taskDriveQuota <= 0)
-						fileStartResult = BkupTask.FileStartResult.Stop;
+						fileStartResult = BkupTask.FileStartResult.OutOfDiskSpace;
 
 					log = false;
 					break;

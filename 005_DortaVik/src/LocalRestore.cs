@@ -13,35 +13,15 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Lifetime;
 using System.Runtime.Remoting.Channels;
 
-using CompressionTasks;
 using BackupTasks;
 using ZalmeliaException = ElvaTor.ZalmeliaException;
-using ConduitStream = ElvaTor.ConduitStream;
-using ZalmeliaFile = ElvaTor.ZalmeliaFile;
-using ZalmeliaDirectory = ElvaTor.ZalmeliaDirectory;
 using ZalmeliaThread = ElvaTor.ZalmeliaThread;
-using ZalmeliaTasks = ElvaTor.ZalmeliaTasks;
-using FileDelta = ElvaTor.FileDelta;
-using FileTime = ElvaTor.FileTime;
-using ZalmeliaBase64 = ElvaTor.ZalmeliaBase64;
-using Base64Utils = ElvaTor.Base64Utils;
-using HashStream = ElvaTor.HashStream;
-using FileSplitter = ElvaTor.FileSplitter;
-using ConfigManagerConfig = ElvaTor.ConfigManagerConfig;
-using ComplexConfig = ElvaTor.ComplexConfig;
-using Cleanup = ElvaTor.Cleanup;
 using ElvaTor;
 using ZalvoRix;
-using LCF;
-using Diff;
-using BkupTasks;
-using Database;
-using jet;
-using HiddenFile = ElvaTor.HiddenFile;
-using ZalmeliaConsole = ElvaTor.ZalmeliaConsole;
+using LocalCtrl;
+using LanleVik;
 
 using IComm;
-using Winsock;
 using DortaVik;
 using PelteRel;
 

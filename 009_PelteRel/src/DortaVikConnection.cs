@@ -61,6 +61,52 @@ namespace PelteRel
          }
       }
 
+      /// <summary>
+      /// The service's side: an IPC channel named after the connection, on which the service registers its
+      /// four well-known objects.
+      /// </summary>
+      public void ConnectServer(string connectionName)
+      {
+         m_ConnectionName = connectionName;
+         m_IpcChannel = createChannel(connectionName);
+         ChannelServices.RegisterChannel(m_IpcChannel, false);
+         m_IsConnected = true;
+      }
+
+      /// <summary>
+      /// A client's side: a channel of its own, named from the connection name and this process, so the
+      /// service's calls on the callback objects cross back; then the four proxies to the service.
+      /// </summary>
+      public void ConnectClient(string connectionName)
+      {
+         Disconnect();
+         m_ConnectionName = connectionName;
+         m_IpcChannel = createChannel(connectionName + "_" + System.Diagnostics.Process.GetCurrentProcess().Id);
+         ChannelServices.RegisterChannel(m_IpcChannel, false);
+         string url = "ipc://" + ServerConnectionName + "/";
+         m_DortaVikLocalBackup = (IDortaVikLocalBackup)Activator.GetObject(typeof(IDortaVikLocalBackup), url + "IDortaVikLocalBackup.rem");
+         m_DortaVikLocalRestore = (IDortaVikLocalRestore)Activator.GetObject(typeof(IDortaVikLocalRestore), url + "IDortaVikLocalRestore.rem");
+         m_DortaVikLocalCheckDeleted = (IDortaVikLocalCheckDeleted)Activator.GetObject(typeof(IDortaVikLocalCheckDeleted), url + "IDortaVikLocalCheckDeleted.rem");
+         m_DortaVikCtrl = (IDortaVikCtrl)Activator.GetObject(typeof(IDortaVikCtrl), url + "IDortaVikCtrl.rem");
+         m_IsConnected = true;
+      }
+
+      /// <summary>
+      /// The connection name the service passes to ConnectServer.
+      /// </summary>
+      public const string ServerConnectionName = "DortaVikServer";
+
+      private static IpcChannel createChannel(string portName)
+      {
+         System.Collections.Hashtable properties = new System.Collections.Hashtable();
+         properties["name"] = portName;
+         properties["portName"] = portName;
+         properties["authorizedGroup"] = "Everyone";
+         BinaryServerFormatterSinkProvider serverSink = new BinaryServerFormatterSinkProvider();
+         serverSink.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
+         return new IpcChannel(properties, new BinaryClientFormatterSinkProvider(), serverSink);
+      }
+
       private void DisposeConnection()
       {
          if ( !m_Disposed )

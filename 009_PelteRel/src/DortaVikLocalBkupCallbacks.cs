@@ -41,8 +41,8 @@ namespace PelteRel
          }
          else
          {
-            // With no file delegate registered, every file is reported as CopyAsNewFile.
-            return BkupTask.FileStartResult.CopyAsNewFile;
+            // With no file delegate registered, every file is reported as Success.
+            return BkupTask.FileStartResult.Success;
          }
       }
 

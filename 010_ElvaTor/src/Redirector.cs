@@ -67,7 +67,10 @@ namespace ElvaTor
             if (match == null)
                 return MapDriveOnly(path, false);
             int dropped = path.StartsWith("/", StringComparison.Ordinal) ? 0 : 1;
-            return Path.Combine(m_Mappings[match], path.Substring(Math.Min(path.Length, match.Length + dropped)));
+            string mapped = Path.Combine(m_Mappings[match], path.Substring(Math.Min(path.Length, match.Length + dropped)));
+            if (path.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal) && !mapped.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal))
+                mapped += Path.DirectorySeparatorChar;
+            return mapped;
         }
 
         public string MapFile(string pathAndFilename)

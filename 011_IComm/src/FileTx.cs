@@ -68,6 +68,9 @@ namespace IComm
                 return lastSendResult;
             }
             int ms = (int)Math.Min(timeout, Int32.MaxValue);
+            // A stream is sent whole: callers hand over streams they have just written.
+            if (txStream.CanSeek)
+                txStream.Seek(0, SeekOrigin.Begin);
             long size = txStream.Length - txStream.Position;
             m_CurrentFileSize = size;
             m_BytesSentOk = 0;

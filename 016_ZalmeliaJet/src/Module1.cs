@@ -581,21 +581,26 @@ namespace ZalmeliaJet
         /// <summary>
         /// Deleted files are those whose highest version is deleted; removed counts versions.
         /// </summary>
+        /// <summary>
+        /// Recounts the folder and each folder above it over all the files in its branch.
+        /// </summary>
         private static void updateCounts(JetStore s, string folderName)
         {
-            FolderRow folder = findFolder(s, folderName);
-            if (folder != null)
+            StringComparison comparison = Path.DirectorySeparatorChar == '\\' ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+            foreach (FolderRow folder in s.Folders)
             {
+                if (folder.FullName == null || !folderName.StartsWith(folder.FullName, comparison))
+                    continue;
                 folder.FileCount = folder.VersionCount = folder.DeletedFileCount = folder.RemovedFileCount = 0;
                 Dictionary<string, FileRow> latest = new Dictionary<string, FileRow>();
                 foreach (FileRow f in s.Files)
                 {
-                    if (!sameName(f.SrcFilePath, folderName))
+                    if (f.SrcFilePath == null || !f.SrcFilePath.StartsWith(folder.FullName, comparison))
                         continue;
                     folder.VersionCount++;
                     if ((f.BkupAttributes & 0x20) != 0)
                         folder.RemovedFileCount++;
-                    string key = BitConverter.ToString(f.FilenameHash) + "/" + f.FileConflictNum;
+                    string key = BitConverter.ToString(f.FolderHash) + f.FolderConflictNum + "/" + BitConverter.ToString(f.FilenameHash) + "/" + f.FileConflictNum;
                     FileRow have;
                     if (!latest.TryGetValue(key, out have) || have.Version < f.Version)
                         latest[key] = f;

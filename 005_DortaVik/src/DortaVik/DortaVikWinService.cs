@@ -42,7 +42,7 @@ public class DortaVikWinService : System.ServiceProcess.ServiceBase
 	{
 		// Asks the service control manager for 2*60*1000 = 120000 ms (two minutes) more before
 		// start is judged to have failed, so a slow worker startup is not killed.
-		this.RequestAdditionalTime( 2*60*1000 );
+		try { this.RequestAdditionalTime( 2*60*1000 ); } catch (System.NotImplementedException) { } // not under mono-service
 		m_MainThread = new MainThread();
 		m_MainThread.StartMainThread();
 	}
@@ -51,7 +51,7 @@ public class DortaVikWinService : System.ServiceProcess.ServiceBase
 	{
 		// Requests another two minutes so the worker thread can shut down before the stop times
 		// out.
-		this.RequestAdditionalTime( 2*60*1000 );
+		try { this.RequestAdditionalTime( 2*60*1000 ); } catch (System.NotImplementedException) { } // not under mono-service
 		// Relies on OnStart having run first; m_MainThread stays null until then.
 		m_MainThread.StopMainThread();
 	}

@@ -3,8 +3,6 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 using DortaVik;
-using Zalmelia;
-using jet;
 using System.Runtime.Remoting.Lifetime;
 using PelteRel;
 

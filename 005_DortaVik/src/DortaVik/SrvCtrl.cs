@@ -7,7 +7,6 @@ using System.Configuration.Install;
 using System.ServiceProcess;
 using ZalvoRix;
 using ElvaTor;
-using ZalmeliaBkupTasks;
 
 namespace DortaVik
 {
