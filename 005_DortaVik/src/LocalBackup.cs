@@ -140,9 +140,9 @@ public class LocalBackup : MarshalByRefObject, IDortaVikLocalBackup, IDisposable
 
                 if (currentPrincipal != null)
                 {
-                    // This cast throws InvalidCastException if the principal's identity is not a
-                    // WindowsIdentity, and then the task is not started.
-                    WindowsIdentity id = (WindowsIdentity)currentPrincipal.Identity;
+                    // A caller's identity that is not a WindowsIdentity (remoting under Mono) is not
+                    // passed on; the task then runs as the service.
+                    WindowsIdentity id = currentPrincipal.Identity as WindowsIdentity;
                     string machineName = Environment.MachineName;
 
                     // Extract host name from index filename
@@ -150,7 +150,7 @@ public class LocalBackup : MarshalByRefObject, IDortaVikLocalBackup, IDisposable
 
                     // The identity is passed only when both names are non-empty. If either is
                     // empty, the task still starts, without an identity.
-                    if (!String.IsNullOrEmpty(machineName) &&
+                    if (id != null && !String.IsNullOrEmpty(machineName) &&
                         !String.IsNullOrEmpty(nameFromFile))
                     {
                         m_BkupTask.SetWindowsIdentity(currentPrincipal, id);

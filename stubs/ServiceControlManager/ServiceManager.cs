@@ -1,7 +1,8 @@
 // Stand-in for the Windows Service Control Manager, which this machine does not have. A service is a
 // ServiceBase program run by mono-service; mono-service writes its process id into the lock file
 // <temp>/<service name>.lock, which tells whether the service runs. Start runs mono-service on the service's
-// exe; Stop sends it SIGTERM, which mono-service turns into the service's OnStop.
+// exe; Stop sends it SIGTERM, which mono-service turns into the service's OnStop. mono-service tells nobody when
+// OnStart has returned, so a service counts as start-pending for its first seconds (StartSettleSeconds).
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -30,9 +31,15 @@ namespace ServiceControlManager
             return 0;
         }
 
+        public const int StartSettleSeconds = 3;
+
         public static ServiceControllerStatus GetStatus(string serviceName)
         {
-            return getProcessId(serviceName) != 0 ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped;
+            if (getProcessId(serviceName) == 0)
+                return ServiceControllerStatus.Stopped;
+            if (File.GetLastWriteTimeUtc(GetLockFile(serviceName)).AddSeconds(StartSettleSeconds) > DateTime.UtcNow)
+                return ServiceControllerStatus.StartPending;
+            return ServiceControllerStatus.Running;
         }
 
         /// <summary>
@@ -42,6 +49,8 @@ namespace ServiceControlManager
         {
             if (GetStatus(serviceName) == ServiceControllerStatus.Running)
                 return;
+            // A lock file left by a service that died would stop mono-service from starting it again.
+            File.Delete(GetLockFile(serviceName));
             string exe = Path.Combine(exeFolder, serviceName + ".exe");
             if (!File.Exists(exe))
                 throw new InvalidOperationException("Service not installed: " + exe);

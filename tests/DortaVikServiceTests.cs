@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using BackupTasks;
+using ElvaTor;
+using LocalCtrl;
+using PelteRel;
+using Xunit;
+
+namespace Zalmelia.Tests
+{
+    /// <summary>
+    /// The DortaVik service started as a client starts it (DortaVikConnection(true)), run under mono-service,
+    /// and a local backup run in it over IPC remoting.
+    /// </summary>
+    public class DortaVikServiceTests : IDisposable
+    {
+        private readonly string m_Dir = Path.Combine(Path.GetTempPath(), "zt_service_" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            ServiceControlManager.ServiceManager.Stop(ServiceCtrl.DortaVikServiceName);
+            for (int i = 0; i < 50 && ServiceCtrl.GetDortaVikStatus() != System.ServiceProcess.ServiceControllerStatus.Stopped; i++)
+                Thread.Sleep(100);
+            Directory.Delete(m_Dir, true);
+        }
+
+        [Fact]
+        public void LocalBackupRunsInTheService()
+        {
+            string src = Path.Combine(m_Dir, "src"), lcf = Path.Combine(m_Dir, "set.bdg");
+            string bix = Path.Combine(m_Dir, "idx", "index.bix"), files = Path.Combine(m_Dir, "idx", "files");
+            Directory.CreateDirectory(src);
+            Directory.CreateDirectory(files);
+            File.WriteAllText(Path.Combine(src, "a.txt"), "alpha");
+            File.WriteAllText(Path.Combine(src, "b.txt"), "bravo");
+            LcfGroup group = new LcfGroup(Path.DirectorySeparatorChar, "vol", "1234");
+            group.IncludePath(src, true, true);
+            group.Save(lcf);
+
+            DortaVikConnection connection = new DortaVikConnection(true);
+            connection.ConnectClient("DortaVikClient");
+            List<string> backedUp = new List<string>();
+            DortaVikLocalBkupCallbacks callbacks = new DortaVikLocalBkupCallbacks();
+            callbacks.RegisterCallbacks((progress, file, bkup, ex, size) =>
+            {
+                if (progress == BkupTask.FileProgress.Success)
+                    lock (backedUp) backedUp.Add(Path.GetFileName(file));
+                return BkupTask.FileStartResult.Success;
+            }, null, null, null);
+
+            Assert.Throws<ZalmeliaException>(() => initialise(connection, callbacks, lcf, bix, files, LcfGroup.CalculateChecksum(lcf) + 1));
+            initialise(connection, callbacks, lcf, bix, files, LcfGroup.CalculateChecksum(lcf));
+            connection.DortaVikLocalBackup.Start();
+            Assert.True(connection.DortaVikLocalBackup.Join(30000));
+            Assert.False(connection.DortaVikCtrl.IsLocalBkupTaskRunning());
+            Assert.Null(connection.DortaVikLocalBackup.LastException);
+            backedUp.Sort();
+            Assert.Equal(new[] { "a.txt", "b.txt" }, backedUp);
+            Assert.True(connection.DortaVikCtrl.StopAllTasks(1000));
+            connection.Disconnect();
+        }
+
+        private static void initialise(DortaVikConnection connection, DortaVikLocalBkupCallbacks callbacks, string lcf, string bix, string files, long checksum)
+        {
+            connection.DortaVikLocalBackup.Initialise(false, true, true, true, lcf, null, bix, files, ZalmeliaSecrets.Default(), false,
+                callbacks.FileBkup, callbacks.FolderBkup, callbacks.Progress, "/usr/bin/xdelta3", checksum);
+        }
+    }
+}
