@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
-using CyveNix.Generic;
-using LCFUtility;
 
 namespace CyveNix
 {
@@ -317,7 +315,15 @@ namespace CyveNix
 	{
 		Error,
 		Warning,
-		Information
+		Information,
+		Urgent = Error,
+		ActNow = Error,
+		High = Error,
+		Medium = Warning,
+		Advisory = Warning,
+		Normal = Information,
+		Standard = Information,
+		LumpSum = Information
 	}
 
 	[System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1003:UseGenericEventHandlerInstances")]
@@ -339,7 +345,37 @@ namespace CyveNix
 		LastPurge,
 		LastRemoteBackupIndexError,
 		SquatterIndexError,
-		ExportAdvice
+		ExportAdvice,
+		Backup = LastBackup,
+		BackupAborted = PeerBackupAbort,
+		VssNotRunning = VssServiceWarning,
+		VSS = VssServiceWarning,
+		Export = ExportAdvice,
+		BackupFailedOffsite = 15,
+		BackupFailedPartner,
+		BackupIndex,
+		BackupIndexExport,
+		BackupIndexImport,
+		BackupLog,
+		DownloadBackupIndex,
+		Initialize,
+		PeerCommFailed,
+		PurgeLog,
+		PurgeResult,
+		ReleaseNotes,
+		RemoteBackupLog,
+		RemoteBadConnectionSetup,
+		RemoteBadPublicKey,
+		RemotePurgeDisabled,
+		RemotePurgeFailed,
+		RemotePurgeStopped,
+		RemoteRepairFailed,
+		RestoreLog,
+		ServerInfo,
+		VerifyLog,
+		VerifyResult,
+		ViewMessageAndRestoreLog,
+		Warning
 	}
 
 	[System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1003:UseGenericEventHandlerInstances")]
@@ -365,13 +401,22 @@ namespace CyveNix
 		BackupTarget,
 		RestoreTarget,
 		RestoreTargetAndSubst,
-		All
+		All,
+		DriveTypeFixed,
+		AllDrives = All,
+		AllFixedAndRemovable = BackupTarget,
+		FixedAndRemovable = BackupTarget,
+		Local = BackupTarget
 	};
 
 	public enum SiteTokenPage
 	{
 		Purchase,
-		ManageAccount
+		ManageAccount,
+		Upgrade = Purchase,
+		ProUpgrade = Purchase,
+		ProductOverview = Purchase,
+		Login = ManageAccount
 	}
 
 }

@@ -2326,7 +2326,7 @@ namespace CyveNix
 
             // The system drive is the fallback. It is used when no drive qualifies, or when the
             // chosen letter is not among the backup targets.
-            ZalmeliaDriveInfo driveToUse = new ZalmeliaDriveInfo(new DriveInfo(Environment.GetFolderPath(Environment.SpecialFolder.System)));
+            ZalmeliaDriveInfo driveToUse = new ZalmeliaDriveInfo(new DriveInfo(Environment.GetFolderPath(Environment.SpecialFolder.System) + Path.DirectorySeparatorChar));
             long largestFree = 0;
             int systemDriveNumber = -1;
             int deviceNumber = -1;
@@ -2438,7 +2438,7 @@ namespace CyveNix
                 }
             }
 
-            ZalmeliaDriveInfo driveToUse = new ZalmeliaDriveInfo(new DriveInfo(Environment.GetFolderPath(Environment.SpecialFolder.System)));
+            ZalmeliaDriveInfo driveToUse = new ZalmeliaDriveInfo(new DriveInfo(Environment.GetFolderPath(Environment.SpecialFolder.System) + Path.DirectorySeparatorChar));
             long largestFree = 0;
 
             // Get the list of removable OR fixed drives that are not network/CD/Ramdisk
@@ -2821,7 +2821,7 @@ namespace CyveNix
         private static void AddIndexReadmeForDrive(char drive)
         {
             // If this path already exists, and the readme does not, add it
-            string folder = string.Format(CultureInfo.InvariantCulture, "{0}:\\{1}", drive, DefaultRootBackupIndexFolder);
+            string folder = Path.Combine(ElvaTor.PathUtils.GetDriveRoot(drive), DefaultRootBackupIndexFolder);
             if (Directory.Exists(folder))
             {
                 string file = Path.Combine(folder, Properties.Settings.Default.IndexReadmeFile);
@@ -2841,7 +2841,7 @@ namespace CyveNix
         private static void RemoveIndexReadmeForDrive(char drive)
         {
             // If this path exists, and the readme is the only thing in it, remove the readme
-            string folder = string.Format(CultureInfo.InvariantCulture, "{0}:\\{1}", drive, DefaultRootBackupIndexFolder);
+            string folder = Path.Combine(ElvaTor.PathUtils.GetDriveRoot(drive), DefaultRootBackupIndexFolder);
             if (Directory.Exists(folder))
             {
                 string file = Path.Combine(folder, Properties.Settings.Default.IndexReadmeFile);

@@ -73,7 +73,7 @@ namespace CyveNix
             // Just capture the system directory serial now for default lists rather than making
             // an API call for each disk
             _defaultVolumeSerialNumber = LCFManager.GetCurrentSerialForPath(
-                Environment.GetFolderPath(Environment.SpecialFolder.System));
+                Environment.GetFolderPath(Environment.SpecialFolder.System) + Path.DirectorySeparatorChar);
         }
 
         #endregion Constructor
@@ -254,7 +254,7 @@ namespace CyveNix
                                     char driveLetter = Win32Helper.GetLetterForSerial(serial);
                                     LocalCtrlFile lcf = new LocalCtrlFile(backupItem.Id);
                                     lcf.AddToIncludedWildcardList(
-                                        String.Format(CultureInfo.InvariantCulture, @"{0}:\", driveLetter), typeList);
+                                        ElvaTor.PathUtils.GetDriveRoot(driveLetter), typeList);
 
                                     // Add some standard wildcard type excludes for each lcf
                                     AddWildcardExclusionsToLCF(driveLetter, lcf);
@@ -711,16 +711,16 @@ namespace CyveNix
             try
             {
                 // Exclude any Recycle Bin folders (these are special-cased by the API)
-                lcfGroup.ExcludePath(0, String.Format(CultureInfo.InvariantCulture, @"{0}:\$Recycle.Bin", drive), 
+                lcfGroup.ExcludePath(0, Path.Combine(ElvaTor.PathUtils.GetDriveRoot(drive), "$Recycle.Bin"), 
                     true, true);
-                lcfGroup.ExcludePath(0, String.Format(CultureInfo.InvariantCulture, @"{0}:\RECYCLER", drive), 
+                lcfGroup.ExcludePath(0, Path.Combine(ElvaTor.PathUtils.GetDriveRoot(drive), "RECYCLER"), 
                     true, true);
-                lcfGroup.ExcludePath(0, String.Format(CultureInfo.InvariantCulture, @"{0}:\recycled", drive), 
+                lcfGroup.ExcludePath(0, Path.Combine(ElvaTor.PathUtils.GetDriveRoot(drive), "recycled"), 
                     true, true);
 
                 // Exclude any indexes we created at the root level
-                lcfGroup.ExcludePath(0, String.Format(CultureInfo.InvariantCulture, @"{0}:\{1}", 
-                    drive, BackupIndexManager.DefaultRootBackupIndexFolder), true, true);
+                lcfGroup.ExcludePath(0, Path.Combine(ElvaTor.PathUtils.GetDriveRoot(drive), 
+                    BackupIndexManager.DefaultRootBackupIndexFolder), true, true);
 
                 // Exclude the log file if the user destop is on the same volume as the drive we're backing up
                 string userDesktop = Path.Combine(
@@ -752,7 +752,7 @@ namespace CyveNix
 
                 // Exclude any N360 backup folders located on the same drive
                 string backupFolder = 
-                    String.Format(CultureInfo.InvariantCulture, @"{0}:\N360_BACKUP", drive);
+                    Path.Combine(ElvaTor.PathUtils.GetDriveRoot(drive), "N360_BACKUP");
                 if (Directory.Exists(backupFolder))
                 {
                     lcf.ExcludePath(backupFolder, true /*WholeVolume*/, true /*Recursive*/);

@@ -183,7 +183,7 @@ namespace CyveNix
 
                 CallerVersion callerVersion = UserSettings.Settings.ZalmeliaCallerVersion;
 
-                com.zalmelia.www.Environment environment = new com.zalmelia.www.Environment();
+                TorriDex.ServicePublics.Environment environment = new TorriDex.ServicePublics.Environment();
                 // WindowsIdentity.User can be null, for example for some anonymous identities. The
                 // catch turns that failure, or any other, into a null SID rather than a failed
                 // login.
@@ -868,7 +868,7 @@ namespace CyveNix
                 case ErrorField.country:
                     field = Properties.Resources.ErrorFieldCountry;
                     break;
-                case ErrorField.Overall:
+                case ErrorField.overall:
                 default:
                     field = Properties.Resources.ErrorFieldOverall;
                     break;
@@ -892,7 +892,7 @@ namespace CyveNix
                 case ErrorReason.NotInFormat:
                     reason = Properties.Resources.ErrorReasonFormat;
                     break;
-                case ErrorReason.Unspecified:
+                case ErrorReason.UnspecifiedError:
                 default:
                     reason = Properties.Resources.ErrorReasonUnknown;
                     break;

@@ -327,19 +327,19 @@ namespace CyveNix
 				throw new ArgumentNullException ("path", "path must not be null");
 			}
 
-			// Only a rooted path like "C:\..." passes; its first three characters, "C:\", name the
+			// Only a rooted path like "C:\..." (or "/...", drive "/") passes; its first three characters, "C:\", name the
 			// drive asked for its serial.
-			if (path.Length < 3)
+			if (path.Length < 3 && !path.StartsWith ("/", StringComparison.Ordinal))
 			{
 				throw new ArgumentException ("path must be at least three characters long", "path");
 			}
 
-			if (path [2] != Path.DirectorySeparatorChar)
+			if (path [0] != '/' && path [2] != Path.DirectorySeparatorChar)
 			{
 				throw new ArgumentException ("path must have a directory separator at position 2", "path");
 			}
 
-			return GetCurrentSerialForDrive (path.Substring (0, 3));
+			return GetCurrentSerialForDrive (path [0] == '/' ? "/" : path.Substring (0, 3));
 		}
 
 		public static string GetCurrentSerialForDrive (string drive)

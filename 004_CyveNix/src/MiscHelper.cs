@@ -856,8 +856,8 @@ namespace CyveNix
         {
             // The letter is taken from the System folder path and is not upper-cased here. A
             // lower-case letter fails the A-Z check and throws.
-            char result = Environment.GetFolderPath(Environment.SpecialFolder.System)[0];
-            if (result < 'A' || result > 'Z')
+            char result = (Environment.GetFolderPath(Environment.SpecialFolder.System) + Path.DirectorySeparatorChar)[0];
+            if ((result < 'A' || result > 'Z') && result != '/')
             {
                 throw new InvalidOperationException(String.Format(CultureInfo.InvariantCulture, "System drive letter is {0}, expected A-Z", result));
             }
@@ -995,7 +995,7 @@ namespace CyveNix
                     indexType = BackupIndexType.LocalIndex;
                 }
 
-                BackupIndexFile index = UserSettings.Settings.BackupIndexManager.GetBackupIndexForSerial(
+                ZalvoRix.BackupIndex index = UserSettings.Settings.BackupIndexManager.GetBackupIndexForSerial(
                     lcfGroup.SerialNumber, partnerGuid, indexType);
 
                 int sourceFolderCount = 0;

@@ -199,7 +199,7 @@ namespace CyveNix
             }
             catch (Exception ex)
             {
-                throw new PeerCommException(PeerCommFailureReason.GetHandles,
+                throw new PeerCommException(PeerCommFailureReason.Internal,
                     String.Format(System.Globalization.CultureInfo.InvariantCulture,
                     "GetChannel failed to get handle(s): Local Handle={0}, Peer Handle={1}", localHandle, remoteHandle), ex);
             }
@@ -363,7 +363,7 @@ namespace CyveNix
             // A failed response throws; only a successful one is decoded.
             if (responseMsg.Result != IComm.PeerMsg.MsgResult.Success)
             {
-                throw new PeerCommException(PeerCommFailureReason.UserRequestResponse,
+                throw new PeerCommException(PeerCommFailureReason.ControlResponseFailed,
                     String.Format(System.Globalization.CultureInfo.InvariantCulture,
                     "Failed to get squatter list (MsgResult: {0})", responseMsg.Result));
             }
@@ -386,7 +386,7 @@ namespace CyveNix
 
             if (responseMsg.Result != IComm.PeerMsg.MsgResult.Success)
             {
-                throw new PeerCommException(PeerCommFailureReason.UserRequestResponse,
+                throw new PeerCommException(PeerCommFailureReason.ControlResponseFailed,
                     String.Format(System.Globalization.CultureInfo.InvariantCulture,
                     "Failed to get user status (MsgResult: {0})", responseMsg.Result));
             }
@@ -408,7 +408,7 @@ namespace CyveNix
 
             if (responseMsg.Result != IComm.PeerMsg.MsgResult.Success)
             {
-                throw new PeerCommException(PeerCommFailureReason.UserRequestResponse,
+                throw new PeerCommException(PeerCommFailureReason.ControlResponseFailed,
                     String.Format(System.Globalization.CultureInfo.InvariantCulture,
                     "Response failed (MsgResult: {0})", responseMsg.Result));
             }
@@ -431,7 +431,7 @@ namespace CyveNix
 
                 if (responseMsg.Result != IComm.PeerMsg.MsgResult.Success)
                 {
-                    throw new PeerCommException(PeerCommFailureReason.UserRequestResponse,
+                    throw new PeerCommException(PeerCommFailureReason.ControlResponseFailed,
                         String.Format(System.Globalization.CultureInfo.InvariantCulture,
                         "Response failed (MsgResult: {0})", responseMsg.Result));
                 }
@@ -954,7 +954,7 @@ namespace CyveNix
                         if (_peers[partnerId].Proxy.CreateChannelSync(Timeout, channel) !=
                             IComm.ICommChannel.ChannelConnectState.Connected)
                         {
-                            throw new PeerCommException(PeerCommFailureReason.CreateChannel,
+                            throw new PeerCommException(PeerCommFailureReason.ProxyCreateChannel,
                                 String.Format(System.Globalization.CultureInfo.InvariantCulture,
                                 "CreateAndConnectProxy: Failed to create channel {0}", channel.ToString(
                                 System.Globalization.CultureInfo.InvariantCulture)));

@@ -108,7 +108,7 @@ namespace CyveNix
 				{
 					// Neither group has folders, so the whole volume is redirected from its root.
 					// For example, DefaultDrive 'D' gives "D:\".
-					lastCommon = string.Format(CultureInfo.InvariantCulture, @"{0}:\", redirector.DefaultDrive);
+					lastCommon = ElvaTor.PathUtils.GetDriveRoot(redirector.DefaultDrive);
 				}
 				else if (restoreBaseFolder != null && deletedBaseFolder != null)
 				{
@@ -203,7 +203,7 @@ namespace CyveNix
 						// Read the volume attributes from the backup to see if it is a system volume
 						// If it is then it can only be mapped onto the system drive because that 
 						// is where the system restore process expects to find the files/system volume
-						IndexInfo backupIndexInfo = backupIndexManager.GetBackupIndexForSerial(backupLocationSerial, backupPartnerId, type);
+						ZalvoRix.BackupIndex backupIndexInfo = backupIndexManager.GetBackupIndexForSerial(backupLocationSerial, backupPartnerId, type);
 						HeaderRecord header;
 						// Bit 0 of VolumeAttributes marks a backup taken from a system volume. If
 						// the header cannot be read, the volume is treated as non-system.

@@ -835,11 +835,11 @@ namespace CyveNix
 			}
 		}
 
-		public com.zalmelia.www.CallerVersion ZalmeliaCallerVersion
+		public CallerVersion ZalmeliaCallerVersion
 		{
 			get
 			{
-				com.zalmelia.www.CallerVersion cv = new com.zalmelia.www.CallerVersion();
+				CallerVersion cv = new CallerVersion();
 				cv.versionMajor = unchecked((UInt32)_zalmeliaMajorVersion);
 				cv.versionMinor = unchecked((UInt32)_zalmeliaMinorVersion);
 
@@ -6378,7 +6378,7 @@ namespace CyveNix
 			ResetSettingsToDefault();
 
 			//Store the System drive as the default
-			DriveInfo systemDrive = new DriveInfo(Environment.GetFolderPath(Environment.SpecialFolder.System));
+			DriveInfo systemDrive = new DriveInfo(Environment.GetFolderPath(Environment.SpecialFolder.System) + Path.DirectorySeparatorChar);
 
 			//Computer defined defaults
 			_backupIndexFolder = Path.Combine(systemDrive.RootDirectory.FullName, Properties.Settings.Default.DefaultBackupIndexFolder);

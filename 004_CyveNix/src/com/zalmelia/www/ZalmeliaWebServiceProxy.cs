@@ -1,45 +1,8 @@
 namespace CyveNix.com.zalmelia.www {
+    using Environment = TorriDex.ServicePublics.Environment;
     
-    /// <remarks/>
-    [System.SerializableAttribute()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "2.0.50727.3074")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.zalmelia.com/ZalmeliaWebService")]
-    public enum CommsType {
-        Skype,
-        Libjingle,
-        Facebook,
-        Oauth,
-        Direct,
-    }
     
-    /// <remarks/>
-    [System.SerializableAttribute()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "2.0.50727.3074")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.zalmelia.com/ZalmeliaWebService")]
-    public enum ErrorField {
-        overall,
-        userEmailAddress,
-        passwordHash,
-        passwordQ,
-        passwordA,
-        firstName,
-        lastName,
-        country,
-    }
     
-    /// <remarks/>
-    [System.SerializableAttribute()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "2.0.50727.3074")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.zalmelia.com/ZalmeliaWebService")]
-    public enum ErrorReason {
-        Ok,
-        TooShort,
-        TooLong,
-        TooWeak,
-        NotInFormat,
-        AlreadyExists,
-        UnspecifiedError,
-    }
     
     /// <remarks/>
     [System.SerializableAttribute()]
@@ -90,40 +53,8 @@ namespace CyveNix.com.zalmelia.www {
         Informational,
     }
     
-    /// <remarks/>
-    [System.SerializableAttribute()]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.zalmelia.com/ZalmeliaWebService")]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "2.0.50727.3074")]
-    public enum PartnerStatus {
-        OpenInviter,
-        FixedInviter,
-        OpenInvitee,
-        FixedInvitee,
-        ClosedInvitee,
-    }
     
-    /// <remarks/>
-    [System.SerializableAttribute()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "2.0.50727.3074")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.zalmelia.com/ZalmeliaWebService")]
-    public enum PermissionEnum {
-        None,
-        InvitationPending,
-        InvitationApproved,
-        InvitationRejected,
-        Blocked,
-        Disabled,
-    }
     
-    /// <remarks/>
-    [System.SerializableAttribute()]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.zalmelia.com/ZalmeliaWebService")]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "2.0.50727.3074")]
-    public enum Priority {
-        High,
-        Medium,
-        Low,
-    }
     
     /// <remarks/>
     [System.SerializableAttribute()]

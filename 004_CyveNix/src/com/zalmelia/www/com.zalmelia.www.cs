@@ -5,6 +5,7 @@ namespace CyveNix.com.zalmelia.www {
     using System.Web.Services.Protocols;
     using System;
     using System.Xml.Serialization;
+    using Environment = TorriDex.ServicePublics.Environment;
 
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "2.0.50727.3053")]
