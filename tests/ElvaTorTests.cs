@@ -3,6 +3,9 @@ using System.IO;
 using ElvaTor;
 using Xunit;
 
+// Several tests share the one DortaVik service, the UserSettings singleton and the Skype stand-in folder.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Zalmelia.Tests
 {
     public class ElvaTorTests : IDisposable

@@ -94,7 +94,11 @@ namespace BackupTasks
     {
       string srcPathAndFilename = fileRecord.SrcFilePath + fileRecord.SrcFilename;
       string bkupPathAndFilename = BackupIndex.GetBackupFilename(m_BkupIndex.BackupPath, fileRecord);
-      string exportPathAndFilename = BackupIndex.GetBackupFilename(m_ExportPath, fileRecord);
+      FileRecord recordOut = fileRecord;
+      if (m_EncryptOutput && (fileRecord.BkupAttributes & FileRecord.BkupAttributeStringsEncrypted) == 0)
+        recordOut = fileRecord.CloneEncrypted(m_SecretData);
+      // The copy is named by the record written with it, which the import reads back.
+      string exportPathAndFilename = BackupIndex.GetBackupFilename(m_ExportPath, recordOut);
       try
       {
         if (fileRecord.IsRemoved || fileRecord.IsUnavailable || !File.Exists(bkupPathAndFilename))
@@ -109,10 +113,6 @@ namespace BackupTasks
           Directory.CreateDirectory(Path.GetDirectoryName(exportPathAndFilename));
           File.Copy(bkupPathAndFilename, exportPathAndFilename, true);
         }
-
-        FileRecord recordOut = fileRecord;
-        if (m_EncryptOutput && (fileRecord.BkupAttributes & FileRecord.BkupAttributeStringsEncrypted) == 0)
-          recordOut = fileRecord.CloneEncrypted(m_SecretData);
 
         long size;
         writeToFileN(recordOut, false, out size);

@@ -47,8 +47,9 @@ namespace BackupTasks
         /// </summary>
         void Reset()
         {
+            // Polled: under Mono 6.8 a Thread.Join racing the end of the end-task thread crashes the runtime.
             if (m_EndTaskThread != null)
-                m_EndTaskThread.Join(10000);
+                for (int i = 0; i < 1000 && m_EndTaskThread.IsAlive; i++) System.Threading.Thread.Sleep(10);
             LocalAbortRequested = false;
             RemoteAbortRequested = false;
             InternalAbortRequested = false;

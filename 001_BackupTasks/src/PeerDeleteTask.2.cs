@@ -74,8 +74,9 @@ namespace BackupTasks
             {
                 try
                 {
+                    // Polled: under Mono 6.8 a Thread.Join racing the end of the end-task thread crashes the runtime.
                     if (m_EndTaskThread != null)
-                        m_EndTaskThread.Join(10000);
+                        for (int i = 0; i < 1000 && m_EndTaskThread.IsAlive; i++) System.Threading.Thread.Sleep(10);
                     m_Proxy.SetLocalChannelState(m_ChannelId, false);
                     m_Proxy.FileStartCallback -= new ICommRx.FileStartDelegate(FileStartCallback);
                     m_Proxy.FileEndCallback -= new ICommRx.FileEndDelegate(FileEndCallback);

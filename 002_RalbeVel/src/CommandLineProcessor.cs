@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using CyveNix;
 using ElvaTor;
 using SKYPE4COMLib;
+using Application = System.Windows.Forms.Application;
 
 namespace RalbeVel
 {
@@ -928,7 +929,7 @@ namespace RalbeVel
         /// <param name="e">Event arguments.</param>
         private void IRalbeVelTask_FileProgressChanged( object sender, FileProgressEventArgs e )
         {
-            if( e.Progress == FileProgress.Start )
+            if( e.Progress == TaskProgress.Started )
             {
                 // Just show the Console message.
                 Console.WriteLine( e.File );
@@ -1014,7 +1015,7 @@ namespace RalbeVel
                     // through e.
                     if( _peerTasks.Count >= UserSettings.Settings.ConcurrentPeerConnections )
                     {
-                        e.Result = StartPeerTaskResult.TooBusy;
+                        e.Result = StartPeerTaskResult.Busy;
                         return;
                     }
 

@@ -22,7 +22,7 @@ namespace RalbeVel
         private char _mappedLetter;
 
         public TaskRemoteBackup(string serial, int backupPartnerId, bool runVerify)
-            : base(100, UserSettings.Settings.RemoteTaskManager.LogManager(backupPartnerId), Properties.Resources.LMRemoteBackupFailed, ZalmeliaLocalStateStage.BackupBackingup)
+            : base(100, UserSettings.Settings.RemoteTaskManager.LogManager(backupPartnerId), Properties.Resources.LMRemoteBackupFailed, ZalmeliaLocalStateStage.Running)
         {
             if (serial == null)
             {
@@ -32,8 +32,8 @@ namespace RalbeVel
             _serial = serial;
             PartnerId = backupPartnerId;
             _runVerify = runVerify;
-            ChannelId = PeerCommChannelId.DataA;
-            CommsMode = TaskCommsMode.ClientConnectOnly;
+            ChannelId = PeerCommChannelId.ChannelRemoteBackup;
+            CommsMode = TaskCommsMode.TXConnecting;
         }
 
         // return true if work now been done and RemoteBackupNeeded can be called again
@@ -60,7 +60,7 @@ namespace RalbeVel
             if (BackupIndexManager.IndexStatusIsBad(indexStatus))
             {
                 UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(
-                    LogEntryType.Backup,
+                    LogEntryType.Message,
                     LogEntrySeverity.Error,
                     string.Format(
                     CultureInfo.CurrentCulture,
@@ -122,7 +122,7 @@ namespace RalbeVel
             ushort sessionId = UserSettings.Settings.GetNextSessionId();
 
             // connect
-            StartPeerTaskResult lastResult = StartPeerTaskResult.Error;
+            StartPeerTaskResult lastResult = StartPeerTaskResult.NoResponse;
             try
             {
                 // On failure StartPeerBackup returns null and the reason comes back in lastResult;
@@ -141,7 +141,7 @@ namespace RalbeVel
             catch (Exception e)
             {
                 Proxy = null;
-                lastResult = StartPeerTaskResult.Error;
+                lastResult = StartPeerTaskResult.NoResponse;
                 DiagHelper.LogException(DiagSeverity.Error, "StartPeerBackup Failed", e);
             }
 
@@ -153,7 +153,7 @@ namespace RalbeVel
                 _serial);
 
             // did someone force a remote refresh?
-            if (lastResult == StartPeerTaskResult.RefreshNeeded && !_runVerify)
+            if (lastResult == StartPeerTaskResult.IndexNeedsRefresh && !_runVerify)
             {
                 DiagHelper.LogMessage(
                     DiagSeverity.Diag,
@@ -193,7 +193,7 @@ namespace RalbeVel
                 {
                     // make sure we also write the false out to the registry so
                     // we don't confuse ourselves next time this index is used
-                    UserSettings.Settings.Save(PersistItems.IndexLocations);
+                    UserSettings.Settings.Save(PersistItems.BackupIndexManager);
                 }
 
                 // setup task
@@ -224,8 +224,8 @@ namespace RalbeVel
 
                 // change log start message to remote log
                 UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(
-                    LogEntryType.Backup,
-                    LogEntrySeverity.Info,
+                    LogEntryType.Message,
+                    LogEntrySeverity.Ok,
                     string.Format(
                     CultureInfo.CurrentCulture,
                     Properties.Resources.LMRemoteBackupStarted,
@@ -235,7 +235,7 @@ namespace RalbeVel
 
                 // Comms mode is set only after the worker task exists, so the base class never
                 // runs a session without a worker.
-                this.CommsMode = TaskCommsMode.Comms;
+                this.CommsMode = TaskCommsMode.Transmit;
             }
             else
             {
@@ -259,7 +259,7 @@ namespace RalbeVel
                     {
                         // pretty cut and dried, user kicks sand
                         UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(
-                            LogEntryType.Backup,
+                            LogEntryType.Message,
                             LogEntrySeverity.Error,
                             string.Format(
                             CultureInfo.CurrentCulture,
@@ -270,7 +270,7 @@ namespace RalbeVel
                     else
                     {
                         UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(
-                            LogEntryType.Backup,
+                            LogEntryType.Message,
                             LogEntrySeverity.Warning,
                             string.Format(
                             CultureInfo.CurrentCulture,
@@ -283,8 +283,8 @@ namespace RalbeVel
                 else
                 {
                     UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(
-                        LogEntryType.Backup,
-                        LogEntrySeverity.Info,
+                        LogEntryType.Message,
+                        LogEntrySeverity.Ok,
                         string.Format(
                         CultureInfo.CurrentCulture,
                         Properties.Resources.LMRemoteBackupCompleted,
@@ -304,7 +304,7 @@ namespace RalbeVel
 
                     // The cleared entries are persisted right away so a restart does not repeat a
                     // finished backup.
-                    UserSettings.Settings.Save(PersistItems.LocalTaskList);
+                    UserSettings.Settings.Save(PersistItems.RemoteTaskManager);
                 }
             }
         }
@@ -359,10 +359,10 @@ namespace RalbeVel
 
             switch (progress)
             {
-                case RemoteBkupTask.FileProgress.Completed:
+                case RemoteBkupTask.FileProgress.Success:
                     UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(
-                        LogEntryType.BackupFile,
-                        LogEntrySeverity.Info,
+                        LogEntryType.File,
+                        LogEntrySeverity.Ok,
                         text,
                         null,
                         filesize);
@@ -373,7 +373,7 @@ namespace RalbeVel
                     break;
                 case RemoteBkupTask.FileProgress.Failed:
                     UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(
-                        LogEntryType.BackupFile,
+                        LogEntryType.File,
                         LogEntrySeverity.Error,
                         text,
                         exception,
@@ -424,7 +424,7 @@ namespace RalbeVel
             if (progress == RemoteBkupTask.FolderProgress.Failed)
             {
                 UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(
-                    LogEntryType.BackupFolder,
+                    LogEntryType.Folder,
                     LogEntrySeverity.Error,
                     text,
                     exception,
@@ -452,7 +452,7 @@ namespace RalbeVel
         private bool _runVerify;
 
         public TaskRemoteBackupFinalize(int backupPartnerId, bool runVerify)
-            : base(backupPartnerId, UserSettings.Settings.RemoteTaskManager.LogManager(backupPartnerId), Properties.Resources.LMRemoteBackupFailed, ZalmeliaLocalStateStage.BackupFinalising)
+            : base(backupPartnerId, UserSettings.Settings.RemoteTaskManager.LogManager(backupPartnerId), Properties.Resources.LMRemoteBackupFailed, ZalmeliaLocalStateStage.Finalize)
         {
             _runVerify = runVerify;
         }
@@ -460,7 +460,7 @@ namespace RalbeVel
         [SuppressMessage("Microsoft.Globalization", "CA1303:DoNotPassLiteralsAsLocalizedParameters")]
         protected override void DoWork()
         {
-            PersistItems save = PersistItems.GlobalStateData;
+            PersistItems save = PersistItems.State;
 
             try
             {
@@ -470,7 +470,7 @@ namespace RalbeVel
                 if (Cancelled)
                 {
                     UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(
-                        LogEntryType.Backup,
+                        LogEntryType.Message,
                         LogEntrySeverity.Warning,
                         Properties.Resources.LMRemoteBackupCancelled,
                         null);
@@ -526,7 +526,7 @@ namespace RalbeVel
                 {
                     // adjust task list
                     UserSettings.Settings.RemoteTaskManager.ClearRemoteBackup(PartnerId);
-                    save |= PersistItems.LocalTaskList;
+                    save |= PersistItems.RemoteTaskManager;
 
                     UserSettings.Settings.UserMessageManager.AddCustomMessage(
                         UserMessagePriority.Normal,
@@ -615,7 +615,7 @@ namespace RalbeVel
                         // set verify timer and clear flags
                         UserSettings.Settings.RemoteTaskManager.SetLastVerifyTime(PartnerId, DateTime.Now);
                         UserSettings.Settings.RemoteTaskManager.SetVerifyRequested(PartnerId, false);
-                        save |= PersistItems.LocalTaskList;
+                        save |= PersistItems.RemoteTaskManager;
                     }
 
                     // The completion message reuses the BackupFailedOffsite type, presumably
@@ -657,7 +657,7 @@ namespace RalbeVel
             {
                 // setup for next attempt
                 UserSettings.Settings.RemoteTaskManager.SetLastConnectAttemptTime(PartnerId, DateTime.Now);
-                save |= PersistItems.LocalTaskList;
+                save |= PersistItems.RemoteTaskManager;
                 UserSettings.Settings.Save(save);
 
                 // Clear loaded indexes before next backup (release time check).

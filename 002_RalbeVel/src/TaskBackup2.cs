@@ -9,10 +9,10 @@ using System.Security.AccessControl;
 using System.Text;
 using System.Threading;
 
-using BkupTasks;
+using BackupTasks;
 using WelteLix;
 using CyveNix;
-using ZalmeliaSkypeInterop;
+using SKYPE4COMLib;
 using ElvaTor;
 
 namespace RalbeVel
@@ -129,7 +129,7 @@ namespace RalbeVel
 #endif
         public void SampleStats(out TaskCommsMode commsMode, out long bps, out long fileSize, out long filePos)
         {
-            commsMode = TaskCommsMode.Unknown;
+            commsMode = TaskCommsMode.None;
             bps = 0;
             fileSize = 0;
             filePos = 0;
@@ -172,7 +172,7 @@ namespace RalbeVel
         {
             if (_fatalErrorLogManager != null && _fatalErrorMessage != null)
             {
-                _fatalErrorLogManager.Log(LogEntryType.Task, LogEntrySeverity.Error, _fatalErrorMessage, ex, 0);
+                _fatalErrorLogManager.Log(LogEntryType.Message, LogEntrySeverity.Error, _fatalErrorMessage, ex, 0);
             }
         }
 
@@ -212,7 +212,7 @@ namespace RalbeVel
         //
 
         public TaskLocalBackupFinalize() :
-            base(-1, UserSettings.Settings.BackupLogManager, Properties.Resources.LMBackupFailed, ZalmeliaLocalStateStage.CleaningUp)
+            base(-1, UserSettings.Settings.BackupLogManager, Properties.Resources.LMBackupFailed, ZalmeliaLocalStateStage.Finalize)
         {
         }
 
@@ -229,7 +229,7 @@ namespace RalbeVel
 
             if (Cancelled)
             {
-                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Backup, LogEntrySeverity.Error, Properties.Resources.LMBackupCancelled, null, 0);
+                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Message, LogEntrySeverity.Error, Properties.Resources.LMBackupCancelled, null, 0);
             }
             // now always close the log after every backup.
             UserSettings.Settings.BackupLogManager.EndLog();
@@ -297,7 +297,7 @@ namespace RalbeVel
         //
 
         public TaskLocalBackupInitialize() :
-            base(-1, UserSettings.Settings.BackupLogManager, Properties.Resources.LMBackupFailed, ZalmeliaLocalStateStage.PreparingCatalogs)
+            base(-1, UserSettings.Settings.BackupLogManager, Properties.Resources.LMBackupFailed, ZalmeliaLocalStateStage.Initialize)
         {
         }
 
@@ -309,7 +309,7 @@ namespace RalbeVel
         {
             // Wipe the returned catalogs if we got any, we will replace them shortly
             UserSettings.Settings.ShadowLCFManager.ClearAll();
-            UserSettings.Settings.Save(PersistItems.SyncCatalogs);
+            UserSettings.Settings.Save(PersistItems.ShadowLCFManager);
 
             StringCollection allCatalogSerials = UserSettings.Settings.BackupLCFManager.GetNonEmptySerialList();
 
@@ -318,7 +318,7 @@ namespace RalbeVel
 
             if (taskModified)
             {
-                UserSettings.Settings.Save(PersistItems.ServerTasks);
+                UserSettings.Settings.Save(PersistItems.RemoteTaskManager);
             }
 
             BackupIndexManager.DoIndexStartup();
@@ -341,7 +341,7 @@ namespace RalbeVel
                 // Is VSS missing
                 if (Win32Helper.IsServiceMissingOrDisabled(Properties.Settings.Default.VSSName1) || Win32Helper.IsServiceMissingOrDisabled(Properties.Settings.Default.VSSName2))
                 {
-                    UserSettings.Settings.UserMessageManager.AddCustomMessage(UserMessagePriority.ActNow, UserMessageType.VSS, Properties.Resources.UMVSSWarningTitle, Properties.Resources.UMVSSWarningText, HelpTopic.VSSMissing.ToString(), Properties.Resources.UMVSSHelpLink);
+                    UserSettings.Settings.UserMessageManager.AddCustomMessage(UserMessagePriority.ActNow, UserMessageType.VSS, Properties.Resources.UMVSSWarningTitle, Properties.Resources.UMVSSWarningText, HelpTopic.VssWarningUserMessage.ToString(), Properties.Resources.UMVSSHelpLink);
                 }
             }
             catch (System.ComponentModel.Win32Exception win32ex)
@@ -360,7 +360,7 @@ namespace RalbeVel
     {
         private string _serial;
         public TaskLocalCheckDeleted(string serial) :
-            base(10, UserSettings.Settings.BackupLogManager, Properties.Resources.LMCheckDeletedFailed, ZalmeliaLocalStateStage.OptimizingBackup)
+            base(10, UserSettings.Settings.BackupLogManager, Properties.Resources.LMCheckDeletedFailed, ZalmeliaLocalStateStage.CheckDeleted)
         {
             if (serial == null) { throw new ArgumentNullException("serial"); }
             _serial = serial;
@@ -380,7 +380,7 @@ namespace RalbeVel
             DriveInfo drive = Win32Helper.GetDriveInfoForSerial(_serial);
             if (drive == null)
             {
-                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Backup, LogEntrySeverity.Error, String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMCheckDeletedMissingDrive, MiscHelper.GetSerialDisplayString(_serial)), null, 0);
+                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Message, LogEntrySeverity.Error, String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMCheckDeletedMissingDrive, MiscHelper.GetSerialDisplayString(_serial)), null, 0);
                 FailFromException(null /* no exception */);
                 return;
             }
@@ -388,14 +388,14 @@ namespace RalbeVel
             BackupIndexStatus indexStatus = UserSettings.Settings.BackupIndexManager.GetIndexStatus(_serial, false /* checkFilesFolder */, false /* forceLoad */);
             if (BackupIndexManager.IndexStatusIsBad(indexStatus))
             {
-                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Backup, LogEntrySeverity.Error, String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMCheckDeletedBadIndex, UserSettings.Settings.BackupIndexManager.GetLocationForSerial(_serial).IndexBasePath), null, 0);
+                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Message, LogEntrySeverity.Error, String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMCheckDeletedBadIndex, UserSettings.Settings.BackupIndexManager.GetLocationForSerial(_serial).IndexBasePath), null, 0);
                 FailFromException(null /* no exception */);
                 return;
             }
 
             char drivePath = drive.RootDirectory.FullName[0];
             ZalmeliaThread = new BackupTasks.CheckDeletedTask(true, true, UserSettings.Settings.BackupIndexManager.GetIndexPathForSerial(_serial), UserSettings.Settings.BackupIndexManager.GetFilesPathForSerial(_serial), UserSettings.Settings.ZalmeliaSecrets, new Redirector(drivePath), CheckDeleted_ProgressDelegate);
-            UserSettings.Settings.BackupLogManager.Log(LogEntryType.Backup, LogEntrySeverity.Information, String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMCheckDeletedStarted, MiscHelper.GetDriveDisplayString(_serial)), null, 0);
+            UserSettings.Settings.BackupLogManager.Log(LogEntryType.Message, LogEntrySeverity.Information, String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMCheckDeletedStarted, MiscHelper.GetDriveDisplayString(_serial)), null, 0);
         }
 
         protected override void CompleteTask()
@@ -406,11 +406,11 @@ namespace RalbeVel
             }
             else if (ZalmeliaThread.LastException != null)
             {
-                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Task, LogEntrySeverity.Error, Properties.Resources.LMCheckDeletedFailed, ZalmeliaThread.LastException, 0);
+                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Message, LogEntrySeverity.Error, Properties.Resources.LMCheckDeletedFailed, ZalmeliaThread.LastException, 0);
             }
             else
             {
-                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Backup, LogEntrySeverity.Information, String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMCheckDeletedCompleted, MiscHelper.GetDriveDisplayString(_serial)), null, 0);
+                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Message, LogEntrySeverity.Information, String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMCheckDeletedCompleted, MiscHelper.GetDriveDisplayString(_serial)), null, 0);
             }
         }
 

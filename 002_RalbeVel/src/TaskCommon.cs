@@ -7,11 +7,8 @@ using System.Threading;
 using System.Windows.Forms;
 using BackupTasks;
 using CyveNix;
-using ZalmeliaServices;
 using ElvaTor;
-using ElvaTor.Collections;
 using System.Security;
-using ZalmeliaServices.Client;
 using RalbeVel.Properties;
 
 namespace RalbeVel
@@ -109,7 +106,7 @@ namespace RalbeVel
                     {
                         // Transfer backup sequence on universal squatter indexes to existing instanceGuid squatter indexes
                         UserSettings.Settings.BackupIndexManager.SetIndexRegistryString(
-                            e.InstanceGuid.ToString(), e.Serial, e.PartnerId, BackupIndexType.Squatter, BackupIndexRegistryId.InstanceGuid);
+                            e.InstanceGuid.ToString(), e.Serial, e.PartnerId, BackupIndexType.Squatter, BackupIndexRegistryId.InstanceGUID, 0, 0);
                         // The locator is changed only after the registry string is written. Then
                         // the index is unloaded, so the next load uses the new instance guid. The
                         // save and reload below make the change persist before indexKey is built
@@ -136,7 +133,7 @@ namespace RalbeVel
                 // A newly created index has no history, so a crawl is always queued to populate
                 // it.
                 UserSettings.Settings.BackupIndexManager.ChooseAndAddLocationForKey(indexKey, 0);
-                e.Result = StartPeerTaskResult.QueueCrawlTask;
+                e.Result = StartPeerTaskResult.IndexNeedsRefresh;
                 persistItems |= PersistItems.BackupIndexManager;
             }
 
@@ -164,14 +161,14 @@ namespace RalbeVel
                     UserSettings.Settings.BackupIndexManager.RepairIndex(indexKey);
                     // A repaired index has to be rebuilt from the files, so a crawl is queued,
                     // overriding any earlier result.
-                    e.Result = StartPeerTaskResult.QueueCrawlTask;
+                    e.Result = StartPeerTaskResult.IndexNeedsRefresh;
                     persistItems |= PersistItems.BackupIndexManager;
                 }
                 else
                 {
                     // Without permission to repair, the task is dropped and the user is warned
                     // instead. The bad index is left as it is.
-                    e.Result = StartPeerTaskResult.Discard;
+                    e.Result = StartPeerTaskResult.IndexOther;
                     UserSettings.Settings.UserMessageManager.AddCustomMessage(
                         UserMessagePriority.Warning,
                         UserMessageType.BackupIndex,
@@ -187,7 +184,7 @@ namespace RalbeVel
             {
                 int backupSequence = UserSettings.Settings.BackupIndexManager.GetIndexRegistryInt(
                     indexKey,
-                    BackupIndexRegistryId.SquatterBackupSequence,
+                    BackupIndexRegistryId.BackupSequence,
                     0,
                     0);
 
@@ -197,7 +194,7 @@ namespace RalbeVel
                 // registry value reads as 0, so a first backup numbered 1 needs no crawl.
                 if (backupSequence + 1 != e.BackupSequence)
                 {
-                    e.Result = StartPeerTaskResult.QueueCrawlTask;
+                    e.Result = StartPeerTaskResult.IndexNeedsRefresh;
                 }
             }
 
@@ -257,7 +254,7 @@ namespace RalbeVel
                 partner.LocalStoreSize = size;
                 // The timestamp is set only here, so it marks when the size was last measured.
                 partner.LastUpdate = DateTime.Now;
-                persistItems |= PersistItems.PartnerManager;
+                persistItems |= PersistItems.BackupPartnerManager;
             }
 
             // A single save covers every dirty section, and nothing is written when nothing
@@ -319,17 +316,17 @@ namespace RalbeVel
                 {
                     // On these drive types the index is not stored on a local fixed disk, so
                     // shadow backup may continue.
-                    case ZalmeliaDriveType.BackupIndexRemovable:
-                    case ZalmeliaDriveType.BackupIndexFlash:
-                    case ZalmeliaDriveType.BackupIndexCdRom:
-                    case ZalmeliaDriveType.BackupIndexRemote:
-                    case ZalmeliaDriveType.BackupIndexUnknown:
+                    case ZalmeliaDriveType.Removable:
+                    case ZalmeliaDriveType.Floppy:
+                    case ZalmeliaDriveType.CDRom:
+                    case ZalmeliaDriveType.Network:
+                    case ZalmeliaDriveType.Unknown:
                         break;
                     // Fixed disks, RAM disks, None and any unlisted drive type all reject shadow
                     // backup. A new drive type value is therefore rejected by default.
-                    case ZalmeliaDriveType.BackupIndexNone:
-                    case ZalmeliaDriveType.BackupIndexFixed:
-                    case ZalmeliaDriveType.BackupIndexRamDisk:
+                    case ZalmeliaDriveType.NoRootDirectory:
+                    case ZalmeliaDriveType.Fixed:
+                    case ZalmeliaDriveType.RamDisk:
                     default:
                         DiagHelper.LogMessage(DiagSeverity.Warning,
                                               String.Format(CultureInfo.InvariantCulture,
@@ -414,11 +411,11 @@ namespace RalbeVel
                     {
                         switch (reason)
                         {
-                            case DeleteTask.FileFailReason.DeleteFailed:
+                            case DeleteTask.FileFailReason.FailedToDeleteBackupFile:
                                 return TaskProgress.FailedToDeleteBackupFile;
-                            case DeleteTask.FileFailReason.NoRecord:
+                            case DeleteTask.FileFailReason.FileRecordNotFound:
                                 return TaskProgress.FileRecordNotFound;
-                            case DeleteTask.FileFailReason.None:
+                            case DeleteTask.FileFailReason.Success:
                                 return TaskProgress.Failed;
                             default:
                                 throw new InvalidOperationException("Unknown core reason value");
@@ -441,19 +438,19 @@ namespace RalbeVel
                 // NetworkError is reported through the same reason mapping as Failed, so it has no
                 // TaskProgress value of its own.
                 case RemoteDeleteTask.FileProgress.Failed:
-                case RemoteDeleteTask.FileProgress.NetworkError:
+                case RemoteDeleteTask.FileProgress.Warning:
                     {
                         switch (reason)
                         {
-                            case RemoteDeleteTask.FileFailReason.DeleteFailed:
+                            case RemoteDeleteTask.FileFailReason.FailedToDeleteBackupFile:
                                 return TaskProgress.FailedToDeleteBackupFile;
-                            case RemoteDeleteTask.FileFailReason.NoRecord:
+                            case RemoteDeleteTask.FileFailReason.FileRecordNotFound:
                                 return TaskProgress.FileRecordNotFound;
                             // SendFailed is the only remote reason without a local-delete
                             // counterpart.
                             case RemoteDeleteTask.FileFailReason.SendFailed:
                                 return TaskProgress.SendFailed;
-                            case RemoteDeleteTask.FileFailReason.None:
+                            case RemoteDeleteTask.FileFailReason.Success:
                                 return TaskProgress.Failed;
                             default:
                                 throw new InvalidOperationException("Unknown core reason value");
@@ -523,7 +520,7 @@ namespace RalbeVel
                     return TaskProgress.Success;
                 case RestoreTask.FileProgress.Failed:
                     return TaskProgress.Failed;
-                case RestoreTask.FileProgress.NoAction:
+                case RestoreTask.FileProgress.FileExistsNoOverwrite:
                     return TaskProgress.NoAction;
                 case RestoreTask.FileProgress.FileUpToDate:
                     return TaskProgress.FileUpToDate;
@@ -664,13 +661,13 @@ namespace RalbeVel
         {
             switch (progress)
             {
-                case VerifyRepairTask.FileStatus.Bad:
+                case VerifyRepairTask.FileStatus.ChecksFailed:
                     return TaskProgress.Failed;
-                case VerifyRepairTask.FileStatus.Repaired:
+                case VerifyRepairTask.FileStatus.OrphanFileRemoved:
                     return TaskProgress.VerifyOrphanRemoved;
-                case VerifyRepairTask.FileStatus.Valid:
+                case VerifyRepairTask.FileStatus.Passed:
                     return TaskProgress.Success;
-                case VerifyRepairTask.FileStatus.RemoveOrphaned:
+                case VerifyRepairTask.FileStatus.TidyupFailed:
                     return TaskProgress.VerifyTidyFailed;
                 default:
                     throw new InvalidOperationException("Unknown core progress value");

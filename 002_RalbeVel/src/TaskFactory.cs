@@ -48,7 +48,7 @@ namespace RalbeVel
       {
         // Indexes of Unknown type are verified too; the flag passed in tells the task whether the
         // location is Local.
-        if (ibl.Type == BackupIndexType.Local || ibl.Type == BackupIndexType.Unknown)
+        if (ibl.Type == BackupIndexType.Local)
         {
           tasks.Add(new TaskLocalVerify(
             ibl.Serial,

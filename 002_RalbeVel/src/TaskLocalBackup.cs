@@ -41,7 +41,7 @@ namespace RalbeVel
         /// A null serial is rejected because every lookup in this task is keyed by it.
         /// </summary>
         public TaskLocalBackup(string serial)
-            : base(100, UserSettings.Settings.BackupLogManager, Properties.Resources.LMBackupFailed, ZalmeliaLocalStateStage.LocalBackup)
+            : base(100, UserSettings.Settings.BackupLogManager, Properties.Resources.LMBackupFailed, ZalmeliaLocalStateStage.Running)
         {
             if (serial == null)
             {
@@ -67,7 +67,7 @@ namespace RalbeVel
             // starts.
             if (driveInfo == null)
             {
-                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Job, LogEntrySeverity.Error, string.Format(
+                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Message, LogEntrySeverity.Error, string.Format(
                     CultureInfo.CurrentCulture, Properties.Resources.LMBackupMissingDrive,
                     MiscHelper.GetSerialDisplayString(_serial)));
                 FailFromException(null);
@@ -77,7 +77,7 @@ namespace RalbeVel
             BackupIndexStatus indexStatus = UserSettings.Settings.BackupIndexManager.GetIndexStatus(_serial, false, false);
             if (BackupIndexManager.IndexStatusIsBad(indexStatus))
             {
-                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Job, LogEntrySeverity.Error, string.Format(
+                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Message, LogEntrySeverity.Error, string.Format(
                     CultureInfo.CurrentCulture, Properties.Resources.LMBackupBadIndex,
                     UserSettings.Settings.BackupIndexManager.GetLocationForSerial(_serial).IndexBasePath));
                 FailFromException(null);
@@ -90,7 +90,7 @@ namespace RalbeVel
             if (UserSettings.Settings.IsSkypeAPIAttached())
             {
                 // Get the remote backup partners list
-                List<BackupPartner> activePartners = UserSettings.Settings.BackupPartnerManager.GetActivePartners(LocalCommsType.BackupRequest, UserSettings.Settings.Skype.CurrentUser.Handle);
+                List<BackupPartner> activePartners = UserSettings.Settings.BackupPartnerManager.GetActivePartners(LocalCommsType.Skype, UserSettings.Settings.Skype.CurrentUser.Handle);
 
                 foreach (BackupPartner onlinePartner in activePartners)
                 {
@@ -102,7 +102,7 @@ namespace RalbeVel
                 }
                 // The queue changes are saved at once so they persist even if the backup fails
                 // later.
-                UserSettings.Settings.Save(PersistItems.ConfigRemoteTaskManager);
+                UserSettings.Settings.Save(PersistItems.RemoteTaskManager);
             }
             else
             {
@@ -115,7 +115,7 @@ namespace RalbeVel
                 {
                     UserSettings.Settings.RemoteCheckDeletedSerials.Add(_serial);
                 }
-                UserSettings.Settings.Save(PersistItems.Config);
+                UserSettings.Settings.Save(PersistItems.Settings);
             }
 
             DriveInfo usnDrive = new DriveInfo(UserSettings.Settings.BackupIndexManager.GetFilesPathForSerial(_serial));
@@ -138,7 +138,7 @@ namespace RalbeVel
                 BkupTask_FolderDelegate,
                 BkupTask_ProgressDelegate,
                 UserSettings.Settings.XDeltaPath);
-            UserSettings.Settings.BackupLogManager.Log(LogEntryType.Job, LogEntrySeverity.Info, string.Format(
+            UserSettings.Settings.BackupLogManager.Log(LogEntryType.Message, LogEntrySeverity.Ok, string.Format(
                 CultureInfo.CurrentCulture, Properties.Resources.LMBackupStarted,
                 MiscHelper.GetDriveDisplayString(_serial)));
         }
@@ -146,9 +146,9 @@ namespace RalbeVel
         protected override void CompleteTask()
         {
             // Increment the completed backup count
-            int backupsCompleted = UserSettings.Settings.BackupIndexManager.GetIndexRegistryInt(_serial, -1, BackupIndexType.IdBased, BackupIndexRegistryId.BackupCount);
+            int backupsCompleted = UserSettings.Settings.BackupIndexManager.GetIndexRegistryInt(_serial, -1, BackupIndexType.Local, BackupIndexRegistryId.BackupCount, 0, 0);
             backupsCompleted++;
-            UserSettings.Settings.BackupIndexManager.SetIndexRegistryInt(backupsCompleted, _serial, -1, BackupIndexType.IdBased, BackupIndexRegistryId.BackupCount);
+            UserSettings.Settings.BackupIndexManager.SetIndexRegistryInt(backupsCompleted, _serial, -1, BackupIndexType.Local, BackupIndexRegistryId.BackupCount, 0, 0);
 
             // ZalmeliaThread is null when Initialize returned early, so there is no outcome to log
             // here.
@@ -156,7 +156,7 @@ namespace RalbeVel
             {
                 if (ZalmeliaThread.LastException == null)
                 {
-                    UserSettings.Settings.BackupLogManager.Log(LogEntryType.Job, LogEntrySeverity.Info, string.Format(
+                    UserSettings.Settings.BackupLogManager.Log(LogEntryType.Message, LogEntrySeverity.Ok, string.Format(
                         CultureInfo.CurrentCulture, Properties.Resources.LMBackupCompleted,
                         MiscHelper.GetDriveDisplayString(_serial)));
                 }
@@ -194,10 +194,10 @@ namespace RalbeVel
             BkupTask.FileStartResult fileStartResult = BkupTask.FileStartResult.Success;
             bool sendLogMessage = true;
             bool isShadowFile = false;
-            LogEntrySeverity logEntrySeverity = LogEntrySeverity.Info;
+            LogEntrySeverity logEntrySeverity = LogEntrySeverity.Ok;
             switch (progress)
             {
-                case BkupTask.FileProgress.Start:
+                case BkupTask.FileProgress.Started:
                     // The quota drops by each file's size as soon as it starts, and the size is
                     // not added back if the copy later fails or the file is skipped. Once the
                     // quota reaches zero or less, this file and every later one is skipped.
@@ -210,15 +210,15 @@ namespace RalbeVel
                     sendLogMessage = false;
                     break;
 
-                case BkupTask.FileProgress.End:
+                case BkupTask.FileProgress.Success:
                     sendLogMessage = true;
-                    logEntrySeverity = LogEntrySeverity.Info;
+                    logEntrySeverity = LogEntrySeverity.Ok;
                     UserSettings.Settings.BackupStats.RecordFile(size);
                     break;
 
                 // Error and any unknown progress value share this path. The job only fails when
                 // the file could not be queued for a shadow backup.
-                case BkupTask.FileProgress.Error:
+                case BkupTask.FileProgress.Failed:
                 default:
                     // Test for possible shadow backup
                     if (TaskCommon.IsShadowBackupSupported(_serial, srcPath))
@@ -234,7 +234,7 @@ namespace RalbeVel
                             var groupIds = UserSettings.Settings.BackupLCFManager.GetGroupForSerial(_serial).GetFileSetList(srcPath);
                             
                             // Now add the relevant LCFs for the shadow backup
-                            LocalCtrlManager shadowLCFManager = UserSettings.Settings.ShadowLCFManager;
+                            LCFManager shadowLCFManager = UserSettings.Settings.ShadowLCFManager;
                             LcfGroup shadowGroup = shadowLCFManager.AddLcfForDrive(_serial, srcPath[0],string.Empty);
                             // When the file matches one or more groups, it is added under each
                             // group in the shadow group, and the group's LCF is created first if
@@ -290,10 +290,10 @@ namespace RalbeVel
 
             // Folder access-denied errors are reported as progress but do not fail the job or
             // write to the backup log.
-            if (folderProgress == BkupTask.FolderProgress.Error && !(ex is UnauthorizedAccessException))
+            if (folderProgress == BkupTask.FolderProgress.Failed && !(ex is UnauthorizedAccessException))
             {
                 FailFromException(ex);
-                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Directory, LogEntrySeverity.Error, folder, ex, 0);
+                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Folder, LogEntrySeverity.Error, folder, ex, 0);
                 DiagHelper.LogException(DiagSeverity.Error,
                     string.Format(CultureInfo.InvariantCulture, "BkupTask_FolderDelegate failed: Folder={0}", folder), ex);
             }

@@ -23,7 +23,7 @@ namespace RalbeVel
 		private bool _addedForRemote = false;
 
 		public TaskLocalPurge(string serial)
-			: base((int)100, UserSettings.Settings.PurgeLogManager, Properties.Resources.LMPurgeFailed, ZalmeliaLocalStateStage.LocalPurge)
+			: base((int)100, UserSettings.Settings.PurgeLogManager, Properties.Resources.LMPurgeFailed, ZalmeliaLocalStateStage.Running)
 		{
 			// A null serial would only surface later inside the index lookups, so reject it here.
 			if (serial == null)
@@ -52,7 +52,7 @@ namespace RalbeVel
 			if (BackupIndexManager.IndexStatusIsBad(status))
 			{
 				UserSettings.Settings.PurgeLogManager.Log(
-					LogEntryType.Background,
+					LogEntryType.Message,
 					LogEntrySeverity.Error,
 					string.Format(
 						System.Globalization.CultureInfo.CurrentCulture,
@@ -92,7 +92,7 @@ namespace RalbeVel
 					UserSettings.Settings.BackupLCFManager.AddLcfForDrive(indexLoc.Serial, indexLoc.HintLetter, indexLoc.VolumeLabel);
 					// Persist the new group right away so it still exists if the task fails or the
 					// app closes mid-run.
-					UserSettings.Settings.Save(PersistItems.BackupLCF);
+					UserSettings.Settings.Save(PersistItems.BackupLCFManager);
 				}
 
 				groupPath = UserSettings.Settings.BackupLCFManager.GetGroupPathForSerial(indexLoc.Serial);
@@ -103,7 +103,7 @@ namespace RalbeVel
 			if (!UserSettings.Settings.RemotePurgeLCFManager.HasGroupForSerial(indexLoc.Serial))
 			{
 				UserSettings.Settings.RemotePurgeLCFManager.AddLcfForDrive(indexLoc.Serial, indexLoc.HintLetter, indexLoc.VolumeLabel);
-				UserSettings.Settings.Save(PersistItems.RemotePurgeLCF);
+				UserSettings.Settings.Save(PersistItems.RemotePurgeLCFManager);
 			}
 
 			ZalmeliaThread = new DeleteTask(
@@ -119,8 +119,8 @@ namespace RalbeVel
 			);
 
 			UserSettings.Settings.PurgeLogManager.Log(
-				LogEntryType.Background,
-				LogEntrySeverity.Info,
+				LogEntryType.Message,
+				LogEntrySeverity.Ok,
 				string.Format(
 					System.Globalization.CultureInfo.CurrentCulture,
 					Properties.Resources.LMPurgeStarted,
@@ -138,8 +138,8 @@ namespace RalbeVel
 				if (ZalmeliaThread.LastException == null)
 				{
 					UserSettings.Settings.PurgeLogManager.Log(
-						LogEntryType.Background,
-						LogEntrySeverity.Info,
+						LogEntryType.Message,
+						LogEntrySeverity.Ok,
 						string.Format(
 							System.Globalization.CultureInfo.CurrentCulture,
 							Properties.Resources.LMPurgeCompleted,
@@ -186,17 +186,17 @@ namespace RalbeVel
 			ReportFileProgress(TaskCommon.TranslateProgress(progress, reason), fullDestPathAndFilename, fileSizeDelta, exception);
 
 			bool successQueue = false;
-			LogEntrySeverity queueSeverity = LogEntrySeverity.Info;
+			LogEntrySeverity queueSeverity = LogEntrySeverity.Ok;
 			string queueMsg = fullDestPathAndFilename;
 			switch (progress)
 			{
 				// Matched files are not logged; only failures and actual deletions reach the purge
 				// log.
-				case DeleteTask.FileProgress.Success_Match:
+				case DeleteTask.FileProgress.Started:
 					successQueue = false;
 					break;
 
-				case DeleteTask.FileProgress.Fail:
+				case DeleteTask.FileProgress.Failed:
 					successQueue = true;
 					queueSeverity = LogEntrySeverity.Error;
 					// One failed file marks the whole task failed, but deletion carries on with
@@ -215,9 +215,9 @@ namespace RalbeVel
 					
 					break;
 
-				case DeleteTask.FileProgress.Success_Delete:
+				case DeleteTask.FileProgress.Success:
 					successQueue = true;
-					queueSeverity = LogEntrySeverity.Info;
+					queueSeverity = LogEntrySeverity.Ok;
 					UserSettings.Settings.BackupStats.RecordPurgeFile(fileSizeDelta);
 
 					if (_addedForRemote == false)
@@ -233,7 +233,7 @@ namespace RalbeVel
 							}
 						}
 
-						UserSettings.Settings.Save(PersistItems.RemoteTasks);
+						UserSettings.Settings.Save(PersistItems.RemoteTaskManager);
 					}
 
 					// Deleted paths are recorded for later remote purge only when partners exist;
@@ -274,7 +274,7 @@ namespace RalbeVel
 
 			ReportFolderProgress(TaskCommon.TranslateProgress(progress), folderName, exception);
 
-			if (progress == DeleteTask.FolderProgress.Fail)
+			if (progress == DeleteTask.FolderProgress.Failed)
 			{
 				UserSettings.Settings.PurgeLogManager.Log(
 					LogEntryType.Folder,

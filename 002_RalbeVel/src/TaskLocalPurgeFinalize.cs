@@ -14,7 +14,7 @@ namespace RalbeVel
 	public class TaskLocalPurgeFinalize : TaskSimpleBase
 	{
 		public TaskLocalPurgeFinalize()
-			: base((int)-1, UserSettings.Settings.PurgeLogManager, Properties.Resources.LMPurgeFailed, ZalmeliaLocalStateStage.LocalPurgeFinalize)
+			: base((int)-1, UserSettings.Settings.PurgeLogManager, Properties.Resources.LMPurgeFailed, ZalmeliaLocalStateStage.Finalize)
 		{
 		}
 
@@ -23,12 +23,12 @@ namespace RalbeVel
 			// The request is cleared even on cancel or failure, so a failed purge is not retried
 			// automatically.
 			UserSettings.Settings.PurgeRequested = false;
-			UserSettings.Settings.Save(PersistItems.RemotePurgeLCF | PersistItems.LocalState);
+			UserSettings.Settings.Save(PersistItems.RemotePurgeLCFManager | PersistItems.State);
 
 			if (Cancelled)
 			{
 				UserSettings.Settings.PurgeLogManager.Log(
-					LogEntryType.Background,
+					LogEntryType.Message,
 					LogEntrySeverity.Error,
 					Properties.Resources.LMPurgeCancelled
 				);

@@ -24,7 +24,7 @@ namespace RalbeVel
 		private TaskRestoreDelegates _restoreDelegates;
 
 		public TaskLocalRestore(string serial)
-			: base((int)100, UserSettings.Settings.RestoreLogManager, Properties.Resources.LMRestoreFailed, ZalmeliaLocalStateStage.LocalRestore)
+			: base((int)100, UserSettings.Settings.RestoreLogManager, Properties.Resources.LMRestoreFailed, ZalmeliaLocalStateStage.Running)
 		{
 			if (serial == null)
 			{
@@ -75,7 +75,7 @@ namespace RalbeVel
 			if (missingDrive == true)
 			{
 				UserSettings.Settings.RestoreLogManager.Log(
-					LogEntryType.Background,
+					LogEntryType.Message,
 					LogEntrySeverity.Error,
 					string.Format(
 						System.Globalization.CultureInfo.CurrentCulture,
@@ -94,7 +94,7 @@ namespace RalbeVel
 			if (BackupIndexManager.IndexStatusIsBad(status))
 			{
 				UserSettings.Settings.RestoreLogManager.Log(
-					LogEntryType.Background,
+					LogEntryType.Message,
 					LogEntrySeverity.Error,
 					string.Format(
 						System.Globalization.CultureInfo.CurrentCulture,
@@ -138,8 +138,8 @@ namespace RalbeVel
 			);
 
 			UserSettings.Settings.RestoreLogManager.Log(
-				LogEntryType.Background,
-				LogEntrySeverity.Info,
+				LogEntryType.Message,
+				LogEntrySeverity.Ok,
 				string.Format(
 					System.Globalization.CultureInfo.CurrentCulture,
 					Properties.Resources.LMRestoreStarted,
@@ -157,8 +157,8 @@ namespace RalbeVel
 				if (ZalmeliaThread.LastException == null)
 				{
 					UserSettings.Settings.RestoreLogManager.Log(
-						LogEntryType.Background,
-						LogEntrySeverity.Info,
+						LogEntryType.Message,
+						LogEntrySeverity.Ok,
 						string.Format(
 							System.Globalization.CultureInfo.CurrentCulture,
 							Properties.Resources.LMRestoreCompleted,

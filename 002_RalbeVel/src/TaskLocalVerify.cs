@@ -23,7 +23,7 @@ namespace RalbeVel
 		private Guid _instanceGuid;
 
 		public TaskLocalVerify(string serial, bool local, int backupPartnerId, Guid instanceGuid)
-			: base((int)100, UserSettings.Settings.VerifyLogManager, Properties.Resources.LMVerifyFailed, ZalmeliaLocalStateStage.LocalVerify)
+			: base((int)100, UserSettings.Settings.VerifyLogManager, Properties.Resources.LMVerifyFailed, ZalmeliaLocalStateStage.Running)
 		{
 			if (serial == null)
 			{
@@ -87,7 +87,7 @@ namespace RalbeVel
 			if (BackupIndexManager.IndexStatusIsBad(status))
 			{
 				UserSettings.Settings.VerifyLogManager.Log(
-					LogEntryType.Background,
+					LogEntryType.Message,
 					LogEntrySeverity.Error,
 					string.Format(
 						System.Globalization.CultureInfo.CurrentCulture,
@@ -113,8 +113,8 @@ namespace RalbeVel
 			);
 
 			UserSettings.Settings.VerifyLogManager.Log(
-				LogEntryType.Background,
-				LogEntrySeverity.Info,
+				LogEntryType.Message,
+				LogEntrySeverity.Ok,
 				string.Format(
 					System.Globalization.CultureInfo.CurrentCulture,
 					Properties.Resources.LMVerifyStarted,
@@ -132,8 +132,8 @@ namespace RalbeVel
 				if (ZalmeliaThread.LastException == null)
 				{
 					UserSettings.Settings.VerifyLogManager.Log(
-						LogEntryType.Background,
-						LogEntrySeverity.Info,
+						LogEntryType.Message,
+						LogEntrySeverity.Ok,
 						string.Format(
 							System.Globalization.CultureInfo.CurrentCulture,
 							Properties.Resources.LMVerifyCompleted,
@@ -165,7 +165,7 @@ namespace RalbeVel
 		{
 			TaskProgress progress = TaskCommon.TranslateProgress(fileStatus);
 
-			LogEntrySeverity logSeverity = LogEntrySeverity.Info;
+			LogEntrySeverity logSeverity = LogEntrySeverity.Ok;
 			long fileSize = 0;
 			if (fileRecord != null)
 			{
@@ -191,7 +191,7 @@ namespace RalbeVel
 
 			// A fixed problem is logged as a warning with the fixed suffix, an unfixed one as an
 			// error; matches stay Info.
-			if (fileStatus != VerifyRepairTask.FileStatus.Status_Match)
+			if (fileStatus != VerifyRepairTask.FileStatus.Passed)
 			{
 				DiagHelper.LogException(
 					DiagSeverity.Warning,

@@ -13,7 +13,7 @@ namespace RalbeVel
 	public class TaskLocalVerifyFinalize : TaskSimpleBase
 	{
 		public TaskLocalVerifyFinalize()
-			: base((int)-1, UserSettings.Settings.VerifyLogManager, Properties.Resources.LMVerifyFailed, ZalmeliaLocalStateStage.LocalVerifyFinalize)
+			: base((int)-1, UserSettings.Settings.VerifyLogManager, Properties.Resources.LMVerifyFailed, ZalmeliaLocalStateStage.Finalize)
 		{
 		}
 
@@ -23,12 +23,12 @@ namespace RalbeVel
 			// verify follows the normal schedule.
 			UserSettings.Settings.LastLocalVerify = DateTime.Now;
 			UserSettings.Settings.LocalVerifyRequested = false;
-			UserSettings.Settings.Save(PersistItems.Settings | PersistItems.LocalState);
+			UserSettings.Settings.Save(PersistItems.Settings | PersistItems.State);
 
 			if (Cancelled)
 			{
 				UserSettings.Settings.VerifyLogManager.Log(
-					LogEntryType.Background,
+					LogEntryType.Message,
 					LogEntrySeverity.Error,
 					Properties.Resources.LMVerifyCancelled
 				);

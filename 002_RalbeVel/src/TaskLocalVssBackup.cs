@@ -24,7 +24,7 @@ namespace RalbeVel {
         private bool _vssNeeded;
 		
         public TaskLocalVssBackup(string serial) 
-            : base(10, UserSettings.Settings.BackupLogManager, Properties.Resources.LMShadowBackupFailed, ZalmeliaLocalStateStage.BackingUpFiles) {
+            : base(10, UserSettings.Settings.BackupLogManager, Properties.Resources.LMShadowBackupFailed, ZalmeliaLocalStateStage.Running) {
 			if (serial == null) {
 				throw new ArgumentNullException("serial");
 			}
@@ -46,31 +46,31 @@ namespace RalbeVel {
                 _vssNeeded = true;
                 // Settings are saved as soon as shadow work is confirmed, before any of the checks
                 // below can fail and return early.
-                UserSettings.Settings.Save(PersistItems.SystemFiles);
+                UserSettings.Settings.Save(PersistItems.ShadowLCFManager);
             }
 
             if (_vssNeeded) {
-                ReportStage(ZalmeliaLocalStateStage.Scanning);
+                ReportStage(ZalmeliaLocalStateStage.PrepareForVSS);
 
                 // Each failed precondition logs its own error and fails the task with no
                 // exception. It then returns before the service is started, so ZalmeliaThread
                 // stays unset.
                 if (!UserSettings.Settings.IsDortaVikAlive()) {
-                    UserSettings.Settings.BackupLogManager.Log(LogEntryType.BackupTask, LogEntrySeverity.Error, Properties.Resources.LMShadowBackupNoService, null, 0);
+                    UserSettings.Settings.BackupLogManager.Log(LogEntryType.Message, LogEntrySeverity.Error, Properties.Resources.LMShadowBackupNoService, null, 0);
                     FailFromException(null);
                     return;
                 }
 
                 DriveInfo driveInfo = Win32Helper.GetDriveInfoForSerial(_serial);
                 if (driveInfo == null) {
-                    UserSettings.Settings.BackupLogManager.Log(LogEntryType.BackupTask, LogEntrySeverity.Error, String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMShadowBackupMissingDrive, MiscHelper.GetSerialDisplayString(_serial)), null, 0);
+                    UserSettings.Settings.BackupLogManager.Log(LogEntryType.Message, LogEntrySeverity.Error, String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMShadowBackupMissingDrive, MiscHelper.GetSerialDisplayString(_serial)), null, 0);
                     FailFromException(null);
                     return;
                 }
 
                 BackupIndexStatus backupIndexStatus = UserSettings.Settings.BackupIndexManager.GetIndexStatus(_serial, false, false);
                 if (BackupIndexManager.IndexStatusIsBad(backupIndexStatus)) {
-                    UserSettings.Settings.BackupLogManager.Log(LogEntryType.BackupTask, LogEntrySeverity.Error, String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMShadowBackupBadIndex, UserSettings.Settings.BackupIndexManager.GetLocationForSerial(_serial).IndexBasePath), null, 0);
+                    UserSettings.Settings.BackupLogManager.Log(LogEntryType.Message, LogEntrySeverity.Error, String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMShadowBackupBadIndex, UserSettings.Settings.BackupIndexManager.GetLocationForSerial(_serial).IndexBasePath), null, 0);
                     FailFromException(null);
                     return;
                 }
@@ -131,7 +131,7 @@ namespace RalbeVel {
                 // wrapper, so that state changes reach ZalmeliaThread_StateChangeDelegate.
                 ZalmeliaThread.StateChangeDelegate = _backupCallbacks.ZalmeliaThreadStateChange;
 
-                UserSettings.Settings.BackupLogManager.Log(LogEntryType.BackupTask, LogEntrySeverity.Info, String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMShadowBackupStarted, MiscHelper.GetDriveDisplayString(_serial)), null, 0);
+                UserSettings.Settings.BackupLogManager.Log(LogEntryType.Message, LogEntrySeverity.Ok, String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMShadowBackupStarted, MiscHelper.GetDriveDisplayString(_serial)), null, 0);
             }
         }
         
@@ -140,12 +140,12 @@ namespace RalbeVel {
 			// ZalmeliaThread unset.
 			if (_vssNeeded && ZalmeliaThread != null) {
                 if (ZalmeliaThread.LastException == null) {
-					UserSettings.Settings.BackupLogManager.Log(LogEntryType.BackupTask, LogEntrySeverity.Info, String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMShadowBackupCompleted, MiscHelper.GetDriveDisplayString(_serial)), null, 0);
+					UserSettings.Settings.BackupLogManager.Log(LogEntryType.Message, LogEntrySeverity.Ok, String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMShadowBackupCompleted, MiscHelper.GetDriveDisplayString(_serial)), null, 0);
 	                // The shadow group is cleared only after a backup with no exception, so a
 	                // failed run keeps its entries and tries them again on the next run.
 	                if (UserSettings.Settings.ShadowLCFManager.HasGroupForSerial(_serial)) {
 	                    UserSettings.Settings.ShadowLCFManager.GetGroupForSerial(_serial).Clear();
-						UserSettings.Settings.Save(PersistItems.SystemFiles);
+						UserSettings.Settings.Save(PersistItems.ShadowLCFManager);
 	                }
 				} else {
 					UserSettings.Settings.BackupLogManager.Log(LogEntryType.Exception, LogEntrySeverity.Error, Properties.Resources.LMShadowBackupFailed, ZalmeliaThread.LastException, 0);
@@ -164,16 +164,16 @@ namespace RalbeVel {
         /// fails the whole task.
         /// </summary>
         private BkupTask.FileStartResult BkupTask_FileDelegate(BkupTask.FileProgress progress, string srcPath, string dstPath, Exception ex, long size) {
-            if (CurrentStage == ZalmeliaLocalStateStage.Scanning) {
-                ReportStage(ZalmeliaLocalStateStage.BackingUpFiles);
+            if (CurrentStage == ZalmeliaLocalStateStage.PrepareForVSS) {
+                ReportStage(ZalmeliaLocalStateStage.Running);
 			}
 			ReportFileProgress(TaskCommon.TranslateProgress(progress), srcPath, size, ex);
 
 			BkupTask.FileStartResult fileStartResult = BkupTask.FileStartResult.Success;
 			bool log = true;
-            LogEntrySeverity excType = LogEntrySeverity.Info;
+            LogEntrySeverity excType = LogEntrySeverity.Ok;
             switch (progress) {
-				case BkupTask.FileProgress.Starting:
+				case BkupTask.FileProgress.Started:
 					// The quota is charged when a file starts, before its bytes are written. The
 					// file that takes the quota to zero or below is the one told to stop.
 					_taskDriveQuota -= size;
@@ -183,9 +183,9 @@ namespace RalbeVel {
 					log = false;
 					break;
 
-				case BkupTask.FileProgress.Completed:
+				case BkupTask.FileProgress.Success:
 					log = true;
-					excType = LogEntrySeverity.Info;
+					excType = LogEntrySeverity.Ok;
 					UserSettings.Settings.BackupStats.RecordFile(size);
 					break;
 
@@ -211,8 +211,8 @@ namespace RalbeVel {
 		}
 
         private void BkupTask_FolderDelegate(BkupTask.FolderProgress folderProgress, string folder, Exception ex) {
-            if (CurrentStage == ZalmeliaLocalStateStage.Scanning) {
-                ReportStage(ZalmeliaLocalStateStage.BackingUpFiles);
+            if (CurrentStage == ZalmeliaLocalStateStage.PrepareForVSS) {
+                ReportStage(ZalmeliaLocalStateStage.Running);
 			}
 			ReportFolderProgress(TaskCommon.TranslateProgress(folderProgress), folder, ex);
 
@@ -234,7 +234,7 @@ namespace RalbeVel {
             // Check VSS is enabled
             try {
                 if (Win32Helper.IsServiceMissingOrDisabled(Properties.Settings.Default.VSSName1) || Win32Helper.IsServiceMissingOrDisabled(Properties.Settings.Default.VSSName2)) {
-                    UserSettings.Settings.UserMessageManager.AddCustomMessage(UserMessagePriority.Warning, UserMessageType.VssNotRunning, Properties.Resources.UMVSSWarningTitle, Properties.Resources.UMVSSWarningText, HelpTopic.VssEnable.ToString(), Properties.Resources.UMVSSHelpLink);
+                    UserSettings.Settings.UserMessageManager.AddCustomMessage(UserMessagePriority.Warning, UserMessageType.VssNotRunning, Properties.Resources.UMVSSWarningTitle, Properties.Resources.UMVSSWarningText, HelpTopic.VssWarningUserMessage.ToString(), Properties.Resources.UMVSSHelpLink);
                 }
             } catch (System.ComponentModel.Win32Exception win32Exception) {
                 DiagHelper.LogException(DiagSeverity.Warning, "Failed to check VSS services", win32Exception);

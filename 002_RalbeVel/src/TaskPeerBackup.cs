@@ -16,7 +16,7 @@ namespace RalbeVel {
 		private long _availableQuota;
 
 		public TaskPeerBackup(StartPeerTaskEventArgs peerTaskEventArgs) : 
-			base(100, null, null, WelteLix.ZalmeliaLocalStateStage.BackingUpFiles) {
+			base(100, null, null, WelteLix.ZalmeliaLocalStateStage.Running) {
 			if (peerTaskEventArgs == null) {
 				throw new ArgumentNullException("peerTaskEventArgs");
 			}
@@ -24,8 +24,8 @@ namespace RalbeVel {
 			_peerTaskEventArgs = peerTaskEventArgs;
 			this.PartnerId = _peerTaskEventArgs.PartnerId;
 			this.Proxy = _peerTaskEventArgs.Proxy;
-			this.ChannelId = PeerCommChannelId.PeerBackup;
-			this.CommsMode = TaskCommsMode.ReceiverOnly;
+			this.ChannelId = PeerCommChannelId.ChannelPeerBackup;
+			this.CommsMode = TaskCommsMode.RXConnecting;
 		}
 
 		[System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
@@ -33,26 +33,26 @@ namespace RalbeVel {
 		protected override bool StartupCheck() {
 			// Result is set to OK first, and each refusal below replaces it with the reason for
 			// refusing. Every refusal returns false.
-			_peerTaskEventArgs.Result = StartPeerTaskResult.OK;
+			_peerTaskEventArgs.Result = StartPeerTaskResult.Success;
 
 			if (!UserSettings.Settings.SquatterBackupEnabled) {
-				_peerTaskEventArgs.Result = StartPeerTaskResult.NotAllowed;
+				_peerTaskEventArgs.Result = StartPeerTaskResult.SquatterBackupDisabled;
 				return false;
 			}
 
 			if (!UserSettings.Settings.BackupPartnerManager.HasPartner(_peerTaskEventArgs.PartnerId)) {
-				_peerTaskEventArgs.Result = StartPeerTaskResult.Unaccepted;
+				_peerTaskEventArgs.Result = StartPeerTaskResult.RequestingPartnerUnknown;
 				return false;
 			}
 
 			BackupPartner partner = UserSettings.Settings.BackupPartnerManager.GetPartner(_peerTaskEventArgs.PartnerId);
-			if (partner.ReceivePermission != CommsPermission.Allowed || !partner.BackupFrom) {
-				_peerTaskEventArgs.Result = StartPeerTaskResult.NotAllowedForPartner;
+			if (partner.ReceivePermission != CommsPermission.InvitationApproved || !partner.BackupFrom) {
+				_peerTaskEventArgs.Result = StartPeerTaskResult.RequestingPartnerNotActive;
 				return false;
 			}
 
 			if (UserSettings.Settings.CommsWaitsForIdle && !TaskCommon.SystemIdle) {
-				_peerTaskEventArgs.Result = StartPeerTaskResult.NotAllowedWhileIdle;
+				_peerTaskEventArgs.Result = StartPeerTaskResult.NotIdle;
 				return false;
 			}
 
@@ -63,7 +63,7 @@ namespace RalbeVel {
             }
             catch (Exception e) {
                 DiagHelper.LogException(DiagSeverity.Error, "SquatterIndexStartup Failed", e);
-                _peerTaskEventArgs.Result = StartPeerTaskResult.NotAllowedIndexRA;
+                _peerTaskEventArgs.Result = StartPeerTaskResult.IndexOther;
                 return false;
             }
 
@@ -71,7 +71,7 @@ namespace RalbeVel {
 		}
 
 		protected override void Initialize() {
-			BackupIndexKey key = new BackupIndexKey(_peerTaskEventArgs.Serial, this.PartnerId, BackupIndexType.Inbound, _peerTaskEventArgs.InstanceGuid);
+			BackupIndexKey key = new BackupIndexKey(_peerTaskEventArgs.Serial, this.PartnerId, BackupIndexType.Squatter, _peerTaskEventArgs.InstanceGuid);
 
 			DriveInfo drive = new DriveInfo(UserSettings.Settings.BackupIndexManager.GetFilesPathForKey(key));
         
@@ -99,7 +99,7 @@ namespace RalbeVel {
 
 			// The task moves from ReceiverOnly to ContactFinder only after the worker thread is
 			// built.
-			this.CommsMode = TaskCommsMode.ContactFinder;
+			this.CommsMode = TaskCommsMode.Receive;
 		}
 
 		protected override void CompleteTask() {
@@ -108,7 +108,7 @@ namespace RalbeVel {
 			if (this.ZalmeliaThread != null && this.ZalmeliaThread is PeerBkupTask) {
                 PeerBkupTask task = this.ZalmeliaThread as PeerBkupTask;
 
-				BackupIndexKey key = new BackupIndexKey(_peerTaskEventArgs.Serial, this.PartnerId, BackupIndexType.Inbound, _peerTaskEventArgs.InstanceGuid);
+				BackupIndexKey key = new BackupIndexKey(_peerTaskEventArgs.Serial, this.PartnerId, BackupIndexType.Squatter, _peerTaskEventArgs.InstanceGuid);
 
 				// The backup sequence is recorded and the index unloaded only after a normal
 				// completion with no exception. An aborted backup leaves the stored sequence as it
@@ -139,7 +139,7 @@ namespace RalbeVel {
 					DiagHelper.LogMessage(DiagSeverity.Information, String.Format(CultureInfo.InvariantCulture, "PeerBkupTask_FileBkupDelegate Failed: {0}, {1}, {2}, {3}, {4}", progress, fullSrcPathAndFilename, fullBkupPathAndFilename, exception, filesize));
 					break;
 
-				case PeerBkupTask.FileProgress.Starting:
+				case PeerBkupTask.FileProgress.Started:
 					BackupPartner partner = UserSettings.Settings.BackupPartnerManager.GetPartner(this.PartnerId);
 					// The disk quota is charged even when this file is then refused, so each
 					// refused start uses up more of the remaining space.
@@ -148,13 +148,13 @@ namespace RalbeVel {
 						fileResult = PeerMsg.MsgResult.NoQuota;
 
 						UserSettings.Settings.UserMessageManager.AddCustomMessage(UserMessagePriority.Warning, UserMessageType.BackupAborted, Properties.Resources.UMPeerBackupAbortTitle,
-							String.Format(CultureInfo.CurrentCulture, Properties.Resources.UMPeerBackupAbortDiskSpaceText, partner.DisplayName));
+							String.Format(CultureInfo.CurrentCulture, Properties.Resources.UMPeerBackupAbortDiskSpaceText, partner.DisplayName), null, null);
 					}
 					else if (partner.LocalStoreSize + filesize >= partner.ReceiveQuota) {
 						fileResult = PeerMsg.MsgResult.NoQuota;
 
 						UserSettings.Settings.UserMessageManager.AddCustomMessage(UserMessagePriority.Warning, UserMessageType.BackupAborted, Properties.Resources.UMPeerBackupAbortTitle,
-							String.Format(CultureInfo.CurrentCulture, Properties.Resources.UMPeerBackupAbortQuotaText, partner.DisplayName));
+							String.Format(CultureInfo.CurrentCulture, Properties.Resources.UMPeerBackupAbortQuotaText, partner.DisplayName), null, null);
 					}
 					else
 						partner.LocalStoreSize += filesize;

@@ -14,7 +14,7 @@ namespace RalbeVel {
 		private StartPeerTaskEventArgs _peerTaskEventArgs;
 
 		public TaskPeerCheckDeleted(StartPeerTaskEventArgs peerTaskEventArgs) : 
-			base(100, null, null, WelteLix.ZalmeliaLocalStateStage.BackingUpFiles) {
+			base(100, null, null, WelteLix.ZalmeliaLocalStateStage.Running) {
 			if (peerTaskEventArgs == null) {
 				throw new ArgumentNullException("peerTaskEventArgs");
 			}
@@ -22,8 +22,8 @@ namespace RalbeVel {
 			_peerTaskEventArgs = peerTaskEventArgs;
 			this.PartnerId = _peerTaskEventArgs.PartnerId;
 			this.Proxy = _peerTaskEventArgs.Proxy;
-			this.ChannelId = PeerCommChannelId.PeerCheckDeleted;
-			this.CommsMode = TaskCommsMode.ReceiverOnly;
+			this.ChannelId = PeerCommChannelId.ChannelPeerCheckDeleted;
+			this.CommsMode = TaskCommsMode.RXConnecting;
 		}
 
 		[System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
@@ -31,26 +31,26 @@ namespace RalbeVel {
 		protected override bool StartupCheck() {
 			// Result starts as OK, and each refusal overwrites it with its reason before returning
 			// false.
-			_peerTaskEventArgs.Result = StartPeerTaskResult.OK;
+			_peerTaskEventArgs.Result = StartPeerTaskResult.Success;
 
 			if (!UserSettings.Settings.SquatterBackupEnabled) {
-				_peerTaskEventArgs.Result = StartPeerTaskResult.NotAllowed;
+				_peerTaskEventArgs.Result = StartPeerTaskResult.SquatterBackupDisabled;
 				return false;
 			}
 
 			if (!UserSettings.Settings.BackupPartnerManager.HasPartner(_peerTaskEventArgs.PartnerId)) {
-				_peerTaskEventArgs.Result = StartPeerTaskResult.Unaccepted;
+				_peerTaskEventArgs.Result = StartPeerTaskResult.RequestingPartnerUnknown;
 				return false;
 			}
 
 			BackupPartner partner = UserSettings.Settings.BackupPartnerManager.GetPartner(_peerTaskEventArgs.PartnerId);
-			if (partner.ReceivePermission != CommsPermission.Allowed || !partner.BackupFrom) {
-				_peerTaskEventArgs.Result = StartPeerTaskResult.NotAllowedForPartner;
+			if (partner.ReceivePermission != CommsPermission.InvitationApproved || !partner.BackupFrom) {
+				_peerTaskEventArgs.Result = StartPeerTaskResult.RequestingPartnerNotActive;
 				return false;
 			}
 
 			if (UserSettings.Settings.CommsWaitsForIdle && !TaskCommon.SystemIdle) {
-				_peerTaskEventArgs.Result = StartPeerTaskResult.NotAllowedWhileIdle;
+				_peerTaskEventArgs.Result = StartPeerTaskResult.NotIdle;
 				return false;
 			}
 
@@ -61,7 +61,7 @@ namespace RalbeVel {
             }
             catch (Exception e) {
                 DiagHelper.LogException(DiagSeverity.Error, "SquatterIndexStartup Failed", e);
-                _peerTaskEventArgs.Result = StartPeerTaskResult.NotAllowedIndexRA;
+                _peerTaskEventArgs.Result = StartPeerTaskResult.IndexOther;
                 return false;
             }
 
@@ -71,7 +71,7 @@ namespace RalbeVel {
 		protected override void Initialize() {
 			// The key uses the inbound index type, so this check reads the index that incoming
 			// backups from this partner write.
-			BackupIndexKey key = new BackupIndexKey(_peerTaskEventArgs.Serial, this.PartnerId, BackupIndexType.Inbound, _peerTaskEventArgs.InstanceGuid);
+			BackupIndexKey key = new BackupIndexKey(_peerTaskEventArgs.Serial, this.PartnerId, BackupIndexType.Squatter, _peerTaskEventArgs.InstanceGuid);
         
 			this.ZalmeliaThread = new PeerCheckDeletedTask(
 				true,
@@ -89,7 +89,7 @@ namespace RalbeVel {
 			);
 
 			// The task switches to ContactFinder only once the worker thread exists.
-			this.CommsMode = TaskCommsMode.ContactFinder;
+			this.CommsMode = TaskCommsMode.Receive;
 		}
 
 		protected override void CompleteTask() {
@@ -112,7 +112,7 @@ namespace RalbeVel {
 		private void PeerCheckDeletedTask_FileBkupDelegate(PeerCheckDeletedTask.FileProgress progress, string fullSrcPathAndFilename, string fullBkupPathAndFilename, Exception exception, long filesize, uint version) {
 			// Failures are only written to the diagnostic log; they never fail the task or change
 			// its result.
-			if (progress == PeerCheckDeletedTask.FileProgress.Failed || progress == PeerCheckDeletedTask.FileProgress.FailedShadow) {
+			if (progress == PeerCheckDeletedTask.FileProgress.UpdateFailed || progress == PeerCheckDeletedTask.FileProgress.RecordNotFound) {
 				DiagHelper.LogMessage(DiagSeverity.Information, String.Format(CultureInfo.InvariantCulture, "PeerCheckDeletedTask_FileBkupDelegate failed: {0}, {1}, {2}, {3}, {4}, {5}", progress, fullSrcPathAndFilename, fullBkupPathAndFilename, exception, filesize, version));
 			}
 		}

@@ -22,7 +22,7 @@ namespace RalbeVel
             : base(100,
                 null,					// No dependency
                 null,					// No prestart task
-                ZalmeliaLocalStateStage.ZalmeliaLogon)
+                ZalmeliaLocalStateStage.Initialize)
         {
 #if CODE_ANALYSIS
             if (peerTaskEventArgs == null)
@@ -35,7 +35,7 @@ namespace RalbeVel
             // Set the PartnerId & Proxy for the task
             PartnerId = _peerTaskEventArgs.PartnerId;
             Proxy = _peerTaskEventArgs.Proxy;
-            ChannelId = PeerCommChannelId.PeerPurge;
+            ChannelId = PeerCommChannelId.ChannelPeerPurge;
             CommsMode = TaskCommsMode.Receive;
         }
 
@@ -59,22 +59,22 @@ namespace RalbeVel
             // Return if we don't have a peer
             if (!UserSettings.Settings.BackupPartnerManager.HasPartner(_peerTaskEventArgs.PartnerId))
             {
-                _peerTaskEventArgs.Result = StartPeerTaskResult.NoPeer;
+                _peerTaskEventArgs.Result = StartPeerTaskResult.RequestingPartnerUnknown;
                 return false;
             }
 
             BackupPartner peer = UserSettings.Settings.BackupPartnerManager.GetPartner(_peerTaskEventArgs.PartnerId);
             // Return if we haven't allowed them to 'send to us'
-            if (peer.ReceivePermission != CommsPermission.Allowed || !peer.BackupFrom)
+            if (peer.ReceivePermission != CommsPermission.InvitationApproved || !peer.BackupFrom)
             {
-                _peerTaskEventArgs.Result = StartPeerTaskResult.HasBlockedSendingToUs;
+                _peerTaskEventArgs.Result = StartPeerTaskResult.RequestingPartnerNotActive;
                 return false;
             }
 
             // Return if we're waiting for idle
             if (UserSettings.Settings.CommsWaitsForIdle && !TaskCommon.SystemIdle)
             {
-                _peerTaskEventArgs.Result = StartPeerTaskResult.SystemNotIdle;
+                _peerTaskEventArgs.Result = StartPeerTaskResult.NotIdle;
                 return false;
             }
 
@@ -87,7 +87,7 @@ namespace RalbeVel
             {
                 // Startup of workspace & Backup thread not sucessful, log and return out
                 DiagHelper.LogException(DiagSeverity.Error, "SquatterIndexStartup Failed", ex);
-                _peerTaskEventArgs.Result = StartPeerTaskResult.BackupThreadFail;
+                _peerTaskEventArgs.Result = StartPeerTaskResult.IndexOther;
                 return false;
             }
 
@@ -114,7 +114,7 @@ namespace RalbeVel
                 UserSettings.Settings.CommsTimeoutMS,
                 _peerTaskEventArgs.SessionId);
 
-            CommsMode = TaskCommsMode.SkypeRequiredOpenReceive;
+            CommsMode = TaskCommsMode.Receive;
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace RalbeVel
         /// </summary>
         protected override void CompleteTask()
         {
-            CommsMode = TaskCommsMode.Idle;
+            CommsMode = TaskCommsMode.None;
 
             // Log any exception as a warning
             if (ZalmeliaThread != null && ZalmeliaThread.LastException != null)
@@ -151,7 +151,7 @@ namespace RalbeVel
             string fullBkupPathAndFilename, Exception exception, long filesize, uint version)
         {
             // Log if backup failed
-            if (progress == PeerDeleteTask.FileProgress.Failed || progress == PeerDeleteTask.FileProgress.Updating)
+            if (progress == PeerDeleteTask.FileProgress.UpdateFailed || progress == PeerDeleteTask.FileProgress.RecordNotFound)
             {
                 DiagHelper.LogMessage(DiagSeverity.Information,
                     string.Format(CultureInfo.InvariantCulture,

@@ -22,7 +22,7 @@ namespace RalbeVel
             : base(100,
                 null,					// No dependency
                 null,					// No prestart task
-                ZalmeliaLocalStateStage.ZalmeliaLogon)
+                ZalmeliaLocalStateStage.Initialize)
         {
 #if CODE_ANALYSIS
             if (peerTaskEventArgs == null)
@@ -34,8 +34,8 @@ namespace RalbeVel
             // Set the PartnerId & Proxy for the task
             PartnerId = _peerTaskEventArgs.PartnerId;
             Proxy = _peerTaskEventArgs.Proxy;
-            ChannelId = PeerCommChannelId.Restore;
-            CommsMode = TaskCommsMode.Send;
+            ChannelId = PeerCommChannelId.ChannelPeerRestore;
+            CommsMode = TaskCommsMode.TXConnecting;
         }
 
         /// <summary>
@@ -49,15 +49,15 @@ namespace RalbeVel
             // Return if we don't have a peer
             if (!UserSettings.Settings.BackupPartnerManager.HasPartner(_peerTaskEventArgs.PartnerId))
             {
-                _peerTaskEventArgs.Result = StartPeerTaskResult.NoPeer;
+                _peerTaskEventArgs.Result = StartPeerTaskResult.RequestingPartnerUnknown;
                 return false;
             }
 
             // Return if we haven't allowed them to 'send to us'
             if (UserSettings.Settings.BackupPartnerManager.GetPartner(_peerTaskEventArgs.PartnerId).ReceivePermission !=
-                CommsPermission.Allowed)
+                CommsPermission.InvitationApproved)
             {
-                _peerTaskEventArgs.Result = StartPeerTaskResult.HasBlockedSendingToUs;
+                _peerTaskEventArgs.Result = StartPeerTaskResult.RequestingPartnerNotActive;
                 return false;
             }
 
@@ -66,7 +66,7 @@ namespace RalbeVel
                 PartnerId, BackupIndexType.Squatter, _peerTaskEventArgs.InstanceGuid);
             if (!UserSettings.Settings.BackupIndexManager.HasLocationForKey(key))
             {
-                _peerTaskEventArgs.Result = StartPeerTaskResult.NoPeerBackup;
+                _peerTaskEventArgs.Result = StartPeerTaskResult.IndexMissing;
                 return false;
             }
 
@@ -101,7 +101,7 @@ namespace RalbeVel
                 UserSettings.Settings.CommsTimeoutMS,
                 // Unique session
                 _peerTaskEventArgs.SessionId);
-            CommsMode = TaskCommsMode.SkypeRequiredOpenSend;
+            CommsMode = TaskCommsMode.Transmit;
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace RalbeVel
         /// </summary>
         protected override void CompleteTask()
         {
-            CommsMode = TaskCommsMode.Idle;
+            CommsMode = TaskCommsMode.None;
 
             // Log any exception as a warning
             if (ZalmeliaThread != null && ZalmeliaThread.LastException != null)

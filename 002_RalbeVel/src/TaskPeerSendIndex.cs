@@ -19,7 +19,7 @@ namespace RalbeVel
         /// </summary>
         /// <param name="peerTaskEventArgs">Task arguments</param>
         public TaskPeerSendIndex(StartPeerTaskEventArgs peerTaskEventArgs)
-            : base(100, null, null, ZalmeliaLocalStateStage.ZalmeliaLogon)
+            : base(100, null, null, ZalmeliaLocalStateStage.Initialize)
         {
 #if CODE_ANALYSIS
             if (peerTaskEventArgs == null)
@@ -32,8 +32,8 @@ namespace RalbeVel
             // Set the PartnerId & Proxy for the task
             PartnerId = _peerTaskEventArgs.PartnerId;
             Proxy = _peerTaskEventArgs.Proxy;
-            ChannelId = PeerCommChannelId.SendIndex;
-            CommsMode = TaskCommsMode.Send;
+            ChannelId = PeerCommChannelId.ChannelSendIndex;
+            CommsMode = TaskCommsMode.TXConnecting;
         }
 
         /// <summary>
@@ -47,15 +47,15 @@ namespace RalbeVel
             // Return if we don't have a peer
             if (!UserSettings.Settings.BackupPartnerManager.HasPartner(_peerTaskEventArgs.PartnerId))
             {
-                _peerTaskEventArgs.Result = StartPeerTaskResult.NoPeer;
+                _peerTaskEventArgs.Result = StartPeerTaskResult.RequestingPartnerUnknown;
                 return false;
             }
 
             // Return if we haven't allowed them to 'send to us'
             if (UserSettings.Settings.BackupPartnerManager.GetPartner(_peerTaskEventArgs.PartnerId).ReceivePermission !=
-                CommsPermission.Allowed)
+                CommsPermission.InvitationApproved)
             {
-                _peerTaskEventArgs.Result = StartPeerTaskResult.HasBlockedSendingToUs;
+                _peerTaskEventArgs.Result = StartPeerTaskResult.RequestingPartnerNotActive;
                 return false;
             }
 
@@ -64,7 +64,7 @@ namespace RalbeVel
                 PartnerId, BackupIndexType.Squatter, _peerTaskEventArgs.InstanceGuid);
             if (!UserSettings.Settings.BackupIndexManager.HasLocationForKey(key))
             {
-                _peerTaskEventArgs.Result = StartPeerTaskResult.NoPeerBackup;
+                _peerTaskEventArgs.Result = StartPeerTaskResult.IndexMissing;
                 return false;
             }
 
@@ -91,7 +91,7 @@ namespace RalbeVel
                 PartnerId,
                 UserSettings.Settings.SendIndexMinRecords,
                 _peerTaskEventArgs.SessionId);
-            CommsMode = TaskCommsMode.SkypeRequiredOpenSend;
+            CommsMode = TaskCommsMode.Transmit;
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace RalbeVel
         /// </summary>
         protected override void CompleteTask()
         {
-            CommsMode = TaskCommsMode.Idle;
+            CommsMode = TaskCommsMode.None;
 
             // Log any exception as a warning
             if (ZalmeliaThread != null && ZalmeliaThread.LastException != null)

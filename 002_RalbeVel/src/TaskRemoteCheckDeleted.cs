@@ -11,7 +11,6 @@ using WelteLix;
 using CyveNix;
 
 using ElvaTor;
-using ZalmeliaComponents;
 using PelteRel;
 using System.Diagnostics;
 
@@ -42,7 +41,7 @@ namespace RalbeVel
         /// construction rather than at Initialize.
         /// </summary>
         public TaskRemoteCheckDeleted(string serial, int backupPartnerId)
-            : base(10, UserSettings.Settings.RemoteTaskManager.LogManager(backupPartnerId), Properties.Resources.LMRemoteCheckDeletedFailed)
+            : base(10, UserSettings.Settings.RemoteTaskManager.LogManager(backupPartnerId), Properties.Resources.LMRemoteCheckDeletedFailed, ZalmeliaLocalStateStage.Initialize)
         {
             if (serial == null) throw new ArgumentNullException("serial");
 
@@ -52,10 +51,10 @@ namespace RalbeVel
             PartnerId = backupPartnerId; 
         
             // use the remote check deleted channel
-            ChannelId = PeerCommChannelId.RemoteCheckDeleted; 
+            ChannelId = PeerCommChannelId.ChannelRemoteCheckDeleted; 
 
             // we want to indicate that we are sending a file
-            CommsMode = TaskCommsMode.Sending;
+            CommsMode = TaskCommsMode.TXConnecting;
         }
 
         // Any checks that have to be done before the task even starts (overriden from the base). 
@@ -82,7 +81,7 @@ namespace RalbeVel
             // in place.
             if (BackupIndexManager.IndexStatusIsBad(status))
             {
-                UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.RemoteTask, LogEntrySeverity.Error,
+                UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Message, LogEntrySeverity.Error,
                     string.Format(CultureInfo.CurrentCulture, Properties.Resources.LMRemoteCheckDeletedBadIndex,
                         UserSettings.Settings.BackupIndexManager.GetLocationForSerial(_serial).IndexBasePath), null, 0);
 
@@ -126,7 +125,7 @@ namespace RalbeVel
 
             // Starts as the error result so that an exception thrown before the out value is set
             // still reports an error.
-            StartPeerTaskResult peerTaskResult = StartPeerTaskResult.BboPeerTaskResultDotnetError;
+            StartPeerTaskResult peerTaskResult = StartPeerTaskResult.NoResponse;
 
             ushort sessionId = UserSettings.Settings.GetNextSessionId();
 
@@ -143,7 +142,7 @@ namespace RalbeVel
             catch (Exception ex)
             {
                 Proxy = null;
-                peerTaskResult = StartPeerTaskResult.BboPeerTaskResultDotnetError;
+                peerTaskResult = StartPeerTaskResult.NoResponse;
 
                 DiagHelper.LogException(DiagSeverity.Error, "StartPeerCheckDeleted Failed", ex);
             }
@@ -185,7 +184,7 @@ namespace RalbeVel
                 // only save if we have to.
                 if (locationChanged)
                 {
-                    UserSettings.Settings.Save(PersistItems.BackupLocations);
+                    UserSettings.Settings.Save(PersistItems.BackupIndexManager);
                 }
 
                 // now initialise the task on success
@@ -200,17 +199,17 @@ namespace RalbeVel
                                                                 Proxy, UserSettings.Settings.PeerCommManager.GetChannel(ChannelId, PartnerId), PartnerId, 
                                                                 UserSettings.Settings.RemoteCheckDeletedMinRecords, sessionId);
 
-                UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.RemoteTask, LogEntrySeverity.Info,
+                UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Message, LogEntrySeverity.Ok,
                     String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMRemoteCheckDeletedStarted, 
                     _backupPartnerDisplayName, MiscHelper.GetDriveDisplayString(_serial)), null, 0);
 
 
                 // we can now expect to receive messages of various types
-                this.CommsMode = TaskCommsMode.SendingAndReceiving;
+                this.CommsMode = TaskCommsMode.Transmit;
 
                 // The stage is reported only after the thread is created and the comms mode
                 // widened.
-                this.ReportStage(ZalmeliaLocalStateStage.CheckingDeleted);
+                this.ReportStage(ZalmeliaLocalStateStage.CheckDeleted);
             }
             else
             {
@@ -230,13 +229,13 @@ namespace RalbeVel
             {
                 if (ZalmeliaThread.LastException == null)
                 {
-                    UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.RemoteTask, LogEntrySeverity.Info,
+                    UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Message, LogEntrySeverity.Ok,
                         String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMRemoteCheckDeletedCompleted,
                         _backupPartnerDisplayName, MiscHelper.GetDriveDisplayString(_serial)), null, 0);
                 }
                 else
                 {
-                    UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.RemoteTask, LogEntrySeverity.Warning,
+                    UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Message, LogEntrySeverity.Warning,
                         String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMRemoteCheckDeletedInterrupted, 
                         _backupPartnerDisplayName, MiscHelper.GetDriveDisplayString(_serial)), ZalmeliaThread.LastException, 0);
                 }
@@ -247,7 +246,7 @@ namespace RalbeVel
                     // The serial leaves the queue only when the task did not fail, and the queue
                     // is saved right away so the removal survives a restart.
                     UserSettings.Settings.RemoteTaskManager.RemoveRemoteCheckDeletedSerial(PartnerId, _serial);
-                    UserSettings.Settings.Save(PersistItems.RemoteTaskQueues);
+                    UserSettings.Settings.Save(PersistItems.RemoteTaskManager);
                 }
             }
         }
@@ -290,7 +289,7 @@ namespace RalbeVel
             }
 
             // log the file that failed
-            if (success == BackupTasks.RemoteCheckDeletedTask.FileProgress.FileFailed)
+            if (success == BackupTasks.RemoteCheckDeletedTask.FileProgress.Failed)
             {
                 // Written to the diagnostic log before the comms and abort checks, so a failure is
                 // recorded even when the handler returns early.
@@ -315,11 +314,11 @@ namespace RalbeVel
 
             ReportFileProgress(TaskCommon.TranslateProgress(success), fullSrcPathAndFilenameWithRemoteLetter, filesize, exception);
 
-            if (success == BackupTasks.RemoteCheckDeletedTask.FileProgress.FileFailed)
+            if (success == BackupTasks.RemoteCheckDeletedTask.FileProgress.Failed)
             {
                 // Only FileFailed is logged as a backup error and fails the task; every other
                 // progress value just updates progress.
-                UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Backup,
+                UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Message,
                     LogEntrySeverity.Error, fullSrcPathAndFilenameWithRemoteLetter, exception, filesize);
 
                 // an aborting exception will usually have caused existing failures elsewhere - for example if
@@ -348,7 +347,7 @@ namespace RalbeVel
             }
 
             // log the folder that failed
-            if (progress == BackupTasks.RemoteCheckDeletedTask.FolderProgress.FolderFailed)
+            if (progress == BackupTasks.RemoteCheckDeletedTask.FolderProgress.Failed)
             {
                 DiagHelper.LogMessage(DiagSeverity.Error,
                     String.Format(CultureInfo.InvariantCulture, "RemoteCheckDeletedTask_FolderBkupDelegate failed: {0}, {1}", 
@@ -372,9 +371,9 @@ namespace RalbeVel
 
             // Only FolderFailed is logged and fails the task; the size passed to the log is 0
             // because a folder has none.
-            if (progress == BackupTasks.RemoteCheckDeletedTask.FolderProgress.FolderFailed)
+            if (progress == BackupTasks.RemoteCheckDeletedTask.FolderProgress.Failed)
             {
-                UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Backup,
+                UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Message,
                     LogEntrySeverity.Error, folderWithRemoteLetter, exception, 0);
 
                 // an aborting exception will usually have caused existing failures elsewhere - for example if

@@ -8,7 +8,6 @@ using System.Diagnostics.CodeAnalysis;
 using WelteLix;
 using CyveNix;
 using ElvaTor;
-using ZalmeliaComponents;
 using PelteRel;
 using BackupTasks;
 
@@ -31,7 +30,7 @@ namespace RalbeVel
         /// A null serial is rejected at construction because every index lookup depends on it.
         /// </summary>
         public TaskRemoteGetIndex(string serial, int backupPartnerId)
-            : base(10, UserSettings.Settings.RemoteTaskManager.LogManager(backupPartnerId), Properties.Resources.LMRemoteGetIndexFailed)
+            : base(10, UserSettings.Settings.RemoteTaskManager.LogManager(backupPartnerId), Properties.Resources.LMRemoteGetIndexFailed, ZalmeliaLocalStateStage.Initialize)
         {
             if (serial == null) throw new ArgumentNullException("serial");
 
@@ -40,10 +39,10 @@ namespace RalbeVel
             PartnerId = backupPartnerId;
             
             // use the remote GetIndex channel
-            ChannelId = PeerCommChannelId.GetIndex;
+            ChannelId = PeerCommChannelId.ChannelGetIndex;
 
             // we want to indicate that we are receiving a file
-            CommsMode = TaskCommsMode.Receiving;
+            CommsMode = TaskCommsMode.RXConnecting;
         }
 
         // Any checks that have to be done before the task even starts (overriden from the base). 
@@ -86,11 +85,11 @@ namespace RalbeVel
             UserSettings.Settings.BackupIndexManager.ChooseAndAddLocationForSerial(_serial, PartnerId, BackupIndexType.Remote, 0);
             // The new location is saved before connecting, so it stays recorded even if the
             // connection then fails.
-            UserSettings.Settings.Save(PersistItems.BackupLocations);
+            UserSettings.Settings.Save(PersistItems.BackupIndexManager);
 
             // write a registry entry (only used to tell remote whether backups are on a drive or not)
             UserSettings.Settings.BackupIndexManager.SetIndexRegistryString(UserSettings.Settings.BackupIndexManager.GetGuidForSerial(_serial).ToString(), _serial, PartnerId,
-                BackupIndexType.Remote, BackupIndexRegistryId.Guid, 0, 0);
+                BackupIndexType.Remote, BackupIndexRegistryId.InstanceGUID, 0, 0);
 
             // cache the remote name for logging purposes
             _backupPartnerDisplayName = UserSettings.Settings.BackupPartnerManager.GetPartner(PartnerId).DisplayName;
@@ -99,7 +98,7 @@ namespace RalbeVel
 
             // Starts as the error result so that an exception before the out value is set still
             // reports an error.
-            StartPeerTaskResult possibleTaskResult = StartPeerTaskResult.BboPeerTaskResultDotnetError;
+            StartPeerTaskResult possibleTaskResult = StartPeerTaskResult.NoResponse;
 
             // Proxy is NULL if we couldn't complete initialization, otherwise is valid
             try
@@ -112,7 +111,7 @@ namespace RalbeVel
             catch (Exception ex)
             {
                 Proxy = null;
-                possibleTaskResult = StartPeerTaskResult.BboPeerTaskResultDotnetError;
+                possibleTaskResult = StartPeerTaskResult.NoResponse;
 
                 DiagHelper.LogException(DiagSeverity.Error, "StartIndexSend Failed", ex);
             }
@@ -143,15 +142,15 @@ namespace RalbeVel
                                                    Proxy, UserSettings.Settings.PeerCommManager.GetChannel(ChannelId, PartnerId), PartnerId, sessionId);
 
 
-                UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.RemoteTask, LogEntrySeverity.Info,
+                UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Message, LogEntrySeverity.Ok,
                     String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMRemoteGetIndexStarted,
                     _backupPartnerDisplayName, MiscHelper.GetDriveDisplayString(_serial)), null, 0);
 
 
                 // We are only interested in messages going back to BbClient regarding cancelling the comms that we started (PAUSE)
-                this.CommsMode = TaskCommsMode.ReceivingOnly;
+                this.CommsMode = TaskCommsMode.Receive;
 
-                this.ReportStage(ZalmeliaLocalStateStage.GettingIndex);
+                this.ReportStage(ZalmeliaLocalStateStage.DownloadIndex);
             }
             else
             {
@@ -169,13 +168,13 @@ namespace RalbeVel
             {
                 if (ZalmeliaThread.LastException == null)
                 {
-                    UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.RemoteTask, LogEntrySeverity.Info,
+                    UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Message, LogEntrySeverity.Ok,
                         String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMRemoteGetIndexCompleted,
                         _backupPartnerDisplayName, MiscHelper.GetDriveDisplayString(_serial)), null, 0);
                 }
                 else
                 {
-                    UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.RemoteTask, LogEntrySeverity.Warning,
+                    UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Message, LogEntrySeverity.Warning,
                         String.Format(CultureInfo.CurrentCulture, Properties.Resources.LMRemoteGetIndexInterrupted,
                         _backupPartnerDisplayName, MiscHelper.GetDriveDisplayString(_serial)), ZalmeliaThread.LastException, 0);
                 }

@@ -30,8 +30,8 @@ namespace RalbeVel
 				throw new ArgumentNullException("serial");
 			_serial = serial;
 			PartnerId = backupPartnerId;
-			ChannelId = PeerCommChannelId.RemotePurge;
-			CommsMode = TaskCommsMode.SourceComputer;
+			ChannelId = PeerCommChannelId.ChannelRemotePurge;
+			CommsMode = TaskCommsMode.TXConnecting;
 		}
 
 		#endregion
@@ -55,7 +55,7 @@ namespace RalbeVel
 			// being bad ends the task before any connection is made.
 			if(BackupIndexManager.IndexStatusIsBad(status))
 			{
-				UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.TaskManager, LogEntrySeverity.Error,
+				UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Message, LogEntrySeverity.Error,
 					String.Format(CultureInfo.CurrentCulture,
 					Properties.Resources.LMRemotePurgeBadIndex,
 					UserSettings.Settings.BackupIndexManager.GetLocationForSerial(_serial).IndexBasePath), null, 0);
@@ -63,10 +63,10 @@ namespace RalbeVel
 				return;
 			}
 
-			status = UserSettings.Settings.BackupIndexManager.GetIndexStatus(_serial, PartnerId, BackupIndexType.Master, false, false);
+			status = UserSettings.Settings.BackupIndexManager.GetIndexStatus(_serial, PartnerId, BackupIndexType.Remote, false, false);
 			if(BackupIndexManager.IndexStatusIsBad(status))
 			{
-				UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.TaskManager, LogEntrySeverity.Error,
+				UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Message, LogEntrySeverity.Error,
 					String.Format(CultureInfo.CurrentCulture,
 					Properties.Resources.LMRemotePurgeBadIndex,
 					UserSettings.Settings.BackupIndexManager.GetLocationForSerial(_serial).IndexBasePath), null, 0);
@@ -119,7 +119,7 @@ namespace RalbeVel
 			/*
 			 * Connect to the remote agent.
 			 */
-			StartPeerTaskResult result = StartPeerTaskResult.Failed;
+			StartPeerTaskResult result = StartPeerTaskResult.NoResponse;
 			// Any exception from the connect attempt counts as a failed attempt. The outcome then
 			// goes through HandleLastConnectAttemptResult like any other result.
 			try
@@ -131,7 +131,7 @@ namespace RalbeVel
 			catch(Exception ex)
 			{
 				Proxy = null;
-				result = StartPeerTaskResult.Failed;
+				result = StartPeerTaskResult.NoResponse;
 				DiagHelper.LogException(DiagSeverity.Error, "StartPeerPurge Failed", ex);
 			}
 
@@ -158,8 +158,8 @@ namespace RalbeVel
 				// same session id that was sent to the partner is passed on, so channel messages
 				// can be matched to this session.
 				ZalmeliaThread = new RemoteDeleteTask(true, true, false, 
-					UserSettings.Settings.BackupIndexManager.GetIndexPathForSerial(_serial, PartnerId, BackupIndexType.Master), 
-					UserSettings.Settings.BackupIndexManager.GetFilesPathForSerial(_serial, PartnerId, BackupIndexType.Master), 
+					UserSettings.Settings.BackupIndexManager.GetIndexPathForSerial(_serial, PartnerId, BackupIndexType.Remote), 
+					UserSettings.Settings.BackupIndexManager.GetFilesPathForSerial(_serial, PartnerId, BackupIndexType.Remote), 
 					UserSettings.Settings.BackupIndexManager.GetIndexPathForSerial(_serial), 
 					UserSettings.Settings.BackupIndexManager.GetFilesPathForSerial(_serial),
 					UserSettings.Settings.RemotePurgeLCFManager.GetGroupPathForSerial(_serial), 
@@ -170,13 +170,13 @@ namespace RalbeVel
 					Proxy, UserSettings.Settings.PeerCommManager.GetChannel(ChannelId, PartnerId), PartnerId, 
 					UserSettings.Settings.RemoteDeleteMinRecords, localSessionId);
 
-				UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.TaskManager, LogEntrySeverity.Information,
+				UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Message, LogEntrySeverity.Information,
 					String.Format(CultureInfo.CurrentCulture,
 					Properties.Resources.LMRemotePurgeStarted, _backupPartnerDisplayName, MiscHelper.GetDriveDisplayString(_serial)), null, 0);
 				// The comms mode moves from SourceComputer to Both only after the delete task
 				// exists.
-				CommsMode = TaskCommsMode.Both;
-				ReportStage(ZalmeliaLocalStateStage.RemotePurgeInProgress);
+				CommsMode = TaskCommsMode.Transmit;
+				ReportStage(ZalmeliaLocalStateStage.Running);
 			}
 			else
 			{
@@ -193,13 +193,13 @@ namespace RalbeVel
 			{
 				if(ZalmeliaThread.LastException == null)
 				{
-					UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.TaskManager, LogEntrySeverity.Information,
+					UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Message, LogEntrySeverity.Information,
 						String.Format(CultureInfo.CurrentCulture,
 						Properties.Resources.LMRemotePurgeCompleted, _backupPartnerDisplayName, MiscHelper.GetDriveDisplayString(_serial)), null, 0);
 				}
 				else
 				{
-					UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.TaskManager, LogEntrySeverity.Warning,
+					UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Message, LogEntrySeverity.Warning,
 						String.Format(CultureInfo.CurrentCulture,
 						Properties.Resources.LMRemotePurgeInterrupted, _backupPartnerDisplayName, MiscHelper.GetDriveDisplayString(_serial)), ZalmeliaThread.LastException, 0);
 				}
@@ -209,7 +209,7 @@ namespace RalbeVel
 				if(Failed == false)
 				{
 					UserSettings.Settings.RemoteTaskManager.RemoveRemotePurgeSerial(PartnerId, _serial);
-					UserSettings.Settings.Save(PersistItems.SmallIndexFile);
+					UserSettings.Settings.Save(PersistItems.BackupIndexManager);
 				}
 			}
 		}
@@ -274,11 +274,11 @@ namespace RalbeVel
 				case RemoteDeleteTask.FileProgress.Started:
 					log = false;
 					break;
-				case RemoteDeleteTask.FileProgress.Completed:
+				case RemoteDeleteTask.FileProgress.Success:
 					log = true;
 					severity = LogEntrySeverity.Information;
 					break;
-				case RemoteDeleteTask.FileProgress.Skipped:
+				case RemoteDeleteTask.FileProgress.Warning:
 					log = true;
 					severity = LogEntrySeverity.Warning;
 					break;
@@ -292,7 +292,7 @@ namespace RalbeVel
 			}
 			if(log == true)
 			{
-				UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.FileDelete, severity, name, exception, size, (int)version, lwt);
+				UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.File, severity, name, exception, size, (int)version, lwt);
 			}
 		}
 
@@ -323,7 +323,7 @@ namespace RalbeVel
 			ReportFolderProgress(TaskCommon.TranslateProgress(progress), name, exception);
 			if(progress == RemoteDeleteTask.FolderProgress.Failed)
 			{
-				UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.FolderDelete, LogEntrySeverity.Error, name, exception, 0);
+				UserSettings.Settings.RemoteTaskManager.LogManager(PartnerId).Log(LogEntryType.Folder, LogEntrySeverity.Error, name, exception, 0);
 				FailFromException(exception);
 			}
 		}

@@ -23,15 +23,15 @@ namespace RalbeVel
 
 		public TaskRemoteRestore(string serial, int backupPartnerId) :
 			base (100, UserSettings.Settings.RestoreLogManager,
-			RalbeVel.Properties.Resources.LMRestoreFailed, ZalmeliaLocalStateStage.RemoteRestore)
+			RalbeVel.Properties.Resources.LMRestoreFailed, ZalmeliaLocalStateStage.Running)
 		{
 			if(serial == null)
 				throw new ArgumentNullException("serial");
 			_serial = serial;
 			_restoreDelegates = new TaskRestoreDelegates(this);
 			PartnerId = backupPartnerId;
-			ChannelId = PeerCommChannelId.RemoteRestore;
-			CommsMode = TaskCommsMode.TargetComputer;
+			ChannelId = PeerCommChannelId.ChannelRemoteRestore;
+			CommsMode = TaskCommsMode.RXConnecting;
 		}
 
 		#endregion
@@ -67,7 +67,7 @@ namespace RalbeVel
 			if (errorMissingDrive)
 			{
 				UserSettings.Settings.RestoreLogManager.
-					Log(LogEntryType.TaskManager, LogEntrySeverity.Error, 
+					Log(LogEntryType.Message, LogEntrySeverity.Error, 
 					String.Format(CultureInfo.CurrentCulture, RalbeVel.Properties.Resources.LMRestoreMissingDrive, MiscHelper.GetSerialDisplayString(_serial)), null, 0);
 				FailFromException(null);
 				return;
@@ -76,12 +76,12 @@ namespace RalbeVel
 			/*
 			 * Do a basic sanity check on the indexes
 			 */
-			BackupIndexStatus status = UserSettings.Settings.BackupIndexManager.GetIndexStatus(_serial, PartnerId, BackupIndexType.Master, false, false);
+			BackupIndexStatus status = UserSettings.Settings.BackupIndexManager.GetIndexStatus(_serial, PartnerId, BackupIndexType.Remote, false, false);
 			if(BackupIndexManager.IndexStatusIsBad(status))
 			{
-				UserSettings.Settings.RestoreLogManager.Log(LogEntryType.TaskManager, LogEntrySeverity.Error,
+				UserSettings.Settings.RestoreLogManager.Log(LogEntryType.Message, LogEntrySeverity.Error,
 					String.Format(CultureInfo.CurrentCulture, RalbeVel.Properties.Resources.LMRestoreBadIndex,
-					UserSettings.Settings.BackupIndexManager.GetLocationForSerial(_serial, PartnerId, BackupIndexType.Master).IndexBasePath), null, 0);
+					UserSettings.Settings.BackupIndexManager.GetLocationForSerial(_serial, PartnerId, BackupIndexType.Remote).IndexBasePath), null, 0);
 				FailFromException(null);
 				return;
 			}
@@ -92,7 +92,7 @@ namespace RalbeVel
 			try
 			{
 				string guidString = UserSettings.Settings.BackupIndexManager.
-					GetIndexRegistryString(_serial, PartnerId, BackupIndexType.Master, BackupIndexRegistryId.DiskGuid, 0, 0);
+					GetIndexRegistryString(_serial, PartnerId, BackupIndexType.Remote, BackupIndexRegistryId.InstanceGUID, 0, 0);
 				if(!string.IsNullOrEmpty(guidString))
 				{
 					guid = new Guid(guidString);
@@ -105,7 +105,7 @@ namespace RalbeVel
 
 			_restorePartnerDisplayName = UserSettings.Settings.BackupPartnerManager.GetPartner(PartnerId).DisplayName;
 
-			BackupIndexLocation location = UserSettings.Settings.BackupIndexManager.GetLocationForSerial(_serial, PartnerId, BackupIndexType.Master);
+			BackupIndexLocation location = UserSettings.Settings.BackupIndexManager.GetLocationForSerial(_serial, PartnerId, BackupIndexType.Remote);
 			// RemoteIsImport marks a bare-metal restore. No connection is made and Proxy stays
 			// null, so the restore task is given a null proxy and a session id of 0.
 			bool bareMetal = location.RemoteIsImport;
@@ -126,7 +126,7 @@ namespace RalbeVel
 					/*
 					 * Connect to the remote agent.
 					 */
-					StartPeerTaskResult result = StartPeerTaskResult.Failed;
+					StartPeerTaskResult result = StartPeerTaskResult.NoResponse;
 					try
 					{
 						Proxy = UserSettings.Settings.PeerCommManager.StartPeerRestore(PartnerId, _serial, localSessionId, guid, out result);
@@ -134,7 +134,7 @@ namespace RalbeVel
 					catch(Exception ex)
 					{
 						Proxy = null;
-						result = StartPeerTaskResult.Failed;
+						result = StartPeerTaskResult.NoResponse;
 						DiagHelper.LogException(DiagSeverity.Error, "Failed to connect peer restore", ex);
 					}
 
@@ -188,8 +188,8 @@ namespace RalbeVel
 					enableDelta: true,
 					restoreLCFPath: UserSettings.Settings.RestoreLCFManager.GetGroupPathForSerial(_serial), 
 					deleteLCFPath: UserSettings.Settings.DeletedLCFManager.GetGroupPathForSerial(_serial), 
-					backupLocationIndexPath: UserSettings.Settings.BackupIndexManager.GetIndexPathForSerial(_serial, PartnerId, BackupIndexType.Master), 
-					backupLocationFilesPath: UserSettings.Settings.BackupIndexManager.GetFilesPathForSerial(_serial, PartnerId, BackupIndexType.Master), 
+					backupLocationIndexPath: UserSettings.Settings.BackupIndexManager.GetIndexPathForSerial(_serial, PartnerId, BackupIndexType.Remote), 
+					backupLocationFilesPath: UserSettings.Settings.BackupIndexManager.GetFilesPathForSerial(_serial, PartnerId, BackupIndexType.Remote), 
 					zalmeliaSecrets: UserSettings.Settings.ZalmeliaSecrets,
 					remote: true, overwrite: UserSettings.Settings.RestoreOverwritesExisting, restoreDateUtcTicks: restoreDateTicksUtc,
 					fileDelegate: new RestoreTask.FileRestoreDelegate(_restoreDelegates.RestoreTask_FileDelegate),
@@ -201,7 +201,7 @@ namespace RalbeVel
 					restoreMSD: false, restoreSD: null, phaseDelegate: null, restoreMSDcurrpos: true);
 
 
-				UserSettings.Settings.RestoreLogManager.Log(LogEntryType.TaskManager, LogEntrySeverity.Information,
+				UserSettings.Settings.RestoreLogManager.Log(LogEntryType.Message, LogEntrySeverity.Information,
 					String.Format(CultureInfo.CurrentCulture,
 					RalbeVel.Properties.Resources.LMRemoteRestoreStarted, _restorePartnerDisplayName, MiscHelper.GetDriveDisplayString(_serial)), null, 0);
 
@@ -211,7 +211,7 @@ namespace RalbeVel
 				if(bareMetal)
 					CommsMode = TaskCommsMode.None;
 				else
-					CommsMode = TaskCommsMode.TargetBoth;
+					CommsMode = TaskCommsMode.Receive;
 			}
 		}
 
@@ -232,13 +232,13 @@ namespace RalbeVel
 				}
 				if(ok == true)
 				{
-					UserSettings.Settings.RestoreLogManager.Log(LogEntryType.TaskManager, LogEntrySeverity.Information,
+					UserSettings.Settings.RestoreLogManager.Log(LogEntryType.Message, LogEntrySeverity.Information,
 						String.Format(CultureInfo.CurrentCulture, RalbeVel.Properties.Resources.LMRemoteRestoreCompleted,
 						_restorePartnerDisplayName, MiscHelper.GetDriveDisplayString(_serial)), null, 0);
 				}
 				else
 				{
-					UserSettings.Settings.RestoreLogManager.Log(LogEntryType.TaskManager, LogEntrySeverity.Warning,
+					UserSettings.Settings.RestoreLogManager.Log(LogEntryType.Message, LogEntrySeverity.Warning,
 						String.Format(CultureInfo.CurrentCulture, RalbeVel.Properties.Resources.LMRemoteRestoreInterrupted,
 						_restorePartnerDisplayName, MiscHelper.GetDriveDisplayString(_serial)), ZalmeliaThread.LastException, 0);
 					DiagHelper.LogException(DiagSeverity.Warning, "Remote restore CompleteTask", ZalmeliaThread.LastException);

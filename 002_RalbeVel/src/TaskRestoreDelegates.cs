@@ -64,19 +64,19 @@ namespace RalbeVel
                 case RestoreTask.FileProgress.Started:
                 case RestoreTask.FileProgress.Unwrapping:
                 case RestoreTask.FileProgress.Success:
-                case RestoreTask.FileProgress.UnchangedFileSkipped:
+                case RestoreTask.FileProgress.FileUpToDate:
                     log = false;
                     break;
                 
                 // Counted in restore statistics as a restored file of the original size and logged
                 // as information, not as an error.
-                case RestoreTask.FileProgress.NotBackedup:
+                case RestoreTask.FileProgress.GettingFilesFromPeer:
                     isInformation = true;
                     log = true;
                     UserSettings.Settings.BackupStats.RecordRestoreFile(_taskZalmeliaThreadBase.PartnerId, fileSize);
                     break;
 
-                case RestoreTask.FileProgress.FileExists:
+                case RestoreTask.FileProgress.FileExistsNoOverwrite:
                     isInformation = true;
                     log = true;
                     printFile = String.Format(CultureInfo.CurrentCulture, Resources.LMRestoreFileExists, fullDestPathAndFilename);

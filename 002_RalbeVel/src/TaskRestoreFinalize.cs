@@ -19,7 +19,7 @@ namespace RalbeVel
         private bool _restoreIsRemote;
 
         public TaskRestoreFinalize(bool restoreIsRemote, int partnerId)
-            : base(partnerId, UserSettings.Settings.RestoreLogManager, Resources.LMRestoreFailed, ZalmeliaLocalStateStage.Restore)
+            : base(partnerId, UserSettings.Settings.RestoreLogManager, Resources.LMRestoreFailed, ZalmeliaLocalStateStage.Finalize)
         {
             _restoreIsRemote = restoreIsRemote;
         }
@@ -33,7 +33,7 @@ namespace RalbeVel
             // A cancelled run gets a final Cancelled entry before its log is closed.
             if (Cancelled)
             {
-                UserSettings.Settings.RestoreLogManager.Log(LogEntryType.Cancelled, LogEntrySeverity.Error, Resources.LMRestoreCancelled, null, 0);
+                UserSettings.Settings.RestoreLogManager.Log(LogEntryType.Message, LogEntrySeverity.Error, Resources.LMRestoreCancelled, null, 0);
                 UserSettings.Settings.RestoreLogManager.CloseCurrentLog();
             }
             else
@@ -58,7 +58,7 @@ namespace RalbeVel
             // early return.
             UserSettings.Settings.RestoreRequested = false;
             UserSettings.Settings.LastRestoreCancelled = Cancelled;
-            UserSettings.Settings.Save(PersistItems.ArchiveSpecificConfigItems);
+            UserSettings.Settings.Save(PersistItems.Settings);
 
             UserSettings.Settings.RestoreLogManager.EndLog();
 

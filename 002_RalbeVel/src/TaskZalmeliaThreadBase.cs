@@ -585,7 +585,7 @@ namespace RalbeVel
 		{
 			// Only NewFile updates the current file and length; other progress kinds just forward
 			// the event.
-			if (progress == TaskProgress.NewFile)
+			if (progress == TaskProgress.Started)
 			{
 				this.CurrentFile = file;
 				this.CurrentFileLength = length;
@@ -602,7 +602,7 @@ namespace RalbeVel
 		/// </summary>
 		public void ReportFolderProgress(TaskProgress progress, string folder, Exception exception)
 		{
-			if (progress == TaskProgress.NewFolder)
+			if (progress == TaskProgress.Started)
 			{
 				CurrentFolder = folder;
 			}
@@ -979,19 +979,19 @@ namespace RalbeVel
 			string text = string.Empty;
 			switch (result)
 			{
-				case StartPeerTaskResult.PartnerAuthenticationFailureSquatter:
+				case StartPeerTaskResult.SquatterBackupDisabled:
 					text = RalbeVel.Properties.Resources.LMSquatterBackupDisabled;
 					break;
-				case StartPeerTaskResult.PartnerAuthenticationFailureUnknownSender:
+				case StartPeerTaskResult.RequestingPartnerUnknown:
 					text = RalbeVel.Properties.Resources.LMRequestingPartnerUnknown;
 					break;
-				case StartPeerTaskResult.PartnerAuthenticationFailureSenderNotActive:
+				case StartPeerTaskResult.RequestingPartnerNotActive:
 					text = RalbeVel.Properties.Resources.LMRequestingPartnerNotActive;
 					break;
-				case StartPeerTaskResult.PartnerAuthenticationFailureNothingToRestore:
+				case StartPeerTaskResult.IndexMissing:
 				// These results also record this partner and serial as broken in the remote task
 				// manager.
-				case StartPeerTaskResult.PartnerAuthenticationFailureNotBackedUpAlready:
+				case StartPeerTaskResult.IndexOther:
 					text = RalbeVel.Properties.Resources.LMIndexMissingOrOther;
 					UserSettings.Settings.RemoteTaskManager.AddRemoteBrokenSerial(PartnerId, serial);
 					break;
@@ -1014,7 +1014,7 @@ namespace RalbeVel
 
 				// The resource text is used as a format string with the partner name as its
 				// argument; the name is empty when the partner is unknown.
-				logManager.Log(LogEntryType.Peer, LogEntrySeverity.Error, string.Format(CultureInfo.CurrentCulture, text, partnerName), null, 0);
+				logManager.Log(LogEntryType.Message, LogEntrySeverity.Error, string.Format(CultureInfo.CurrentCulture, text, partnerName), null, 0);
 			}
 
 			// store last attempt time
@@ -1039,7 +1039,7 @@ namespace RalbeVel
 			// special handling of the "fatal" exception
 			if ((_fatalErrorLogManager != null) && (_fatalErrorMessage != null))
 			{
-				_fatalErrorLogManager.Log(LogEntryType.General, LogEntrySeverity.Error, _fatalErrorMessage, ex, 0);
+				_fatalErrorLogManager.Log(LogEntryType.Message, LogEntrySeverity.Error, _fatalErrorMessage, ex, 0);
 			}
 		}
 		#endregion

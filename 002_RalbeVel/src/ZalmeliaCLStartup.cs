@@ -10,7 +10,6 @@ using System.Security.Permissions;
 using System.Security.Principal;
 using System.Threading;
 using System.Windows.Forms;
-using ZalmeliaControls;
 using CyveNix;
 using ElvaTor;
 using Microsoft.Win32;

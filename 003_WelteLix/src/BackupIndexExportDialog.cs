@@ -8,8 +8,6 @@ using System.Windows.Forms;
 using System.Threading;
 using System.Xml;
 using CyveNix;
-using CyveNix.Secrets;
-using CyveNix.Sweetpea;
 using ElvaTor;
 
 namespace WelteLix
@@ -313,7 +311,7 @@ namespace WelteLix
 
 		private void ExportTask_FileBkupDelegate(BackupTasks.ExportTask.FileProgress progress, string fullSrcPathAndFilename, string fullBkupPathAndFilename, Exception exception, long filesize)
 		{
-			if (progress == BackupTasks.ExportTask.FileProgress.Fail)
+			if (progress == BackupTasks.ExportTask.FileProgress.Failed)
 			{
 				DiagHelper.LogException(DiagSeverity.Warning, string.Format(CultureInfo.InvariantCulture, "ExportTask_FileBkupDelegate failed: {0}, {1}, {2}", fullSrcPathAndFilename, fullBkupPathAndFilename, filesize), exception);
 				_lastException = exception;
@@ -322,7 +320,7 @@ namespace WelteLix
 
 		private void ExportTask_FolderBkupDelegate(BackupTasks.ExportTask.FolderProgress progress, string folder, Exception exception)
 		{
-			if (progress == BackupTasks.ExportTask.FolderProgress.Fail)
+			if (progress == BackupTasks.ExportTask.FolderProgress.Failed)
 			{
 				DiagHelper.LogException(DiagSeverity.Warning, string.Format(CultureInfo.InvariantCulture, "ExportTask_FolderBkupDelegate failed: {0}", folder), exception);
 				_lastException = exception;

@@ -968,5 +968,47 @@ namespace WelteLix
             }
         }
         #endregion ListViewSorter support
-    }
+    
+        /// <summary>
+        /// Runs the queued serials one at a time, one task per serial on its own thread: while a
+        /// task runs nothing happens; when it ends the next serial starts, and after the last one
+        /// the pass completes.
+        /// </summary>
+        private void timer_Tick(object sender, EventArgs e)
+        {
+            if (_localTaskThread != null)
+            {
+                if ((_localTaskThread.ThreadState & System.Threading.ThreadState.Stopped) != System.Threading.ThreadState.Stopped)
+                {
+                    return;
+                }
+                DiagHelper.LogThreadEnd(_localTaskThread);
+                _localTaskThread = null;
+                _localTaskZalmeliaThread = null;
+            }
+            if (_sizeSerialQueue == null || _sizeSerialQueue.Count == 0)
+            {
+                timer.Stop();
+                CompleteBackupSize();
+                return;
+            }
+            string serial = _sizeSerialQueue.Dequeue();
+            _currentProgressDrive++;
+            // Size only: the task stores the sizes in the temporary LCF group, which CompleteBackupSize reads back.
+            BackupTasks.BkupTask task = new BackupTasks.BkupTask(true, false, true, false,
+                UserSettings.Settings.TempLCFManager.GetGroupPathForSerial(serial),
+                UserSettings.Settings.NoCompressGroupPath,
+                UserSettings.Settings.BackupIndexManager.GetIndexPathForSerial(serial),
+                UserSettings.Settings.BackupIndexManager.GetFilesPathForSerial(serial),
+                UserSettings.Settings.ZalmeliaSecrets, false, null, null,
+                new BackupTasks.BkupTask.ProgressDelegate(BkupTask_ProgressDelegate),
+                UserSettings.Settings.XDeltaPath);
+            _localTaskZalmeliaThread = task;
+            _localTaskThread = new System.Threading.Thread(new System.Threading.ThreadStart(task.Start));
+            _localTaskThread.Name = "BackupSetControl.BkupTask";
+            _localTaskThread.IsBackground = true;
+            DiagHelper.LogThreadStart(_localTaskThread);
+            _localTaskThread.Start();
+        }
+}
 }

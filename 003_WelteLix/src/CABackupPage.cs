@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using CyveNix;
-using LCF;
-using CyveNix.Diagnostics;
 
 namespace WelteLix
 {

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using CyveNix;
-using LCF;
 
 namespace WelteLix
 {

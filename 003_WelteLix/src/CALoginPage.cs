@@ -3,8 +3,6 @@ using System.Globalization;
 using System.Windows.Forms;
 
 using CyveNix;
-using LCF;
-using CyveNix.Diagnostics;
 
 namespace WelteLix
 {

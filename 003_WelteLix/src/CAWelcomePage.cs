@@ -2,8 +2,8 @@ using System;
 using System.Windows.Forms;
 using System.Diagnostics.CodeAnalysis;
 using CyveNix;
-using CyveNix.UserSettings;
-using WelteLix.Properties;
+using static CyveNix.UserSettings;
+using Resources = WelteLix.Properties.Resources;
 using ElvaTor;
 
 namespace WelteLix

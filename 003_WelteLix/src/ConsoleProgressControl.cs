@@ -6,7 +6,6 @@ using System.Globalization;
 using System.ComponentModel;
 using WelteLix.Properties;
 using CyveNix;
-using CyveNix.Logging;
 
 namespace WelteLix
 {

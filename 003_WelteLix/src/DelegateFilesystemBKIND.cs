@@ -288,11 +288,11 @@ namespace WelteLix {
 
                 // UInt32.MaxValue means no limit on how many records come back, so the total count
                 // has no use here.
-                uint totalCountUnused;
+                uint totalCountUnused = 0;
 
                 List<FileRecord> forFileList = UserSettings.Settings.BackupIndexManager
                     .GetBackupIndexForSerial( serial, _backupPartnerID, _indexType )
-                    .GetFilesInFolder( fixedPath, UInt32.MaxValue, out totalCountUnused, _idsToDisplay, bkindFilter );
+                    .GetFilesInFolder( fixedPath, UInt32.MaxValue, ref totalCountUnused, _idsToDisplay, bkindFilter );
 
                 bool deleted = false;
                 // we always keep versions here.
@@ -343,7 +343,7 @@ namespace WelteLix {
                     fileList.Add( new ZalmeliaSetSelectFileInfo( Path.Combine( path, fileRec.SrcFilename ),
                         fileRec.SrcFilename, FileTypeForExtension( Path.GetExtension( fileRec.SrcFilename ) ),
                         fileRec.OriginalFileSize, MiscHelper.GetAdjustedLocalTime( fileRec.LastWriteTime ),
-                        fileRec.Version, deleted, fileRec.FileSetList, fileRec.BuddyList ) );
+                        fileRec.Version, deleted, fileRec.FileSetList, Array.ConvertAll( fileRec.BuddyList, b => (int)b ) ) );
                 }
 
                 if( fileList.Count > 0 ) {
@@ -413,7 +413,7 @@ namespace WelteLix {
                             fileRec.SrcFilename ), fileRec.SrcFilename,
                             FileTypeForExtension( Path.GetExtension( fileRec.SrcFilename ) ),
                             fileRec.OriginalFileSize, MiscHelper.GetAdjustedLocalTime( fileRec.LastWriteTime ),
-                            fileRec.Version, deleted, fileRec.FileSetList, fileRec.BuddyList ) );
+                            fileRec.Version, deleted, fileRec.FileSetList, Array.ConvertAll( fileRec.BuddyList, b => (int)b ) ) );
                     }
                 }
 

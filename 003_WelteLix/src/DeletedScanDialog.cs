@@ -155,6 +155,17 @@ namespace WelteLix
             }
         }
 
+        /// <summary>
+        /// Moves the bar one step of (max - min) / steps towards max, starting again from min once
+        /// it gets there.
+        /// </summary>
+        private static void Progressbar_Advance(ProgressBar bar, int min, int max, int steps)
+        {
+            int step = Math.Max(1, (max - min) / Math.Max(1, steps));
+            int value = bar.Value + step;
+            bar.Value = (value >= max) ? min : Math.Max(min, value);
+        }
+
         //Default cancel
         private void buttonCancel_Click(object sender, EventArgs e)
         {

@@ -1,10 +1,8 @@
 using System;
 using System.Drawing;
 using System.Diagnostics.CodeAnalysis;
-using Zalmelia;
 using CyveNix;
 
-using Zalmelia.Language;
 
 namespace WelteLix
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using CyveNix;
-using LCF;
 using Microsoft.Win32;
-using Utils;
 
 namespace WelteLix
 {

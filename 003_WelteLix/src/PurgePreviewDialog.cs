@@ -132,10 +132,10 @@ namespace WelteLix
             string logItPathAndFile = fullDestPathAndFilename;
             switch (progress)
             {
-                case DeleteTask.FileProgress.BeginTransfer:
+                case DeleteTask.FileProgress.Started:
                     logIt = false;
                     break;
-                case DeleteTask.FileProgress.FailTransfer:
+                case DeleteTask.FileProgress.Failed:
                     logIt = true;
                     logItSeverity = LogEntrySeverity.Information;
                     DiagHelper.LogException(
@@ -147,7 +147,7 @@ namespace WelteLix
                             reason),
                         exception);
                     break;
-                case DeleteTask.FileProgress.CompleteTransfer:
+                case DeleteTask.FileProgress.Success:
                     logIt = true;
                     logItSeverity = LogEntrySeverity.Verbose;
                     foreach (ushort fileSetId in fileRecord.FileSetList)
@@ -187,7 +187,7 @@ namespace WelteLix
         /// </summary>
         private void FolderProgressDelegate(DeleteTask.FolderProgress progress, FolderRecord folderRecord, Exception exception)
         {
-            if (progress == DeleteTask.FolderProgress.FailDeleteFolder)
+            if (progress == DeleteTask.FolderProgress.Failed)
             {
                 // The combined folder path is logged without a trailing backslash. Folder entries
                 // carry a size of 0.
@@ -319,5 +319,49 @@ namespace WelteLix
         }
 
         #endregion
-    }
+    
+        /// <summary>
+        /// Runs the queued serials one at a time, one task per serial on its own thread: while a
+        /// task runs nothing happens; when it ends the next serial starts, and after the last one
+        /// the pass completes.
+        /// </summary>
+        private void timer_Tick(object sender, EventArgs e)
+        {
+            if (_localTaskThread != null)
+            {
+                if ((_localTaskThread.ThreadState & System.Threading.ThreadState.Stopped) != System.Threading.ThreadState.Stopped)
+                {
+                    return;
+                }
+                DiagHelper.LogThreadEnd(_localTaskThread);
+                _localTaskThread = null;
+                _localTaskZalmeliaThread = null;
+            }
+            if (_purgeSerialQueue == null || _purgeSerialQueue.Count == 0)
+            {
+                timer.Stop();
+                CompletePreview();
+                return;
+            }
+            string serial = _purgeSerialQueue.Dequeue();
+            _currentProgressDrive++;
+            BackupIndexLocation location = UserSettings.Settings.BackupIndexManager.GetLocationForSerial(serial);
+            // The same purge the background task runs (TaskLocalPurge), in size-only (preview) mode.
+            DeleteTask task = new DeleteTask(false, true, true, true,
+                new PurgeParams(true, !UserSettings.Settings.PurgeIsDeleted, 0, UserSettings.Settings.PurgeIsDeleted, 0),
+                UserSettings.Settings.PurgeIsDeleted ? UserSettings.Settings.AllFilesInIndexGroupPath : UserSettings.Settings.BackupLCFManager.GetGroupPathForSerial(serial),
+                location.IndexPath,
+                location.IndexFilesPath,
+                UserSettings.Settings.ZalmeliaSecrets,
+                new DeleteTask.FileDeletedDelegate(FileDeletedDelegate),
+                new DeleteTask.FolderProgressDelegate(FolderProgressDelegate),
+                new DeleteTask.ProgressDelegate(ProgressDelegate));
+            _localTaskZalmeliaThread = task;
+            _localTaskThread = new System.Threading.Thread(new System.Threading.ThreadStart(task.Start));
+            _localTaskThread.Name = "PurgePreviewDialog.DeleteTask";
+            _localTaskThread.IsBackground = true;
+            DiagHelper.LogThreadStart(_localTaskThread);
+            _localTaskThread.Start();
+        }
+}
 }

@@ -623,24 +623,24 @@ namespace WelteLix
                     if (-1 == _backupPartnerId || loc.BackupPartnerId == _backupPartnerId)
                     {
                         // this is the local or this specific remote
-                        name = UserSettings.Settings.BackupIndexManager.GetIndexRegistryString(loc.Serial, _backupPartnerId, _backupIndexType, BackupIndexRegistryId.BackupItemSpecific, id, (UInt32)BackupItemRegField.Name);
+                        name = UserSettings.Settings.BackupIndexManager.GetIndexRegistryString(loc.Serial, _backupPartnerId, _backupIndexType, BackupIndexRegistryId.BackupItemSpecific, (UInt32)id, (UInt32)BackupItemRegField.Name);
                         // An empty name means this location has no entry for the id, so the search
                         // moves on; the first location with a name wins and supplies the serial.
                         if (name.Length > 0)
                         {
-                            string strtype = UserSettings.Settings.BackupIndexManager.GetIndexRegistryString(loc.Serial, _backupPartnerId, _backupIndexType, BackupIndexRegistryId.BackupItemSpecific, id, (UInt32)BackupItemRegField.Type);
+                            string strtype = UserSettings.Settings.BackupIndexManager.GetIndexRegistryString(loc.Serial, _backupPartnerId, _backupIndexType, BackupIndexRegistryId.BackupItemSpecific, (UInt32)id, (UInt32)BackupItemRegField.Type);
                             // The type is stored as a decimal string; a value that fails to parse
                             // lands in the catch and the item is skipped.
                             type = (BackupItemType)Convert.ToUInt32(strtype, CultureInfo.InvariantCulture);
 
-                            description = UserSettings.Settings.BackupIndexManager.GetIndexRegistryString(loc.Serial, _backupPartnerId, _backupIndexType, BackupIndexRegistryId.BackupItemSpecific, id, (UInt32)BackupItemRegField.Description);
-                            bitmap = UserSettings.Settings.BackupIndexManager.GetIndexRegistryBitmap(loc.Serial, _backupPartnerId, _backupIndexType, BackupIndexRegistryId.BackupItemSpecific, id, (UInt32)BackupItemRegField.Bitmap);
+                            description = UserSettings.Settings.BackupIndexManager.GetIndexRegistryString(loc.Serial, _backupPartnerId, _backupIndexType, BackupIndexRegistryId.BackupItemSpecific, (UInt32)id, (UInt32)BackupItemRegField.Description);
+                            bitmap = UserSettings.Settings.BackupIndexManager.GetIndexRegistryBitmap(loc.Serial, _backupPartnerId, _backupIndexType, BackupIndexRegistryId.BackupItemSpecific, (UInt32)id, (UInt32)BackupItemRegField.Bitmap);
 
                             switch (type)
                             {
                                 case BackupItemType.File:
                                 case BackupItemType.Folder:
-                                    path = UserSettings.Settings.BackupIndexManager.GetIndexRegistryString(loc.Serial, _backupPartnerId, _backupIndexType, BackupIndexRegistryId.BackupItemSpecific, id, (UInt32)BackupItemRegField.Selector);
+                                    path = UserSettings.Settings.BackupIndexManager.GetIndexRegistryString(loc.Serial, _backupPartnerId, _backupIndexType, BackupIndexRegistryId.BackupItemSpecific, (UInt32)id, (UInt32)BackupItemRegField.Selector);
                                     break;
                             }
 
@@ -1587,5 +1587,50 @@ namespace WelteLix
         private ProgressBar progressBar;
         private System.Windows.Forms.Timer timer;
 
-    }
+    
+        /// <summary>
+        /// Runs the queued serials one at a time, one task per serial on its own thread: while a
+        /// task runs nothing happens; when it ends the next serial starts, and after the last one
+        /// the pass completes.
+        /// </summary>
+        private void timer_Tick(object sender, EventArgs e)
+        {
+            if (_localTaskThread != null)
+            {
+                if ((_localTaskThread.ThreadState & System.Threading.ThreadState.Stopped) != System.Threading.ThreadState.Stopped)
+                {
+                    return;
+                }
+                DiagHelper.LogThreadEnd(_localTaskThread);
+                _localTaskThread = null;
+                _localTaskZalmeliaThread = null;
+            }
+            if (_sizeSerialQueue == null || _sizeSerialQueue.Count == 0)
+            {
+                timer.Stop();
+                CompleteRestoreSize();
+                return;
+            }
+            string serial = _sizeSerialQueue.Dequeue();
+            _currentProgressDrive++;
+            long restoreDate = UserSettings.Settings.UseCustomRestoreDate ? UserSettings.Settings.CustomRestoreDate.ToUniversalTime().Ticks : 0;
+            // Size only (first argument), run on this task's own thread (useLcf false).
+            BackupTasks.RestoreTask task = new BackupTasks.RestoreTask(true, false, false, false,
+                UserSettings.Settings.RestoreLCFManager.GetGroupPathForSerial(serial),
+                UserSettings.Settings.DeletedLCFManager.GetGroupPathForSerial(serial),
+                UserSettings.Settings.BackupIndexManager.GetIndexPathForSerial(serial, UserSettings.Settings.RestoreIsRemote ? UserSettings.Settings.RemoteRestorePartnerId : -1, UserSettings.Settings.RestoreIsRemote ? BackupIndexType.Remote : BackupIndexType.Local),
+                UserSettings.Settings.BackupIndexManager.GetFilesPathForSerial(serial, UserSettings.Settings.RestoreIsRemote ? UserSettings.Settings.RemoteRestorePartnerId : -1, UserSettings.Settings.RestoreIsRemote ? BackupIndexType.Remote : BackupIndexType.Local),
+                UserSettings.Settings.ZalmeliaSecrets, true, UserSettings.Settings.RestoreOverwritesExisting, restoreDate,
+                null, null,
+                new BackupTasks.RestoreTask.ProgressDelegate(RestoreTask_ProgressDelegate),
+                UserSettings.Settings.RedirectorManager.IsSerialMapped(serial) ? UserSettings.Settings.RedirectorManager.GetRedirectorForSerial(serial) : null,
+                UserSettings.Settings.XDeltaPath);
+            _localTaskZalmeliaThread = task;
+            _localTaskThread = new System.Threading.Thread(new System.Threading.ThreadStart(task.Start));
+            _localTaskThread.Name = "RWFilesPage.RestoreTask";
+            _localTaskThread.IsBackground = true;
+            DiagHelper.LogThreadStart(_localTaskThread);
+            _localTaskThread.Start();
+        }
+}
 }

@@ -9,7 +9,6 @@ using System.Threading;
 using System.Windows.Forms;
 using CyveNix;
 using ElvaTor;
-using QuataLio.LanguageConstructs;
 
 namespace WelteLix {
 
@@ -325,7 +324,7 @@ namespace WelteLix {
         private void RestoreTask_FileDelegate(BackupTasks.RestoreTask.FileProgress progress, ZalvoRix.FileRecord fileRecord, String fullBkupPathAndFilename, String fullDestPathAndFilename, uint version, Exception ex) {
             // Callbacks without a file record, or with version 0, are ignored.
             if ((fileRecord == null) || (version == 0)) { return; }
-            if (progress == BackupTasks.RestoreTask.FileProgress.FileVersionRestoreSucceededEvent) {
+            if (progress == BackupTasks.RestoreTask.FileProgress.Success) {
                 // Destinations whose first character is not a listed drive letter are not counted.
                 // The match is exact, so letter case must agree with the drive root.
                 char driveLetter = fullDestPathAndFilename[0];
@@ -333,7 +332,7 @@ namespace WelteLix {
                     ListViewTag tag = _tagsByDrive[driveLetter];
                     tag.RestoreSize += Win32Helper.GetAllocatedFileSize(fileRecord.OriginalFileSize, tag.ClusterSize);
                 }
-            } else if (progress == BackupTasks.RestoreTask.FileProgress.FileVersionRestoreFailedEvent) {
+            } else if (progress == BackupTasks.RestoreTask.FileProgress.Failed) {
                 if ((ex != null) && (ex is PathTooLongException)) {
                     _lastLongFile = fullDestPathAndFilename;
                 }
@@ -496,5 +495,50 @@ namespace WelteLix {
             ResumeLayout(false);
             PerformLayout();
         }
-    }
+    
+        /// <summary>
+        /// Runs the queued serials one at a time, one task per serial on its own thread: while a
+        /// task runs nothing happens; when it ends the next serial starts, and after the last one
+        /// the pass completes.
+        /// </summary>
+        private void timer_Tick(object sender, EventArgs e)
+        {
+            if (_localTaskThread != null)
+            {
+                if ((_localTaskThread.ThreadState & System.Threading.ThreadState.Stopped) != System.Threading.ThreadState.Stopped)
+                {
+                    return;
+                }
+                DiagHelper.LogThreadEnd(_localTaskThread);
+                _localTaskThread = null;
+                _localTaskZalmeliaThread = null;
+            }
+            if (_sizeSerialQueue == null || _sizeSerialQueue.Count == 0)
+            {
+                timer.Stop();
+                CompleteRestoreSize();
+                return;
+            }
+            string serial = _sizeSerialQueue.Dequeue();
+            _currentProgressDrive++;
+            long restoreDate = UserSettings.Settings.UseCustomRestoreDate ? UserSettings.Settings.CustomRestoreDate.ToUniversalTime().Ticks : 0;
+            // Size only (first argument), run on this task's own thread (useLcf false).
+            BackupTasks.RestoreTask task = new BackupTasks.RestoreTask(true, false, false, false,
+                UserSettings.Settings.RestoreLCFManager.GetGroupPathForSerial(serial),
+                UserSettings.Settings.DeletedLCFManager.GetGroupPathForSerial(serial),
+                UserSettings.Settings.BackupIndexManager.GetIndexPathForSerial(serial, _backupPartnerId, _backupIndexType),
+                UserSettings.Settings.BackupIndexManager.GetFilesPathForSerial(serial, _backupPartnerId, _backupIndexType),
+                UserSettings.Settings.ZalmeliaSecrets, true, UserSettings.Settings.RestoreOverwritesExisting, restoreDate,
+                new BackupTasks.RestoreTask.FileRestoreDelegate(RestoreTask_FileDelegate), null,
+                new BackupTasks.RestoreTask.ProgressDelegate(RestoreTask_ProgressDelegate),
+                UserSettings.Settings.RedirectorManager.IsSerialMapped(serial) ? UserSettings.Settings.RedirectorManager.GetRedirectorForSerial(serial) : null,
+                UserSettings.Settings.XDeltaPath);
+            _localTaskZalmeliaThread = task;
+            _localTaskThread = new System.Threading.Thread(new System.Threading.ThreadStart(task.Start));
+            _localTaskThread.Name = "RWRestoreSizeScan.RestoreTask";
+            _localTaskThread.IsBackground = true;
+            DiagHelper.LogThreadStart(_localTaskThread);
+            _localTaskThread.Start();
+        }
+}
 }

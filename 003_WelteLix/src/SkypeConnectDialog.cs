@@ -100,7 +100,7 @@ namespace WelteLix
         while (_worker.IsBusy)
         {
           Thread.Sleep(SkypeConnectDialogThreadDefaultSleep);
-          Application.DoEvents();
+          System.Windows.Forms.Application.DoEvents();
 
           elapsed += SkypeConnectDialogThreadDefaultSleep;
 

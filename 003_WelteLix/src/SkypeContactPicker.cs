@@ -315,6 +315,41 @@ namespace WelteLix
 
 		#endregion
 
+		/// <summary>
+		/// Refills the combo box with the placeholder and one item per Skype friend, sorted, and
+		/// selects the item of the current SkypeHandle (else the placeholder).
+		/// </summary>
+		void PopulateComboBox()
+		{
+			if (InvokeRequired)
+			{
+				BeginInvoke(new MethodInvoker(PopulateComboBox));
+				return;
+			}
+			ResetComboItemList();
+			if (UserSettings.Settings.IsSkypeAPIAttached())
+			{
+				foreach (SKYPE4COMLib.User user in UserSettings.Settings.Skype.Friends)
+				{
+					_comboItems.Add(new CAPartnerPageComboBoxItem(user));
+				}
+			}
+			_comboItems.Sort();
+			comboContact.BeginUpdate();
+			comboContact.Items.Clear();
+			int selected = 0;
+			foreach (CAPartnerPageComboBoxItem item in _comboItems)
+			{
+				int index = comboContact.Items.Add(item);
+				if (_skypeHandle != null && item.User != null && item.User.Handle == _skypeHandle)
+				{
+					selected = index;
+				}
+			}
+			comboContact.EndUpdate();
+			comboContact.SelectedIndex = selected;
+		}
+
 		void ResetComboItemList()
 		{
 			// Clear the combo box, put the helper item in.

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.ComponentModel;
 using System.Collections.Generic;
 using CyveNix;
-using CyveNix.UserSettings;
+using static CyveNix.UserSettings;
 
 namespace 
 WelteLix

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using ElvaTor;
 using CyveNix;
-using CyveNix.UserSettings;
-using BkupTasks;
+using static CyveNix.UserSettings;
 using System.Globalization;
 using System.Reflection;
 

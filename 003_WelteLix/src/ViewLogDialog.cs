@@ -2,8 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Globalization;
 using CyveNix;
-using CyveNix.UserSettings;
-using CyveNix.Log;
+using static CyveNix.UserSettings;
 
 namespace WelteLix
 {

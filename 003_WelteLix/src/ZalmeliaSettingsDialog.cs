@@ -28,6 +28,18 @@ namespace WelteLix
         private bool _backupSetDirty;
 
         /// <summary>
+        /// Page indexes for the initialPage argument, in the order the pages are added.
+        /// </summary>
+        public static class TabId
+        {
+            public const int Backup = 0;
+            public const int SkypeFriends = 1;
+            public const int Statistics = 2;
+            public const int Advanced = 3;
+            public const int About = 4;
+        }
+
+        /// <summary>
         /// Initializes an instance of the Zalmelia settings dialog.
         /// </summary>
         /// <param name="settingsFromCA">True if the Settings... command has been selected from the context menu.</param>

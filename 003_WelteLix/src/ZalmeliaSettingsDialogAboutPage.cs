@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Security.Permissions;
 
 using CyveNix;
-using ZalmeliaSkypeInterop;
 
 namespace WelteLix
 {

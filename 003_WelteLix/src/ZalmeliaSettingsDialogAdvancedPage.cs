@@ -17,7 +17,7 @@ using ICSharpCode.SharpZipLib.Zip;
 
 namespace WelteLix
 {
-	public class ZalmeliaSettingsDialogAdvancedPage : ZalmeliaSettingsBasePage
+	public partial class ZalmeliaSettingsDialogAdvancedPage : ZalmeliaSettingsBasePage
 	{
 		#region Helper classes
 		/// <summary>

@@ -44,6 +44,20 @@ namespace WelteLix
     }
 
     /// <summary>
+    /// Mono's list view refuses a transparent back colour (its inner item control does not
+    /// support one); there the window colour stands in.
+    /// </summary>
+    public override Color BackColor
+    {
+      get { return base.BackColor; }
+      set
+      {
+        try { base.BackColor = value; }
+        catch (ArgumentException) { base.BackColor = SystemColors.Window; }
+      }
+    }
+
+    /// <summary>
     /// Invalidates the parent rect. Used when the control needs to be redrawn.
     /// </summary>
     public void InvalidateParentRect()

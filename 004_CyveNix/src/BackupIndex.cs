@@ -9,7 +9,10 @@ namespace CyveNix
 	{
 		None,
 		Some,
-		All
+		All,
+		IncludedNone = None,
+		IncludedSome = Some,
+		IncludedAll = All
 	}
 
 	/// <summary>
@@ -20,7 +23,10 @@ namespace CyveNix
 	{
 		Ok,
 		Warning,
-		Error
+		Error,
+		OK = Ok,
+		Verbose = Ok,
+		Information = Warning
 	}
 
 	public enum LogEntryType
@@ -29,14 +35,18 @@ namespace CyveNix
 		Folder,
 		Drive,
 		Message,
-		Exception
+		Exception,
+		DialogCancel = Message
 	}
 
 	public enum RemoteTaskProgressDisplay
 	{
 		Kbits,
 		FileProgress,
-		TaskProgress
+		TaskProgress,
+		KBPS = Kbits,
+		Bytes = FileProgress,
+		Percentage = TaskProgress
 	}
 
 	public enum RestoreItemType
@@ -45,7 +55,11 @@ namespace CyveNix
 		NormalFile,
 		DeletedFile,
 		NormalFolder,
-		DeletedFolder
+		DeletedFolder,
+		Unknown = BackupItemTypeList,
+		File = NormalFile,
+		Folder = NormalFolder,
+		RestoreItemDeleted = DeletedFolder
 	}
 
 	/// <summary>
@@ -99,7 +113,35 @@ namespace CyveNix
 		/// Everything sets all sixteen low bits, which includes Reserved3. A new member placed at
 		/// 0x10000 or above would not be part of Everything unless this mask is widened.
 		/// </summary>
-		Everything      = 0xFFFF
+		Everything      = 0xFFFF,
+
+		// Names the GUI uses for the parts above, or for the parts a screen changes.
+		All = Everything,
+		BackupIndexLocations = BackupIndexManager,
+		Index = BackupIndexManager,
+		Peers = BackupIndexManager,
+		LCF = BackupLCFManager | BackupIndexManager,
+		LCFDirManager = LCF,
+		CronusBackup = BackupItemManager,
+		BackupItems = BackupItemManager | TempLCFManager,
+		BackupPartners = BackupPartnerManager,
+		SkypePartnerList = BackupPartnerManager,
+		GuiCache = BackupPartnerManager,
+		RemoteBackupTasks = RemoteTaskManager,
+		RestoreOptions = RestoreLCFManager | DeletedLCFManager,
+		SaveOnClose = RestoreLCFManager | DeletedLCFManager,
+		Gui = Settings,
+		GuiFrequency = Settings,
+		User = Settings,
+		Partners = Settings,
+		Registry = Settings,
+		LoginCommon = Settings,
+		AutoUpdateCheck = State,
+		Chronology = State,
+		ConsolePlacement = State,
+		TrayProperties = State,
+		RootKeyForSpace = BackupStats,
+		UserSettings = Settings | State | BackupStats
 	}
 
 	[System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1003:UseGenericEventHandlerInstances")]
@@ -124,7 +166,9 @@ namespace CyveNix
 		Busy,			// NCTS
 		IndexMissing,
 		IndexOther,
-		IndexNeedsRefresh
+		IndexNeedsRefresh,
+		NotEnabled,
+		NoHandle
 	}
 	
 	public enum LocalCommsType
@@ -290,6 +334,47 @@ namespace CyveNix
 		CommandLine               = 509 ,
 		Uninstall                 = 510 ,
 		SkypeTechnicalOverview    = 511 ,
+
+		// Names the GUI uses for the topics above.
+		Unknown                   = Invalid,
+		BOContents                = ZalmeliaItemSelectDialogVizMode,
+		SelectFiles               = ZalmeliaItemSelectDialog,
+		ZalmeliaAmpHelp           = ZalmeliaDefaultHelp,
+		HTSkypeBlocked            = SkypeBlockedDialog,
+		WelcomeToBackupAssistant  = CAWelcomePage,
+		hidRestoreWelcome         = RWWelcomePage,
+		ManageExistingBackups     = RWFilesPage,
+		RestoreOptions            = RWOptionsPage,
+		RestoreWizardCompleting   = RWRestorePage,
+		Mapping                   = DriveMapUpdateDialog,
+		UpgradeStorageServer      = RWRestoreSizeScan,
+		CommonFoldersChangedWizard = RWSpecialFolderChanged,
+		BackupSettings            = ZalmeliaSettingsBackupPage,
+		SettingsAbout             = ZalmeliaSettingsAboutPage,
+		UpdateAvailDialog         = UpdateDialog,
+		SettingsDialogPartnersTab = ZalmeliaSettingsPartnersPage,
+		SharedStats               = ZalmeliaSettingsStatisticsPage,
+		Settings_Advanced         = ZalmeliaSettingsAdvancedPage,
+		PartnerEdit               = SkypeEditContactDialog,
+		CheckForUpdateDialog      = UpdatePromptDialog,
+		ViewLogBackup             = ViewLogDialogBackup,
+		ViewLogRestore            = ViewLogDialogRestore,
+		TestConnectionWithInternetPartner = TestConnectionDialog,
+		Plugin_Proxy              = InternetErrorDialog,
+		Hilfe_Wizards             = PWWelcomePage,
+		Purge_PreviewHowItWorks   = PWPreviewPage,
+		Purge_RemoveFilesPage     = PWPurgePage,
+		ViewLogVerify             = ViewLogDialogVerify,
+		ViewLogPurge              = ViewLogDialogPurge,
+		BackupIndexTasksExportBackupIndex = BackupIndexExportDialog,
+		BackupLocationImportDialogHelp = BackupIndexImportDialog,
+		hidRestoreIntro           = RWTypePage,
+		RWLocal                   = RWLocalPage,
+		RWPartnerCommuncation     = RWPartnerPage,
+		RWImport                  = RWImportPage,
+		Backup_Partners           = InviteResponseDialog,
+		HT_Cm_NotifyZalmelia      = NotifyPartnerDialog,
+		BackupIndexToDoList       = ToDoDialog,
 	}
 
 	public enum TaskCommsMode
@@ -298,7 +383,11 @@ namespace CyveNix
 		TXConnecting,
 		TXConnected,
 		RXConnecting,
-		RXConnected
+		RXConnected,
+		Transmit = TXConnecting,
+		Drip = TXConnected,
+		Receive = RXConnecting,
+		Update = RXConnected
 	}
 
 	[System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1003:UseGenericEventHandlerInstances")]

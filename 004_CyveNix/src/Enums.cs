@@ -14,7 +14,19 @@ namespace CyveNix
 		SquatterIndex = 2,
 		Local = LocalIndex,
 		Remote = RemoteIndex,
-		Squatter = SquatterIndex
+		Squatter = SquatterIndex,
+		// Names the GUI uses for the same three kinds.
+		Backup = LocalIndex,
+		Filesystem = LocalIndex,
+		Main = LocalIndex,
+		Primary = LocalIndex,
+		LocalBackupType = LocalIndex,
+		RemotePrimary = RemoteIndex,
+		RestoreType = RemoteIndex,
+		Imported = RemoteIndex,
+		Received = RemoteIndex,
+		PartnerBackup = SquatterIndex,
+		Sent = SquatterIndex
 	}
 
 	public enum BackupIndexStatus
@@ -25,7 +37,12 @@ namespace CyveNix
 		Bad,
 		AccessDenied,
 		ExpectedFilesPresent,
-		ExpectedFilesMissing
+		ExpectedFilesMissing,
+		// Names the GUI uses: a full verify answers Ok, a quick check ExpectedFilesPresent; both are usable.
+		Writable = Ok,
+		ReadOnly = ExpectedFilesPresent,
+		Unavailable = AccessDenied,
+		Missing = ExpectedFilesMissing
 	}
 
 	/// <summary>
@@ -35,14 +52,32 @@ namespace CyveNix
 	{
 		BackupItems = 1,
 		SpecialFolders = 2,
-		BackupInstance = 3
+		BackupInstance = 3,
+		BackupCount = 4,
+		BackupSequence = 5,
+		RemoteFlags = 6,
+		BackupItemSpecific = BackupItems,
+		InstanceGUID = BackupInstance
+	}
+
+	/// <summary>
+	/// The sub-types of a backup item's records under BackupIndexRegistryId.BackupItems.
+	/// </summary>
+	public enum BackupItemRegField : uint
+	{
+		Bitmap = 0,
+		Name = 1,
+		Description = 2,
+		Type = 3,
+		Selector = 4
 	}
 
 	public enum BackupItemType
 	{
 		Folder,
 		File,
-		TypeList
+		TypeList,
+		EffectiveBomb = TypeList
 	}
 
 	/// <summary>
@@ -104,7 +139,13 @@ namespace CyveNix
 		InvitationApproved,
 		InvitationRejected,
 		Blocked,
-		Disabled
+		Disabled,
+		// Names the GUI uses for the same states.
+		Active = InvitationApproved,
+		Allow = InvitationApproved,
+		Enabled = InvitationApproved,
+		Rejected = InvitationRejected,
+		Unsure = InvitationPending
 	}
 
 	public enum ZalmeliaLicense : int
@@ -150,7 +191,10 @@ namespace CyveNix
 		CSF_FOLDERID_Downloads,
 		CSF_FOLDERID_Contacts,
 		CSF_FOLDERID_SavedGames,
-		CSF_FOLDERID_RecordedTV
+		CSF_FOLDERID_RecordedTV,
+		Desktop = CSF_DESKTOPDIRECTORY,
+		MyDocuments = CSF_PERSONAL,
+		UserFiles = CSF_FOLDERID_Profile
 	}
 
 	/// <summary>
@@ -182,6 +226,8 @@ namespace CyveNix
 		public static readonly Guid FOLDERID_Contacts = new Guid("56784854-C6CB-462B-8169-88E350ACB882");
 		public static readonly Guid FOLDERID_SavedGames = new Guid("4C5C32FF-BB9D-43B0-B5B4-2D72E54EAAA4");
 		public static readonly Guid FOLDERID_RecordedTV = new Guid("BD85E001-112E-431E-983B-7B15AC09FFF1");
+		// The user's files folder is the profile folder.
+		public static readonly Guid FOLDERID_UsersFiles = FOLDERID_Profile;
 	}
 
 	public enum ZalmeliaDriveType

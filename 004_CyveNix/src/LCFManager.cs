@@ -266,8 +266,8 @@ namespace CyveNix
 			}
 
 			DirectoryInfo dirInfo = new DirectoryInfo (_basePersistPath);
-			// Search only for "*.xml"
-			FileInfo [] lcfgFiles = dirInfo.GetFiles ("*.xml");
+			// Search only for "*.XML", the name LcfgSavePath writes
+			FileInfo [] lcfgFiles = dirInfo.GetFiles ("*.XML");
 
 			// 1) Create LcfGroups for all XML files and
 			// 2) Register them
@@ -375,8 +375,7 @@ namespace CyveNix
 		}
 		internal string LcfgSavePath (LcfGroup lcfg)
 		{
-			// For serial "1A2B3C4D" this gives "<base>\1A2B3C4D.XML"; Load searches "*.xml", which
-			// matches it on a case-insensitive file system.
+			// For serial "1A2B3C4D" this gives "<base>\1A2B3C4D.XML", which Load searches for.
 			return Path.Combine (_basePersistPath, lcfg.SerialNumber + ".XML");
 		}
 		#endregion 'Private' but internal methods

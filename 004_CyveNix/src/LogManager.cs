@@ -131,6 +131,16 @@ namespace CyveNix
 		// Write one extended log entry
 		// -------------------------------------------------------------------------
 
+		public void Log(LogEntryType type, LogEntrySeverity severity, string pathOrMessage)
+		{
+			Log(type, severity, pathOrMessage, null, 0);
+		}
+
+		public void Log(LogEntryType type, LogEntrySeverity severity, string pathOrMessage, Exception error)
+		{
+			Log(type, severity, pathOrMessage, error, 0);
+		}
+
 		public void Log(LogEntryType type, LogEntrySeverity severity, string pathOrMessage, Exception error, long filesize)
 		{
 			// Version is written as 0 and the time as local time.

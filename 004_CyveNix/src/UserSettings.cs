@@ -628,8 +628,9 @@ namespace CyveNix
 							{
 								//we're alone - create our group!
 								LCF.LcfGroup group = new LCF.LcfGroup(_allFilesInIndexGroupPath);
-								group.IncludePath(@"C:\", true, true);
-								group.SetDrive('C');
+								char systemDrive = MiscHelper.GetSystemDriveLetter();
+								group.IncludePath(PathUtils.GetDriveRoot(systemDrive), true, true);
+								group.SetDrive(systemDrive);
 								group.Save();
 							}
 						}
@@ -676,8 +677,10 @@ namespace CyveNix
 								//NOTE: No Compress List Does Not Include TypeListAllOffice
 
 								LCF.LcfGroup group = new LCF.LcfGroup(_noCompressGroupPath);
-								group.AddToIncludedWildcardList(@"C:\", noCompressList);
-								group.SetDrive('C');
+								// The system drive: 'C' on Windows, '/' here, where "C:\" is no path.
+								char systemDrive = MiscHelper.GetSystemDriveLetter();
+								group.AddToIncludedWildcardList(PathUtils.GetDriveRoot(systemDrive), noCompressList);
+								group.SetDrive(systemDrive);
 								group.Save();
 							}
 						}

@@ -351,6 +351,15 @@ namespace CyveNix
 		#region Services
 		public static bool IsServiceMissingOrDisabled(string serviceName)
 		{
+			// Mono has no ServiceController.StartType; here the shadow copy services stand in as
+			// stubs/VolumeShadowCopy, so they are neither missing nor disabled.
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+				return false;
+			return IsServiceDisabled(serviceName);
+		}
+
+		private static bool IsServiceDisabled(string serviceName)
+		{
 			try
 			{
 				using (ServiceController service = new ServiceController(serviceName))

@@ -32,6 +32,28 @@ namespace ElvaTor
             return false;
         }
 
+        /// <summary>
+        /// Stops the service and waits up to timeoutMs for it to stop; true once stopped.
+        /// </summary>
+        public static bool StopZalmeliaService(int timeoutMs)
+        {
+            ServiceManager.Stop(DortaVikServiceName);
+            return waitForStatus(ServiceControllerStatus.Stopped, timeoutMs);
+        }
+
+        /// <summary>
+        /// Installs the service from this program's folder.
+        /// </summary>
+        public static void InstallZalmeliaService()
+        {
+            ServiceManager.Install(DortaVikServiceName, AppDomain.CurrentDomain.BaseDirectory);
+        }
+
+        public static void UninstallZalmeliaService()
+        {
+            ServiceManager.Uninstall(DortaVikServiceName);
+        }
+
         private static bool waitForStatus(ServiceControllerStatus status, int timeoutMs)
         {
             DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMs);

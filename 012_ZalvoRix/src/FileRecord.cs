@@ -286,7 +286,7 @@ namespace ZalvoRix
             NewRecord.m_ParentFolder = encrypt(m_ParentFolder, secrets);
             NewRecord.m_SubFolder = encrypt(m_SubFolder, secrets);
             NewRecord.m_BkupAttributes |= BkupAttributeStringsEncrypted;
-            return (NewRecord);
+            return (NewRecord.rehash());
         }
 
         public FileRecord CloneDecrypted(ZalmeliaSecrets secrets)
@@ -297,17 +297,47 @@ namespace ZalvoRix
             NewRecord.m_ParentFolder = decrypt(m_ParentFolder, secrets);
             NewRecord.m_SubFolder = decrypt(m_SubFolder, secrets);
             NewRecord.m_BkupAttributes &= ~BkupAttributeStringsEncrypted;
-            return (NewRecord);
+            return (NewRecord.rehash());
         }
 
+        /// <summary>
+        /// The name hashes follow the names, so an index that holds the record finds it by the names
+        /// it carries (the partner's by the encrypted ones).
+        /// </summary>
+        private FileRecord rehash()
+        {
+            if (m_SrcFilename != null && m_SrcFilePath != null)
+            {
+                FileRecord named = new FileRecord(m_SrcFilename, m_SrcFilePath, null);
+                m_FilenameHash = named.m_FilenameHash;
+                m_FolderHash = named.m_FolderHash;
+                m_ParentHash = named.m_ParentHash;
+            }
+            return this;
+        }
+
+        /// <summary>
+        /// Each name between separators is encrypted on its own (upper-case hex) and the separators
+        /// and a drive ("C:") are kept, so an encrypted record still has a rooted folder and a file
+        /// name that the partner's index can store and find.
+        /// </summary>
         private static string encrypt(string s, ZalmeliaSecrets secrets)
         {
-            return s == null ? null : Convert.ToBase64String(SecurityUtils.EncryptBytes(Encoding.Unicode.GetBytes(s), secrets));
+            return s == null ? null : mapNames(s, n => SecurityUtils.ByteArrayToHexString(SecurityUtils.EncryptBytes(Encoding.Unicode.GetBytes(n), secrets)));
         }
 
         private static string decrypt(string s, ZalmeliaSecrets secrets)
         {
-            return s == null ? null : Encoding.Unicode.GetString(SecurityUtils.DecryptBytes(Convert.FromBase64String(s), secrets));
+            return s == null ? null : mapNames(s, n => Encoding.Unicode.GetString(SecurityUtils.DecryptBytes(SecurityUtils.HexStringToByteArray(n), secrets)));
+        }
+
+        private static string mapNames(string s, Func<string, string> map)
+        {
+            string[] names = s.Split(System.IO.Path.DirectorySeparatorChar);
+            for (int i = 0; i < names.Length; i++)
+                if (names[i].Length > 0 && !names[i].EndsWith(":", StringComparison.Ordinal) && names[i] != ".")
+                    names[i] = map(names[i]);
+            return string.Join(System.IO.Path.DirectorySeparatorChar.ToString(), names);
         }
 
         public byte[] Serialize()

@@ -42,13 +42,34 @@ namespace ServiceControlManager
             return ServiceControllerStatus.Running;
         }
 
+        private static string getInstallFile(string serviceName)
+        {
+            return Path.Combine(Path.GetTempPath(), serviceName + ".service");
+        }
+
         /// <summary>
-        /// Starts the service's exe under mono-service; the exe is the service name + ".exe" in exeFolder.
+        /// Records the folder of the service's exe; Start then runs that exe.
+        /// </summary>
+        public static void Install(string serviceName, string exeFolder)
+        {
+            File.WriteAllText(getInstallFile(serviceName), exeFolder);
+        }
+
+        public static void Uninstall(string serviceName)
+        {
+            File.Delete(getInstallFile(serviceName));
+        }
+
+        /// <summary>
+        /// Starts the service's exe under mono-service; the exe is the service name + ".exe" in the folder it was
+        /// installed from, else in exeFolder.
         /// </summary>
         public static void Start(string serviceName, string exeFolder)
         {
-            if (GetStatus(serviceName) == ServiceControllerStatus.Running)
+            if (GetStatus(serviceName) != ServiceControllerStatus.Stopped)
                 return;
+            if (File.Exists(getInstallFile(serviceName)))
+                exeFolder = File.ReadAllText(getInstallFile(serviceName));
             // A lock file left by a service that died would stop mono-service from starting it again.
             File.Delete(GetLockFile(serviceName));
             string exe = Path.Combine(exeFolder, serviceName + ".exe");

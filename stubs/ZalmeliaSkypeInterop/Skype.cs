@@ -8,6 +8,8 @@
 //                handle <handle> [full name]
 //                contact <handle> [full name]     (one line per contact)
 //   ports:     <directory>/<handle>.port holds the port the signed-in handle listens on (from Attach)
+//   last seen: <directory>/<handle>.seen is written when the handle signs out (User.LastOnline)
+//   SkypeOut:  a contact whose handle is a phone number (+...) is a SkypeOut contact
 //   IMs:       SendMessage appends "<from>\t<text>" to <directory>/<to>.im.txt
 using System;
 using System.Collections;
@@ -172,6 +174,7 @@ namespace SKYPE4COMLib
                 if (m_Listener == null)
                     return;
                 try { File.Delete(portFile(m_CurrentUser.Handle)); } catch (IOException) { }
+                try { File.WriteAllText(seenFile(m_CurrentUser.Handle), DateTime.Now.ToString("o")); } catch (IOException) { }
                 m_Listener.Stop();
                 m_Listener = null;
             }
@@ -211,6 +214,19 @@ namespace SKYPE4COMLib
         internal string portFile(string handle)
         {
             return Path.Combine(m_Dir, handle + ".port");
+        }
+
+        internal string seenFile(string handle)
+        {
+            return Path.Combine(m_Dir, handle + ".seen");
+        }
+
+        internal DateTime LastOnlineOf(string handle)
+        {
+            if (OnlineStatusOf(handle) == TOnlineStatus.olsOnline)
+                return DateTime.Now;
+            string file = seenFile(handle);
+            return File.Exists(file) ? File.GetLastWriteTime(file) : DateTime.MinValue;
         }
 
         internal string NextStreamHandle(string partner)
@@ -386,6 +402,22 @@ namespace SKYPE4COMLib
         public TOnlineStatus OnlineStatus
         {
             get { return m_Skype.OnlineStatusOf(m_Handle); }
+        }
+
+        /// <summary>
+        /// Now while online, else when the user last signed out (MinValue if never seen).
+        /// </summary>
+        public DateTime LastOnline
+        {
+            get { return m_Skype.LastOnlineOf(m_Handle); }
+        }
+
+        /// <summary>
+        /// A SkypeOut contact is a phone number, not a Skype user.
+        /// </summary>
+        public bool IsSkypeOutContact
+        {
+            get { return m_Handle.StartsWith("+", StringComparison.Ordinal); }
         }
     }
 
