@@ -37,7 +37,6 @@ namespace Zalmelia.Tests
             if (UserSettings.Settings.HasBackupIndexManager)
                 UserSettings.Settings.BackupIndexManager.UnloadAll();
             UserSettings.FreeSettings();
-            ServiceControlManager.ServiceManager.Stop(ServiceCtrl.DortaVikServiceName);
             Directory.Delete(m_Data, true);
         }
 

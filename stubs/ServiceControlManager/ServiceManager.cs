@@ -2,7 +2,7 @@
 // ServiceBase program run by mono-service; mono-service writes its process id into the lock file
 // <temp>/<service name>.lock, which tells whether the service runs. Start runs mono-service on the service's
 // exe; Stop sends it SIGTERM, which mono-service turns into the service's OnStop. mono-service tells nobody when
-// OnStart has returned, so a service counts as start-pending for its first seconds (StartSettleSeconds).
+// OnStart has returned, so Start gives a service it launched a few seconds (StartSettleSeconds) before returning.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -35,11 +35,7 @@ namespace ServiceControlManager
 
         public static ServiceControllerStatus GetStatus(string serviceName)
         {
-            if (getProcessId(serviceName) == 0)
-                return ServiceControllerStatus.Stopped;
-            if (File.GetLastWriteTimeUtc(GetLockFile(serviceName)).AddSeconds(StartSettleSeconds) > DateTime.UtcNow)
-                return ServiceControllerStatus.StartPending;
-            return ServiceControllerStatus.Running;
+            return getProcessId(serviceName) != 0 ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped;
         }
 
         private static string getInstallFile(string serviceName)
@@ -79,6 +75,9 @@ namespace ServiceControlManager
                 String.Format("-l:\"{0}\" -d:\"{1}\" -m:{2} \"{3}\"", GetLockFile(serviceName), exeFolder, serviceName, exe));
             start.UseShellExecute = false;
             Process.Start(start).WaitForExit();
+            for (int i = 0; i < 100 && GetStatus(serviceName) == ServiceControllerStatus.Stopped; i++)
+                System.Threading.Thread.Sleep(100);
+            System.Threading.Thread.Sleep(StartSettleSeconds * 1000);
         }
 
         public static void Stop(string serviceName)
