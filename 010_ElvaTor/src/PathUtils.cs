@@ -339,6 +339,11 @@ namespace ElvaTor
             {
                 throw new ArgumentException("path must be rooted", "path");
             }
+            // A path rooted at '/' has no drive letter that a subst or network mapping could stand for.
+            if (rootPath == "/")
+            {
+                return path;
+            }
             // QueryDosDevice takes "C:", not "C:\".
             drive = rootPath.Replace("\\", "");
             filter = "\\??\\";
