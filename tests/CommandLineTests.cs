@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Specialized;
+using System.Diagnostics;
 using System.IO;
+using System.Text;
+using System.Threading;
 using CyveNix;
 using ElvaTor;
 using LocalCtrl;
@@ -19,6 +23,7 @@ namespace Zalmelia.Tests
         private readonly string m_Src, m_IndexDir;
         private readonly StringWriter m_Out = new StringWriter();
         private readonly TextWriter m_Console = Console.Out;
+        private bool m_Started;
 
         public CommandLineTests()
         {
@@ -34,6 +39,8 @@ namespace Zalmelia.Tests
         public void Dispose()
         {
             Console.SetOut(m_Console);
+            Environment.SetEnvironmentVariable("ZALMELIA_SKYPE_PROFILE", null);
+            Environment.SetEnvironmentVariable("ZALMELIA_SKYPE_DIR", null);
             if (UserSettings.Settings.HasBackupIndexManager)
                 UserSettings.Settings.BackupIndexManager.UnloadAll();
             UserSettings.FreeSettings();
@@ -41,9 +48,12 @@ namespace Zalmelia.Tests
         }
 
         // ZalmeliaCLStartup's steps before the processor, with a backup set selecting m_Src and its index in m_IndexDir.
-        private void start(bool withBackupSet)
+        private void start(bool withBackupSet, string user = "user")
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(m_Data, "user"));
+            if (m_Started && UserSettings.Settings.HasBackupIndexManager)
+                UserSettings.Settings.BackupIndexManager.UnloadAll();
+            m_Started = true;
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(m_Data, user));
             UserSettings.FreeSettings();
             UserSettings settings = UserSettings.GetSettings();
             settings.ZalmeliaSecrets = new ZalmeliaSecrets(0, 32, 16);
@@ -106,8 +116,99 @@ namespace Zalmelia.Tests
         {
             start(true);
             Assert.Equal(0, run("/l"));
+            // A damaged backup file is reported and removed; a repaired fault does not fail the run.
+            string files = UserSettings.Settings.BackupIndexManager.GetFilesPathForSerial(LCFManager.GetCurrentSerialForPath(m_Src));
+            string damaged = Directory.GetFiles(files, "*", SearchOption.AllDirectories)[0];
+            File.WriteAllText(damaged, "overwritten");
             Assert.Equal(0, run("/v"));
+            Assert.Contains("BACKUP FAILED: FILE => " + m_Src, m_Out.ToString());
             Assert.Contains("LOCAL VERIFY FINISHED", m_Out.ToString());
+            Assert.False(File.Exists(damaged));
+        }
+
+        // A new web-service account logged in as LoginControl does, and its own Skype handle.
+        private static string logIn(string first, out string skype)
+        {
+            string email = first.ToLowerInvariant() + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.org";
+            skype = email.Split('@')[0];
+            byte[] hash;
+            ZalmeliaClientServer.PasswordHashBase.GenerateHash("secret1", out hash);
+            bool failedToCall;
+            StringCollection errors;
+            Assert.True(CwsHelper.CreateAccount(email, hash, "Pet?", "Rex", first, "Lee", "**", false, out failedToCall, out errors));
+            Assert.True(CwsHelper.Login(email, hash, false, out failedToCall));
+            UserSettings.Settings.Email = email;
+            UserSettings.Settings.Password = hash;
+            return email;
+        }
+
+        [Fact]
+        public void RemoteBackupGoesToThePartnerServingWithP()
+        {
+            // Bob's account first, so Ann can invite him; Bob accepts; Ann sees the approval and backs up locally.
+            Environment.SetEnvironmentVariable("ZALMELIA_SKYPE_DIR", Path.Combine(m_Data, "skype"));
+            start(false, "bob");
+            string bobSkype, annSkype;
+            string bob = logIn("Bob", out bobSkype);
+            UserSettings.Settings.Save(PersistItems.Everything);
+            start(true, "ann");
+            logIn("Ann", out annSkype);
+            bool failedToCall, wrongAccount;
+            Assert.True(UserSettings.Settings.BackupPartnerManager.AddPartner(LocalCommsType.Skype, annSkype, bobSkype,
+                1073741824L, bob, "Bob", true, true, out failedToCall, out wrongAccount));
+            UserSettings.Settings.Save(PersistItems.Everything);
+            File.WriteAllText(Path.Combine(m_Data, "Ann.skype"), "handle " + annSkype + " Ann\ncontact " + bobSkype + " Bob\n");
+            File.WriteAllText(Path.Combine(m_Data, "Bob.skype"), "handle " + bobSkype + " Bob\ncontact " + annSkype + " Ann\n");
+            start(false, "bob");
+            BackupPartnerManager partners = UserSettings.Settings.BackupPartnerManager;
+            partners.UpdatePartnerList();
+            BackupPartner inviter = partners.GetPartner(LocalCommsType.Skype, bobSkype, annSkype);
+            // As InviteResponseDialog accepts, taking backups from the inviter.
+            inviter.ReceivePermission = CommsPermission.Allow;
+            inviter.BackupFrom = true;
+            Assert.True(partners.UpdatePartnerReceiveStatus(inviter.Id, out failedToCall));
+            Assert.True(partners.SetActivePartner(inviter.Id, out failedToCall));
+            UserSettings.Settings.Save(PersistItems.Everything);
+            start(false, "ann");
+            Environment.SetEnvironmentVariable("ZALMELIA_SKYPE_PROFILE", Path.Combine(m_Data, "Ann.skype"));
+            UserSettings.Settings.BackupPartnerManager.UpdatePartnerList();
+            Assert.Equal(0, run("/l"));
+
+            ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PeerServer.exe"));
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            info.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(m_Data, "bob");
+            info.EnvironmentVariables["ZALMELIA_SKYPE_PROFILE"] = Path.Combine(m_Data, "Bob.skype");
+            info.EnvironmentVariables["ZALMELIA_SKYPE_DIR"] = Path.Combine(m_Data, "skype");
+            StringBuilder peerOutput = new StringBuilder();
+            int exitCode;
+            using (Process peer = Process.Start(info))
+            {
+                peer.OutputDataReceived += (sender, e) => peerOutput.AppendLine(e.Data);
+                peer.BeginOutputReadLine();
+                try
+                {
+                    for (int i = 0; i < 200 && !File.Exists(Path.Combine(m_Data, "skype", bobSkype + ".port")); i++)
+                        Thread.Sleep(100);
+                    exitCode = run("/r", "/w:1");
+                }
+                finally
+                {
+                    if (!peer.HasExited)
+                        peer.Kill();
+                    peer.WaitForExit();
+                }
+            }
+            Assert.True(exitCode == 0 && m_Out.ToString().Contains("REMOTE BACKUP COMPLETED"), m_Out + "\n--- partner:\n" + peerOutput);
+
+            // Bob's squatter index holds Ann's two files.
+            start(false, "bob");
+            BackupIndexLocation squatter = Assert.Single(UserSettings.Settings.BackupIndexManager.GetKnownLocations(BackupIndexType.Squatter));
+            int arrived = Directory.GetFiles(squatter.IndexFilesPath, "*", SearchOption.AllDirectories).Length;
+            // The partner's index sits on the chosen drive's root, outside the test's folder.
+            UserSettings.Settings.BackupIndexManager.UnloadAll();
+            Directory.Delete(Path.GetDirectoryName(squatter.IndexBasePath), true);
+            Assert.Equal(2, arrived);
         }
     }
 }

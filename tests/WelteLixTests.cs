@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
+using BackupTasks;
 using CyveNix;
 using LocalCtrl;
 using WelteLix;
@@ -17,6 +18,9 @@ namespace Zalmelia.Tests
         private static readonly string s_Data = Path.Combine(Path.GetTempPath(), "zt_weltelix_" + Guid.NewGuid().ToString("N"));
         private readonly string m_Dir = Path.Combine(s_Data, "work");
         private readonly List<string> m_Dialogs = new List<string>();
+        private readonly string m_Serial;
+        private DialogResult m_Answer;
+        private Timer m_Watcher;
 
         public WelteLixTests()
         {
@@ -28,7 +32,7 @@ namespace Zalmelia.Tests
             settings.ZalmeliaSecrets = new ElvaTor.ZalmeliaSecrets(0, 32, 16);
             settings.Save(PersistItems.State);
             // One local index, kept in the work folder (as a backup to this drive leaves it)
-            string serial = LCFManager.GetCurrentSerialForPath(m_Dir);
+            string serial = m_Serial = LCFManager.GetCurrentSerialForPath(m_Dir);
             settings.BackupIndexManager.GetBackupIndexForSerial(serial);
             settings.BackupIndexManager.UnloadBackupIndexForSerial(serial);
             string created = Path.GetDirectoryName(settings.BackupIndexManager.GetLocationForSerial(serial).IndexBasePath + "/");
@@ -40,6 +44,7 @@ namespace Zalmelia.Tests
 
         public void Dispose()
         {
+            m_Watcher?.Stop();
             UserSettings.Settings.BackupIndexManager.UnloadAll();
             UserSettings.FreeSettings();
             Directory.Delete(s_Data, true);
@@ -60,7 +65,8 @@ namespace Zalmelia.Tests
         private Timer watchModals(DialogResult boxAnswer, params Form[] ours)
         {
             Dictionary<Form, DateTime> seen = new Dictionary<Form, DateTime>();
-            Timer timer = new Timer();
+            m_Answer = boxAnswer;
+            Timer timer = m_Watcher = new Timer();
             timer.Interval = 100;
             timer.Tick += delegate
             {
@@ -79,7 +85,7 @@ namespace Zalmelia.Tests
                         Form target = f;
                         f.BeginInvoke((MethodInvoker)delegate
                         {
-                            target.DialogResult = target is ZalmeliaMessageBox ? boxAnswer : DialogResult.Cancel;
+                            target.DialogResult = target is ZalmeliaMessageBox ? m_Answer : DialogResult.Cancel;
                         });
                     }
                 }
@@ -122,34 +128,115 @@ namespace Zalmelia.Tests
             }
         }
 
-        // The local restore: the type page leads to the local page, which lists the index; Next there starts the
-        // deleted-items scan, and cancelling it (Yes to its question) keeps the wizard on the local page; closing asks first.
-        [Fact]
-        public void RestoreWizardWalksToTheLocalPageAndItsScan()
+        // Backs up one file (not in the backup set) to the local index, as a local backup does.
+        private void backupOneFile()
         {
+            string src = Path.Combine(s_Data, "src");
+            Directory.CreateDirectory(src);
+            File.WriteAllText(Path.Combine(src, "a.txt"), "alpha");
+            LcfGroup group = new LcfGroup(Path.DirectorySeparatorChar, "vol", "1234");
+            group.IncludePath(src, true, true);
+            group.Save(Path.Combine(s_Data, "set.bdg"));
+            BackupIndexLocation location = UserSettings.Settings.BackupIndexManager.GetLocationForSerial(m_Serial);
+            BkupTask backup = new BkupTask(false, true, true, false, Path.Combine(s_Data, "set.bdg"), null, location.IndexPath,
+                location.IndexFilesPath, UserSettings.Settings.ZalmeliaSecrets, false, (p, s, b, e, size) => BkupTask.FileStartResult.Success,
+                null, null, "/usr/bin/xdelta3");
+            backup.Start();
+            backup.Join();
+            Assert.True(backup.TaskCompleted);
+        }
+
+        // Shows the wizard and presses Next until the page stays (or the wizard closes); before each press, beforeNext
+        // may fill the page. Returns the pages shown.
+        private static List<string> walk(ZalmeliaBaseWizard wizard, Action<ZalmeliaBaseWizardPage> beforeNext)
+        {
+            wizard.Show();
+            pump(300);
+            Button next = (Button)wizard.Controls.Find("buttonNext", true)[0];
+            List<string> pages = new List<string> { wizard.CurrentPage.Name };
+            for (int i = 0; i < 8 && wizard.Visible; i++)
+            {
+                beforeNext?.Invoke(wizard.CurrentPage);
+                next.PerformClick();
+                pump(300);
+                if (!wizard.Visible || wizard.CurrentPage.Name == pages[pages.Count - 1])
+                    break;
+                pages.Add(wizard.CurrentPage.Name);
+            }
+            return pages;
+        }
+
+        // The local restore: the type page leads to the local page, which lists the index and scans it for deleted
+        // items; choosing "restore all" skips the file page, and Finish on the last page ends the wizard with OK.
+        [Fact]
+        public void RestoreWizardWalksALocalRestoreOfAllItemsToTheEnd()
+        {
+            backupOneFile();
             using (RestoreWizard wizard = new RestoreWizard())
             {
                 Timer watcher = watchModals(DialogResult.Yes, wizard);
-                wizard.Show();
-                pump(300);
-                Button next = (Button)wizard.Controls.Find("buttonNext", true)[0];
-                List<string> pages = new List<string> { wizard.CurrentPage.Name };
-                for (int i = 0; i < 8 && wizard.Visible; i++)
+                int listed = -1;
+                List<string> pages = walk(wizard, page =>
                 {
-                    next.PerformClick();
-                    pump(300);
-                    if (wizard.CurrentPage.Name == pages[pages.Count - 1])
-                        break;
-                    pages.Add(wizard.CurrentPage.Name);
-                }
-                Assert.Equal(new[] { "RWTypePage", "RWLocalPage" }, pages.ToArray());
-                Assert.Single(((ListView)wizard.CurrentPage.Controls.Find("listViewLocal", true)[0]).Items);
+                    if (page.Name == "RWLocalPage")
+                        listed = ((ListView)page.Controls.Find("listViewLocal", true)[0]).Items.Count;
+                    foreach (Control c in page.Controls.Find("radioRestoreAll", true))
+                        ((RadioButton)c).Checked = true;
+                });
+                Assert.Equal(new[] { "RWTypePage", "RWLocalPage", "RWWelcomePage", "RWOptionsPage", "RWRestorePage" }, pages.ToArray());
+                Assert.Equal(1, listed);
                 Assert.False(UserSettings.Settings.RestoreIsRemote);
+                pump(200);
+                watcher.Stop();
+                Assert.False(wizard.Visible);
+                Assert.Equal(DialogResult.OK, wizard.DialogResult);
+            }
+        }
+
+        // A file backed up to the index is not in the (empty) backup set: the preview finds it, and the wizard moves on
+        // to the preview and purge pages, where Next waits for the confirmation.
+        [Fact]
+        public void PurgeWizardPreviewsAFileNotInTheSetAndWaitsForConfirmation()
+        {
+            backupOneFile();
+            UserSettings.Settings.PurgeIsDeleted = false;
+            using (PurgeWizard wizard = new PurgeWizard())
+            {
+                Timer watcher = watchModals(DialogResult.Yes, wizard);
+                Assert.Equal(new[] { "PWWelcomePage", "PWPreviewPage", "PWPurgePage" }, walk(wizard, null).ToArray());
+                Assert.False(((Button)wizard.Controls.Find("buttonNext", true)[0]).Enabled);
+                wizard.Close();
+                pump(200);
+                watcher.Stop();
+                Assert.False(wizard.Visible);
+            }
+        }
+
+        // A new user with Skype signed in: the welcome page leads to sign-in, where a new account is created on the
+        // web service; no partner is chosen (No: go on without one) and no items are picked (Yes: go on), up to the
+        // last page.
+        [Fact]
+        public void ConfigurationAssistantCreatesAnAccountAndWalksToTheBackupPage()
+        {
+            Directory.CreateDirectory(Path.Combine(s_Data, "skype"));
+            File.WriteAllText(Path.Combine(s_Data, "skype", "profile.txt"), "handle ann.user Ann\ncontact bob.user Bob\n");
+            string email = "ann" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+            using (ConfigurationAssistant wizard = new ConfigurationAssistant())
+            {
+                Timer watcher = watchModals(DialogResult.Yes, wizard);
+                List<string> pages = walk(wizard, page =>
+                {
+                    foreach (string box in new[] { "textBoxEmail", "textBoxPassword", "textBoxConfirmPassword", "textBoxAnswer" })
+                        foreach (Control c in page.Controls.Find(box, true))
+                            c.Text = box == "textBoxEmail" ? email : box == "textBoxAnswer" ? "Leeds" : "secret12";
+                    m_Answer = page.Name == "CAPartnerPage" ? DialogResult.No : DialogResult.Yes;
+                });
+                Assert.Equal(new[] { "CAWelcomePage", "CALoginPage", "CAPartnerPage", "CAFilesPage", "CABackupPage" }, pages.ToArray());
+                Assert.Equal(email, UserSettings.Settings.Email);
                 wizard.Close(); // asks first, answered Yes
                 pump(200);
                 watcher.Stop();
                 Assert.False(wizard.Visible);
-                Assert.Equal(new[] { "DeletedScanDialog", "ZalmeliaMessageBox", "ZalmeliaMessageBox" }, m_Dialogs.ToArray());
             }
         }
     }

@@ -78,14 +78,14 @@ namespace WelteLix
             // 
             this.pictureBoxZalmeliaBackup.BackColor = Color.Transparent;
             this.pictureBoxZalmeliaBackup.Image = WelteLix.Properties.Resources.ZalmeliaBackup133;
-            this.pictureBoxZalmeliaBackup.Location = new Point(12, 66);
+            this.pictureBoxZalmeliaBackup.Location = new Point(12, 340);
             this.pictureBoxZalmeliaBackup.Size = new Size(133, 32);
             this.pictureBoxZalmeliaBackup.Name = "pictureBoxZalmeliaBackup";
             this.pictureBoxZalmeliaBackup.TabStop = false;
             // 
             // labelDivider
             // 
-            this.labelDivider.Location = new Point(12, 106);
+            this.labelDivider.Location = new Point(12, 60);
             this.labelDivider.Size = new Size(160, 2);
             this.labelDivider.Name = "labelDivider";
             // 

@@ -121,7 +121,7 @@ namespace WelteLix {
 
                                 // Builds a root such as "E:\" from the letter the serial is mapped
                                 // to now, which can differ from the letter saved in the header.
-                                string drivePath = string.Format( CultureInfo.InvariantCulture, "{0}:\\",
+                                string drivePath = PathUtils.GetDriveRoot(
                                     UserSettings.Settings.RedirectorManager.GetMappedDriveLetterForSerial(
                                         driveLocation.Serial ) );
 

@@ -85,7 +85,26 @@ namespace WelteLix
                 progress.Maximum = _progressMax;
                 progress.Value = _progressMin;
                 timer.Start();
+                _localTaskThread = new Thread(ScanDeleted);
+                _localTaskThread.IsBackground = true;
+                _localTaskThread.Start();
             }
+        }
+
+        // The check-deleted scan of each drive, as TaskLocalCheckDeleted runs it; OK then closes the dialog.
+        private void ScanDeleted()
+        {
+            foreach (string serial in _deletedScanSerialQ)
+            {
+                _currentScanDrive++;
+                System.IO.DriveInfo drive = Win32Helper.GetDriveInfoForSerial(serial);
+                if (_closing || drive == null || BackupIndexManager.IndexStatusIsBad(UserSettings.Settings.BackupIndexManager.GetIndexStatus(serial, false, false)))
+                    continue;
+                _localTaskZalmeliaThread = new BackupTasks.CheckDeletedTask(false, true, UserSettings.Settings.BackupIndexManager.GetIndexPathForSerial(serial), UserSettings.Settings.BackupIndexManager.GetFilesPathForSerial(serial), UserSettings.Settings.ZalmeliaSecrets, new Redirector(drive.RootDirectory.FullName[0]), CheckDeleted_ProgressDelegate);
+                _localTaskZalmeliaThread.Start();
+            }
+            if (!_closing && !IsDisposed)
+                BeginInvoke((MethodInvoker)delegate { DialogResult = DialogResult.OK; });
         }
 
         // check to see if there's anything in deletedscanserialq to do detection on

@@ -346,6 +346,12 @@ namespace WelteLix
             string serial = _purgeSerialQueue.Dequeue();
             _currentProgressDrive++;
             BackupIndexLocation location = UserSettings.Settings.BackupIndexManager.GetLocationForSerial(serial);
+            if (!UserSettings.Settings.PurgeIsDeleted && !UserSettings.Settings.BackupLCFManager.HasGroupForSerial(serial))
+            {
+                // As TaskLocalPurge: a drive not yet backed up gets its (empty) backup file group first.
+                UserSettings.Settings.BackupLCFManager.AddLcfForDrive(serial, location.HintLetter, location.VolumeLabel);
+                UserSettings.Settings.Save(PersistItems.BackupLCFManager);
+            }
             // The same purge the background task runs (TaskLocalPurge), in size-only (preview) mode.
             DeleteTask task = new DeleteTask(false, true, true, true,
                 new PurgeParams(true, !UserSettings.Settings.PurgeIsDeleted, 0, UserSettings.Settings.PurgeIsDeleted, 0),

@@ -63,6 +63,9 @@ namespace WelteLix
                 BeginInvoke(new MethodInvoker(ShowMessage));
                 return;
             }
+            // With no message the designer's "No messages" stays.
+            if (_messages.Count == 0)
+                return;
             // The two clamps let callers step the index without bounds checks. For example, with 3
             // messages an index of 3 becomes 2 and -1 becomes 0.
             if (_currentMessageIndex < 0)

@@ -221,6 +221,26 @@ namespace WelteLix
       base.OnMouseDown(e);
     }
 
+    /// <summary>
+    /// Mono paints the items in an inner control of its own and, for an owner-drawn list, asks
+    /// for each item here instead of calling OnPaint: the item is drawn as OnPaint draws it.
+    /// </summary>
+    protected override void OnDrawItem(DrawListViewItemEventArgs e)
+    {
+      Size imgSize = LargeImageList.ImageSize;
+      Image image = LargeImageList.Images[e.Item.ImageKey];
+      if (image != null)
+      {
+        e.Graphics.DrawImage(image, new Rectangle(e.Bounds.X + (e.Bounds.Width - imgSize.Width) / 2, e.Bounds.Y, imgSize.Width, imgSize.Height));
+      }
+      Rectangle textRect = new Rectangle(e.Bounds.X, e.Bounds.Y + imgSize.Height, e.Bounds.Width, e.Bounds.Height - imgSize.Height);
+      using (StringFormat formatCenter = new StringFormat() { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center })
+      using (SolidBrush fgbrush = new SolidBrush(ForeColor))
+      {
+        e.Graphics.DrawString(e.Item.Text, e.Item.Font, fgbrush, textRect, formatCenter);
+      }
+    }
+
     #endregion
   }
 }

@@ -874,8 +874,8 @@ namespace CyveNix
             {
                 throw new ArgumentException("serial parameter must be" + 8.ToString(CultureInfo.InvariantCulture) + " characters long", "key.Serial.Length");
             }
-            // Only ASCII letters of either case are accepted.
-            if (driveLetter < 'a' || driveLetter > 'z')
+            // Only ASCII letters of either case are accepted, or the root '/' of a machine without drive letters.
+            if ((driveLetter < 'a' || driveLetter > 'z') && driveLetter != '/')
             {
                 if (driveLetter < 'A' || driveLetter > 'Z')
                 {
@@ -1981,7 +1981,7 @@ namespace CyveNix
 
             // For example, serial "AB12CD34" with base "F:\" and a root folder setting of "Idx"
             // gives "F:\Idx\AB12CD34". MoveIndex builds moveToPath with this same pattern.
-            return Path.Combine(newBasePath, string.Format(CultureInfo.InvariantCulture, "{0}\\{1}", Properties.Settings.Default.DefaultBackupIndexFolder, serial));
+            return Path.Combine(newBasePath, string.Format(CultureInfo.InvariantCulture, "{0}" + Path.DirectorySeparatorChar + "{1}", Properties.Settings.Default.DefaultBackupIndexFolder, serial));
         }
 
         /// <summary>
@@ -2074,7 +2074,7 @@ namespace CyveNix
                 }
 
                 moveToPath = Path.Combine(newBasePath, string.Format(CultureInfo.InvariantCulture, 
-                    "{0}\\{1}", Properties.Settings.Default.DefaultBackupIndexFolder, key.Serial));
+                    "{0}" + Path.DirectorySeparatorChar + "{1}", Properties.Settings.Default.DefaultBackupIndexFolder, key.Serial));
                 // This existence check comes before doCleanup is set. That way the cleanup in the
                 // finally block can only ever delete a folder that this call created.
                 if (Directory.Exists(moveToPath))
@@ -2484,8 +2484,8 @@ namespace CyveNix
 
             // Build the index path based on the backup partner type
             string indexPath = Path.Combine(driveToUse.DriveInfo.RootDirectory.FullName, 
-                string.Format(CultureInfo.InvariantCulture, "{0}\\{1}\\{2}", 
-                Properties.Settings.Default.DefaultBackupIndexFolder, folder, key.BackupPartnerId));
+                string.Format(CultureInfo.InvariantCulture, "{0}{3}{1}{3}{2}", 
+                Properties.Settings.Default.DefaultBackupIndexFolder, folder, key.BackupPartnerId, Path.DirectorySeparatorChar));
 
             return this.AddLocationForSerial(key.Serial, key.BackupPartnerId, key.Type, key.InstanceGuid, indexPath);
         }

@@ -359,8 +359,8 @@ namespace CyveNix
 			if(restoreDrive < 'a' || restoreDrive > 'z')
 			{
 				// Both lower- and upper-case letters are accepted. Anything outside a-z and A-Z is
-				// rejected.
-				if(restoreDrive < 'A' || restoreDrive > 'Z')
+				// rejected, except the root '/' that is this machine's only drive.
+				if((restoreDrive < 'A' || restoreDrive > 'Z') && restoreDrive != '/')
 				{
 					throw new ArgumentException("restoreDrive parameter must be between a-z or A-Z", "restoreDrive");
 				}

@@ -234,7 +234,7 @@ namespace CyveNix {
             try {
                 // Builds one mapping per enum value. Any value that GetPlatformSpecialFolderIndex
                 // does not handle resolves to an empty path, so it is never reported or written.
-                foreach (int i in Enum.GetValues(typeof(ZalmeliaSpecialFolder))) {
+                foreach (uint i in Enum.GetValues(typeof(ZalmeliaSpecialFolder))) {
                     SpecialFolderMapping item = new SpecialFolderMapping((ZalmeliaSpecialFolder)i, backupPartnerId, indexType);
                     if (item.HasChanged) {
                         changedMappings.Add(item);

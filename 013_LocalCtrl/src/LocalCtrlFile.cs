@@ -1468,7 +1468,7 @@ namespace LocalCtrl
 			}
 			else if (m_IncludedWildcards.Count > 0)
 			{
-				commonFolder = Path.GetDirectoryName(m_IncludedWildcards[0].Folder);
+				commonFolder = Path.GetDirectoryName(m_IncludedWildcards[0].Folder) ?? m_IncludedWildcards[0].Folder;
 			}
 			else
 			{
