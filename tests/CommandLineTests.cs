@@ -39,15 +39,14 @@ namespace Zalmelia.Tests
         public void Dispose()
         {
             Console.SetOut(m_Console);
-            Environment.SetEnvironmentVariable("ZALMELIA_SKYPE_PROFILE", null);
-            Environment.SetEnvironmentVariable("ZALMELIA_SKYPE_DIR", null);
             if (UserSettings.Settings.HasBackupIndexManager)
                 UserSettings.Settings.BackupIndexManager.UnloadAll();
             UserSettings.FreeSettings();
             Directory.Delete(m_Data, true);
         }
 
-        // ZalmeliaCLStartup's steps before the processor, with a backup set selecting m_Src and its index in m_IndexDir.
+        // ZalmeliaCLStartup's steps before the processor for one user (data folder under m_Data), with a backup set
+        // selecting m_Src and its index in m_IndexDir.
         private void start(bool withBackupSet, string user = "user")
         {
             if (m_Started && UserSettings.Settings.HasBackupIndexManager)
@@ -56,7 +55,8 @@ namespace Zalmelia.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(m_Data, user));
             UserSettings.FreeSettings();
             UserSettings settings = UserSettings.GetSettings();
-            settings.ZalmeliaSecrets = new ZalmeliaSecrets(0, 32, 16);
+            if (settings.ZalmeliaSecrets == null)
+                settings.ZalmeliaSecrets = new ZalmeliaSecrets(0, 32, 16);
             if (withBackupSet)
             {
                 foreach (BackupItem defaultItem in settings.BackupItemManager.GetBackupItems())
@@ -142,16 +142,31 @@ namespace Zalmelia.Tests
             return email;
         }
 
+        // CommandLineHost (tests/CommandLineHost) running a command as one of the users, its output gathered.
+        private Process host(string user, StringBuilder output, params string[] args)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CommandLineHost.exe") + " " + string.Join(" ", args));
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            info.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(m_Data, user);
+            info.EnvironmentVariables["ZALMELIA_SKYPE_PROFILE"] = Path.Combine(m_Data, user + ".skype");
+            info.EnvironmentVariables["ZALMELIA_SKYPE_DIR"] = Path.Combine(m_Data, "skype");
+            Process process = Process.Start(info);
+            process.OutputDataReceived += (sender, e) => output.AppendLine(e.Data);
+            process.BeginOutputReadLine();
+            return process;
+        }
+
         [Fact]
         public void RemoteBackupGoesToThePartnerServingWithP()
         {
-            // Bob's account first, so Ann can invite him; Bob accepts; Ann sees the approval and backs up locally.
-            Environment.SetEnvironmentVariable("ZALMELIA_SKYPE_DIR", Path.Combine(m_Data, "skype"));
-            start(false, "bob");
+            // Bob's account first, so Ann can invite him; Bob accepts; Ann sees the approval and backs up locally
+            // (her index made under the keys her login stored).
+            start(false, "Bob");
             string bobSkype, annSkype;
             string bob = logIn("Bob", out bobSkype);
             UserSettings.Settings.Save(PersistItems.Everything);
-            start(true, "ann");
+            start(false, "Ann");
             logIn("Ann", out annSkype);
             bool failedToCall, wrongAccount;
             Assert.True(UserSettings.Settings.BackupPartnerManager.AddPartner(LocalCommsType.Skype, annSkype, bobSkype,
@@ -159,7 +174,7 @@ namespace Zalmelia.Tests
             UserSettings.Settings.Save(PersistItems.Everything);
             File.WriteAllText(Path.Combine(m_Data, "Ann.skype"), "handle " + annSkype + " Ann\ncontact " + bobSkype + " Bob\n");
             File.WriteAllText(Path.Combine(m_Data, "Bob.skype"), "handle " + bobSkype + " Bob\ncontact " + annSkype + " Ann\n");
-            start(false, "bob");
+            start(false, "Bob");
             BackupPartnerManager partners = UserSettings.Settings.BackupPartnerManager;
             partners.UpdatePartnerList();
             BackupPartner inviter = partners.GetPartner(LocalCommsType.Skype, bobSkype, annSkype);
@@ -169,28 +184,31 @@ namespace Zalmelia.Tests
             Assert.True(partners.UpdatePartnerReceiveStatus(inviter.Id, out failedToCall));
             Assert.True(partners.SetActivePartner(inviter.Id, out failedToCall));
             UserSettings.Settings.Save(PersistItems.Everything);
-            start(false, "ann");
-            Environment.SetEnvironmentVariable("ZALMELIA_SKYPE_PROFILE", Path.Combine(m_Data, "Ann.skype"));
+            start(true, "Ann");
             UserSettings.Settings.BackupPartnerManager.UpdatePartnerList();
             Assert.Equal(0, run("/l"));
+            UserSettings.Settings.BackupIndexManager.UnloadAll();
+            UserSettings.FreeSettings();
+            m_Started = false;
 
-            ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PeerServer.exe"));
-            info.UseShellExecute = false;
-            info.RedirectStandardOutput = true;
-            info.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(m_Data, "bob");
-            info.EnvironmentVariables["ZALMELIA_SKYPE_PROFILE"] = Path.Combine(m_Data, "Bob.skype");
-            info.EnvironmentVariables["ZALMELIA_SKYPE_DIR"] = Path.Combine(m_Data, "skype");
-            StringBuilder peerOutput = new StringBuilder();
-            int exitCode;
-            using (Process peer = Process.Start(info))
+            StringBuilder annOutput = new StringBuilder(), bobOutput = new StringBuilder();
+            int exitCode = -1;
+            using (Process peer = host("Bob", bobOutput, "/p", "/w:1"))
             {
-                peer.OutputDataReceived += (sender, e) => peerOutput.AppendLine(e.Data);
-                peer.BeginOutputReadLine();
                 try
                 {
                     for (int i = 0; i < 200 && !File.Exists(Path.Combine(m_Data, "skype", bobSkype + ".port")); i++)
                         Thread.Sleep(100);
-                    exitCode = run("/r", "/w:1");
+                    using (Process user = host("Ann", annOutput, "/r", "/w:1"))
+                    {
+                        if (user.WaitForExit(150000))
+                        {
+                            user.WaitForExit();
+                            exitCode = user.ExitCode;
+                        }
+                        else
+                            user.Kill();
+                    }
                 }
                 finally
                 {
@@ -199,10 +217,10 @@ namespace Zalmelia.Tests
                     peer.WaitForExit();
                 }
             }
-            Assert.True(exitCode == 0 && m_Out.ToString().Contains("REMOTE BACKUP COMPLETED"), m_Out + "\n--- partner:\n" + peerOutput);
+            Assert.True(exitCode == 0 && annOutput.ToString().Contains("REMOTE BACKUP COMPLETED"), annOutput + "\n--- partner:\n" + bobOutput);
 
             // Bob's squatter index holds Ann's two files.
-            start(false, "bob");
+            start(false, "Bob");
             BackupIndexLocation squatter = Assert.Single(UserSettings.Settings.BackupIndexManager.GetKnownLocations(BackupIndexType.Squatter));
             int arrived = Directory.GetFiles(squatter.IndexFilesPath, "*", SearchOption.AllDirectories).Length;
             // The partner's index sits on the chosen drive's root, outside the test's folder.

@@ -2,19 +2,20 @@ using System;
 using CyveNix;
 using RalbeVel;
 
-namespace Zalmelia.Tests.PeerServer
+namespace Zalmelia.Tests.CommandLineHost
 {
-    // Test-only: the partner of CommandLineTests' /r test, in its own process since UserSettings holds one user.
-    // ZalmeliaCLStartup's start steps for this process's XDG_DATA_HOME and Skype profile, then /p /w:1.
+    // Test-only: one user of CommandLineTests' /r test (the user with /r, the partner with /p), each in its own process
+    // since UserSettings holds one user and WinForms loops end only on the thread that first used WinForms.
+    // ZalmeliaCLStartup's start steps for this process's XDG_DATA_HOME and Skype profile, then the given command.
     public static class Program
     {
-        public static int Main()
+        public static int Main(string[] args)
         {
             UserSettings settings = UserSettings.GetSettings();
             if (settings.HasBackupIndexManager && settings.BackupIndexManager.DoLocationStartup())
                 settings.Save(PersistItems.BackupIndexManager);
             int exitCode;
-            using (CommandLineProcessor processor = new CommandLineProcessor(new[] { "/p", "/w:1" }))
+            using (CommandLineProcessor processor = new CommandLineProcessor(args))
                 exitCode = processor.Run();
             if (settings.HasBackupIndexManager)
                 settings.BackupIndexManager.UnloadAll();
