@@ -64,7 +64,7 @@ namespace ServiceControlManager
         {
             if (GetStatus(serviceName) != ServiceControllerStatus.Stopped)
                 return;
-            if (File.Exists(getInstallFile(serviceName)))
+            if (File.Exists(getInstallFile(serviceName)) && File.Exists(Path.Combine(File.ReadAllText(getInstallFile(serviceName)), serviceName + ".exe")))
                 exeFolder = File.ReadAllText(getInstallFile(serviceName));
             // A lock file left by a service that died would stop mono-service from starting it again.
             File.Delete(GetLockFile(serviceName));
