@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
@@ -154,6 +155,66 @@ namespace Zalmelia.Tests
             Assert.False(File.Exists(bkupA));
             string unused;
             Assert.True(latest(m_Bix, m_Files, m_Src, "a.txt", out unused).IsUnavailable);
+        }
+
+        [Fact]
+        public void FileWhoseCopyVerifyRemovedIsBackedUpAgain()
+        {
+            backupTwice();
+            string bkupA;
+            latest(m_Bix, m_Files, m_Src, "a.txt", out bkupA);
+            File.WriteAllText(bkupA, "overwritten");
+            run(new VerifyRepairTask(true, true, m_Lcf, m_Bix, m_Files, m_Secrets, null, null, VerifyRepairTask.LocalIndexChecks, XDelta));
+
+            backup();
+            Assert.False(latest(m_Bix, m_Files, m_Src, "a.txt", out bkupA).IsUnavailable);
+            byte[] a = File.ReadAllBytes(Path.Combine(m_Src, "a.txt"));
+            File.Delete(Path.Combine(m_Src, "a.txt"));
+            group(null).Save(Path.Combine(m_Dir, "deleted.bdg"));
+            run(new RestoreTask(false, false, true, true, m_Lcf, Path.Combine(m_Dir, "deleted.bdg"), m_Bix, m_Files, m_Secrets, true, false, 0,
+                null, null, null, new Redirector(Path.DirectorySeparatorChar), XDelta));
+            Assert.Equal(a, File.ReadAllBytes(Path.Combine(m_Src, "a.txt")));
+        }
+
+        [Fact]
+        public void BackupDoesNotEnterTheRootOfAnotherMount()
+        {
+            string mount = Path.Combine(m_Src, "mnt");
+            Directory.CreateDirectory(mount);
+            using (Process process = Process.Start("mount", "-t tmpfs tmpfs " + mount))
+                process.WaitForExit();
+            try
+            {
+                File.WriteAllText(Path.Combine(mount, "m.txt"), "mounted");
+                File.WriteAllText(Path.Combine(m_Sub, "b.txt"), "bravo");
+                group(m_Src).Save(m_Lcf);
+                backup();
+                string unused;
+                latest(m_Bix, m_Files, m_Sub, "b.txt", out unused);
+                BackupIndex index = BackupIndex.OpenBackupIndexObject(m_Bix, m_Files, false, null);
+                FileRecord record;
+                bool entered = index.GetFileData(mount, "m.txt", 0, out record);
+                BackupIndex.ReleaseBackupIndexObject(index);
+                Assert.False(entered);
+            }
+            finally
+            {
+                using (Process process = Process.Start("umount", mount))
+                    process.WaitForExit();
+            }
+        }
+
+        [Fact]
+        public void SizeOnlyRunLeavesTheSizesInItsGroupFile()
+        {
+            File.WriteAllText(Path.Combine(m_Src, "a.txt"), text("alpha", 300));
+            File.WriteAllText(Path.Combine(m_Sub, "b.txt"), text("bravo", 2000));
+            group(m_Src).Save(m_Lcf);
+            run(new BkupTask(true, false, true, false, m_Lcf, null, m_Bix, m_Files, m_Secrets, false, null, null, null, XDelta));
+            long size = 0;
+            foreach (LocalCtrlFile lcf in new LcfGroup(m_Lcf).LcfList.Values)
+                size += lcf.SizeToBackup;
+            Assert.Equal(new FileInfo(Path.Combine(m_Src, "a.txt")).Length + new FileInfo(Path.Combine(m_Sub, "b.txt")).Length, size);
         }
 
         [Fact]

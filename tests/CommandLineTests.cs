@@ -126,6 +126,14 @@ namespace Zalmelia.Tests
             Assert.False(File.Exists(damaged));
         }
 
+        [Fact]
+        public void BackupSetShowsTheDriveOfAFolder()
+        {
+            start(true);
+            BackupItem docs = UserSettings.Settings.BackupItemManager.GetBackupItems().Find(item => item.Name == "Docs");
+            Assert.Equal("/", docs.GetDriveListDisplayString());
+        }
+
         // A new web-service account logged in as LoginControl does, and its own Skype handle.
         private static string logIn(string first, out string skype)
         {

@@ -62,6 +62,50 @@ namespace Zalmelia.Tests
             connection.Disconnect();
         }
 
+        [Fact]
+        public void RestoreAndCheckDeletedRunInTheService()
+        {
+            string src = Path.Combine(m_Dir, "src"), lcf = Path.Combine(m_Dir, "set.bdg");
+            string bix = Path.Combine(m_Dir, "idx", "index.bix"), files = Path.Combine(m_Dir, "idx", "files");
+            Directory.CreateDirectory(src);
+            Directory.CreateDirectory(files);
+            File.WriteAllText(Path.Combine(src, "a.txt"), "alpha");
+            File.WriteAllText(Path.Combine(src, "b.txt"), "bravo");
+            LcfGroup group = new LcfGroup(Path.DirectorySeparatorChar, "vol", "1234");
+            group.IncludePath(src, true, true);
+            group.Save(lcf);
+            new LcfGroup(Path.DirectorySeparatorChar, "vol", "1234").Save(Path.Combine(m_Dir, "deleted.bdg"));
+            DortaVikConnection connection = new DortaVikConnection(true);
+            connection.ConnectClient("DortaVikClient");
+            DortaVikLocalBkupCallbacks callbacks = new DortaVikLocalBkupCallbacks();
+            initialise(connection, callbacks, lcf, bix, files, LcfGroup.CalculateChecksum(lcf));
+            connection.DortaVikLocalBackup.Start();
+            Assert.True(connection.DortaVikLocalBackup.Join(30000));
+
+            // The Redirector goes to the service with each request.
+            File.Delete(Path.Combine(src, "a.txt"));
+            connection.DortaVikLocalRestore.Initialise(false, true, true, lcf, Path.Combine(m_Dir, "deleted.bdg"), bix, files, ZalmeliaSecrets.Default(),
+                true, true, 0, null, null, null, new Redirector(Path.DirectorySeparatorChar), null, "/usr/bin/xdelta3");
+            connection.DortaVikLocalRestore.Start();
+            Assert.True(connection.DortaVikLocalRestore.Join(30000));
+            Assert.Null(connection.DortaVikLocalRestore.LastException);
+            Assert.Equal("alpha", File.ReadAllText(Path.Combine(src, "a.txt")));
+
+            File.Delete(Path.Combine(src, "b.txt"));
+            connection.DortaVikLocalCheckDeleted.Initialise(true, true, bix, files, ZalmeliaSecrets.Default(), new Redirector(Path.DirectorySeparatorChar), null);
+            connection.DortaVikLocalCheckDeleted.Start();
+            Assert.True(connection.DortaVikLocalCheckDeleted.Join(30000));
+            Assert.Null(connection.DortaVikLocalCheckDeleted.LastException);
+            connection.Disconnect();
+            ZalvoRix.BackupIndex index = ZalvoRix.BackupIndex.OpenBackupIndexObject(bix, files, false, null);
+            ZalvoRix.FileRecord a, b;
+            Assert.True(index.GetFileData(src, "a.txt", 0, out a));
+            Assert.True(index.GetFileData(src, "b.txt", 0, out b));
+            ZalvoRix.BackupIndex.ReleaseBackupIndexObject(index);
+            Assert.False(a.IsDeleted);
+            Assert.True(b.IsDeleted);
+        }
+
         private static void initialise(DortaVikConnection connection, DortaVikLocalBkupCallbacks callbacks, string lcf, string bix, string files, long checksum)
         {
             connection.DortaVikLocalBackup.Initialise(false, true, true, true, lcf, null, bix, files, ZalmeliaSecrets.Default(), false,

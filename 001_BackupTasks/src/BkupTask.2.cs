@@ -48,6 +48,8 @@ namespace BackupTasks
                 }
                 impersonate();
                 scanFolder(m_LcfGroup.GetCommonFolder(m_LcfGroup.Drive), m_MaxPercentageDone);
+                if (m_CalculateBackupSizeOnly && m_LcfGroup.Persisted)
+                    m_LcfGroup.Save();
                 if (!AbortRequested)
                 {
                     signalProgress(100);
@@ -98,7 +100,7 @@ namespace BackupTasks
                         {
                             m_BkupIndex.GetFileData(folder, fileInfo.Name, 0, out lastFileRecord);
                         }
-                        if (lastFileRecord == null || lastFileRecord.IsDeleted || lastFileRecord.IsRemoved || !fileLooksTheSame(fileInfo, lastFileRecord))
+                        if (lastFileRecord == null || lastFileRecord.IsDeleted || lastFileRecord.IsRemoved || lastFileRecord.IsUnavailable || !fileLooksTheSame(fileInfo, lastFileRecord))
                         {
                             m_LcfGroup.UpdateLcfSizesIfFileIncluded(pathAndFilename, fileInfo.Length, true, true);
                             if (!m_CalculateBackupSizeOnly)

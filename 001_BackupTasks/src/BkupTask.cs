@@ -99,6 +99,8 @@ namespace BackupTasks
         bool m_RunningInService;
         string m_BkupIndexFilename;
         string m_BkupFilesPath;
+        // The roots of this machine's mounts (none where there is no /proc/mounts): parseFolder enters none of them.
+        string[] m_MountPoints = System.IO.File.Exists("/proc/mounts") ? Array.ConvertAll(System.IO.File.ReadAllLines("/proc/mounts"), line => line.Split(' ')[1]) : new string[0];
         /// <summary>
         /// Set once any callback throws. After that every signal is suppressed, so Stop and later
         /// failures do not call back into a failing handler.

@@ -434,10 +434,11 @@ namespace BackupTasks
             if (m_DisregardLcfWhenScanning || pathData.IsIncluded || pathData.HasIncludedSubfolders || pathData.HasIncludedFiles)
             {
                 System.IO.FileAttributes folderAttributes = System.IO.File.GetAttributes(folder);
-                // Reparse points and offline folders never qualify, so links and remote-storage
-                // placeholders are not read.
+                // Reparse points, offline folders and the roots of other mounts never qualify, so links,
+                // remote-storage placeholders and other file systems are not read.
                 if ((folderAttributes & System.IO.FileAttributes.ReparsePoint) != System.IO.FileAttributes.ReparsePoint
-                    && (folderAttributes & System.IO.FileAttributes.Offline) != System.IO.FileAttributes.Offline)
+                    && (folderAttributes & System.IO.FileAttributes.Offline) != System.IO.FileAttributes.Offline
+                    && Array.IndexOf(m_MountPoints, folder) < 0)
                 {
                     wouldBackupFile = true;
                 }

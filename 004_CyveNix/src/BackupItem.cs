@@ -113,12 +113,12 @@ namespace CyveNix
                     case BackupItemType.File:
                         // Takes the first two characters, e.g. "C:\Users\x.doc" gives "C:"; a path
                         // shorter than two characters throws, which the catch below turns into an
-                        // empty string.
-                        s = _filePath.Substring(0, 2);
+                        // empty string. A path rooted at '/' gives its drive, "/".
+                        s = _filePath[0] == '/' ? "/" : _filePath.Substring(0, 2);
                         break;
 
                     case BackupItemType.Folder:
-                        s = _folderPath.Substring(0, 2);
+                        s = _folderPath[0] == '/' ? "/" : _folderPath.Substring(0, 2);
                         break;
 
                     case BackupItemType.TypeList:

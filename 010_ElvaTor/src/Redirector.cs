@@ -10,6 +10,7 @@ namespace ElvaTor
     /// Maps the paths an index stores (on the internal drive) back to a real location: the default drive, or a
     /// custom folder for a mapped branch. A path rooted at '/' has no drive letter and keeps its root.
     /// </summary>
+    [Serializable]
     public class Redirector
     {
         private char m_DefaultDrive;
