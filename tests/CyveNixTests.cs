@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
+using BackupTasks;
 using CyveNix;
 using ElvaTor;
 using LocalCtrl;
+using RalbeVel;
+using ZalvoRix;
 using Xunit;
 
 namespace Zalmelia.Tests
@@ -144,6 +149,99 @@ namespace Zalmelia.Tests
             Assert.Contains("locked", error);
             Assert.Equal(20, size);
             log.CloseCurrentLog();
+        }
+
+        // The restore wizard's other-folder choice (RWOptionsPage), then the restore as TaskLocalRestore builds it.
+        [Fact]
+        public void RestoreToAnotherFolderPutsTheFilesWithTheirFoldersUnderIt()
+        {
+            string items = Path.Combine(m_Dir, "items"), custom = Path.Combine(m_Dir, "elsewhere");
+            Directory.CreateDirectory(Path.Combine(items, "sub"));
+            File.WriteAllText(Path.Combine(items, "a.txt"), "alpha");
+            File.WriteAllText(Path.Combine(items, "sub", "b.txt"), "bravo");
+            UserSettings settings = restart();
+            string serial = LCFManager.GetCurrentSerialForPath(m_Dir), groupPath = Path.Combine(m_Dir, "backup.bdg");
+            LcfGroup group = new LcfGroup('/', "", serial);
+            group.IncludePath(items, true, true);
+            group.Save(groupPath);
+            BackupIndexManager indexes = settings.BackupIndexManager;
+            indexes.GetBackupIndexForSerial(serial);
+            indexes.UnloadBackupIndexForSerial(serial);
+            BkupTask backup = new BkupTask(false, true, true, false, groupPath, null, indexes.GetIndexPathForSerial(serial),
+                indexes.GetFilesPathForSerial(serial), settings.ZalmeliaSecrets, false, null, null, null, "/usr/bin/xdelta3");
+            backup.Start();
+            Assert.True(backup.Join(30000) && backup.LastException == null);
+            settings.RestoreLCFManager.AddLcfForDrive(serial, '/', "").IncludePath(items, true, true);
+            settings.DeletedLCFManager.AddLcfForDrive(serial, '/', "");
+            settings.Save(PersistItems.RestoreOptions);
+
+            settings.RedirectorManager.ClearAndMapDrives(indexes);
+            settings.RedirectorManager.UpdateCustomRestorePath(serial, custom, true);
+            RestoreTask restore = new RestoreTask(false, false, true, true, settings.RestoreLCFManager.GetGroupPathForSerial(serial),
+                settings.DeletedLCFManager.GetGroupPathForSerial(serial), indexes.GetIndexPathForSerial(serial), indexes.GetFilesPathForSerial(serial),
+                settings.ZalmeliaSecrets, true, false, 0, null, null, null, settings.RedirectorManager.GetRedirectorForSerial(serial), "/usr/bin/xdelta3");
+            restore.Start();
+            Assert.True(restore.Join(30000) && restore.LastException == null);
+
+            Assert.Equal("alpha", File.ReadAllText(Path.Combine(custom, "a.txt")));
+            Assert.Equal("bravo", File.ReadAllText(Path.Combine(custom, "sub", "b.txt")));
+            Assert.Equal(2, Directory.GetFiles(custom, "*", SearchOption.AllDirectories).Length);
+        }
+
+        // The partner's copy of the index is given a location as IndexGetDialog and TaskRemoteGetIndex give it, after
+        // the local index's startup (BackupIndexManager.DoIndexStartup).
+        [Fact]
+        public void PartnersCopyOfTheIndexTakesTheDriveOfTheLocalIndex()
+        {
+            const int partner = 919;
+            string serial = LCFManager.GetCurrentSerialForPath(m_Dir);
+            UserSettings settings = restart();
+            settings.BackupLCFManager.AddLcfForDrive(serial, '/', "").IncludePath(m_Dir, true, true);
+            settings.Save(PersistItems.BackupLCFManager);
+            BackupIndexManager.DoIndexStartup();
+
+            BackupIndexLocation remote = settings.BackupIndexManager.ChooseAndAddLocationForSerial(serial, partner, BackupIndexType.Remote, 0);
+            HeaderRecord header;
+            bool read = settings.BackupIndexManager.GetBackupIndexForSerial(serial, partner, BackupIndexType.Remote).GetHeader(out header);
+            settings.BackupIndexManager.UnloadAll();
+            Directory.Delete(Path.GetDirectoryName(remote.IndexBasePath.TrimEnd('/')), true);
+            Assert.True(read);
+            Assert.Equal('/', header.HintDriveLetter);
+            Assert.Equal('/', remote.HintLetter);
+        }
+
+        [Fact]
+        public void FinishedRestoreIsNotRequestedAgainAfterARestart()
+        {
+            UserSettings settings = restart();
+            settings.RestoreRequested = true; // as the console sets it when the wizard ends
+            settings.Save(PersistItems.All);
+            TaskRestoreFinalize finalize = new TaskRestoreFinalize(false, -1);
+            finalize.Start();
+            Assert.True(finalize.Join(10000) && !finalize.Failed);
+
+            Assert.False(restart().RestoreRequested);
+        }
+
+        // Settings' index search (BackupIndexSearchDialog): a full search of every drive, reporting progress.
+        [Fact]
+        public void FullIndexSearchFindsTheMovedIndexAndReportsItsDrive()
+        {
+            string serial = LCFManager.GetCurrentSerialForPath(m_Dir);
+            UserSettings settings = restart();
+            settings.BackupIndexManager.GetBackupIndexForSerial(serial);
+            settings.BackupIndexManager.UnloadBackupIndexForSerial(serial);
+            settings.BackupIndexManager.MoveIndex(serial, m_Dir);
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.WorkerReportsProgress = true;
+            List<string> reported = new List<string>();
+            worker.ProgressChanged += (s, e) => reported.Add((string)e.UserState);
+            Dictionary<BackupIndexKey, BackupIndexLocator> found = new Dictionary<BackupIndexKey, BackupIndexLocator>();
+
+            MiscHelper.FindLocatorFiles(false, worker, ref found);
+
+            Assert.Contains("/", reported);
+            Assert.Contains(found.Values, l => l.FullPath.StartsWith(m_Dir, StringComparison.Ordinal));
         }
     }
 }

@@ -58,7 +58,7 @@ namespace RalbeVel
             // early return.
             UserSettings.Settings.RestoreRequested = false;
             UserSettings.Settings.LastRestoreCancelled = Cancelled;
-            UserSettings.Settings.Save(PersistItems.Settings);
+            UserSettings.Settings.Save(PersistItems.Settings | PersistItems.State);
 
             UserSettings.Settings.RestoreLogManager.EndLog();
 

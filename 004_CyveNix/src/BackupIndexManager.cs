@@ -2487,7 +2487,15 @@ namespace CyveNix
                 string.Format(CultureInfo.InvariantCulture, "{0}{3}{1}{3}{2}", 
                 Properties.Settings.Default.DefaultBackupIndexFolder, folder, key.BackupPartnerId, Path.DirectorySeparatorChar));
 
-            return this.AddLocationForSerial(key.Serial, key.BackupPartnerId, key.Type, key.InstanceGuid, indexPath);
+            BackupIndexLocation location = this.AddLocationForSerial(key.Serial, key.BackupPartnerId, key.Type, key.InstanceGuid, indexPath);
+
+            // The partner's copy of an index, and its location, take the drive the local index has
+            BackupIndexLocation localLocation = this.GetLocationForSerial(key.Serial);
+            if (key.Type == BackupIndexType.RemoteIndex && localLocation != null && localLocation.HintLetter != '\0')
+            {
+                this.UpdateIndexHeader(key, localLocation.HintLetter, localLocation.VolumeLabel, IndexHeaderVolumeAttributes.None);
+            }
+            return location;
         }
 
         /// <summary>

@@ -272,6 +272,10 @@ namespace CyveNix
                     {
                         // this doesn't seem to be caught by SearchOption.TopDirectoryOnly
                     }
+                    catch (DirectoryNotFoundException)
+                    {
+                        // the folder went away during the search (e.g. a process's folder under /proc)
+                    }
 
                     // Cancellation is checked after every subfolder, including skipped and
                     // inaccessible ones, so a long scan stops promptly.
@@ -294,14 +298,16 @@ namespace CyveNix
         {
             try
             {
-                // Skip windows folder
-                if (dir.FullName.IndexOf(Win32Helper.GetSpecialFolderPath(CSIDL.CSIDL_WINDOWS), StringComparison.InvariantCultureIgnoreCase) == 0)
+                // Skip windows folder (a machine without one gives an empty path, which skips nothing)
+                string windowsFolder = Win32Helper.GetSpecialFolderPath(CSIDL.CSIDL_WINDOWS);
+                if (windowsFolder.Length > 0 && dir.FullName.IndexOf(windowsFolder, StringComparison.InvariantCultureIgnoreCase) == 0)
                 {
                     return true;
                 }
 
                 // Skip program files
-                if (dir.FullName.IndexOf(Win32Helper.GetSpecialFolderPath(CSIDL.CSIDL_PROGRAM_FILES), StringComparison.InvariantCultureIgnoreCase) == 0)
+                string programFilesFolder = Win32Helper.GetSpecialFolderPath(CSIDL.CSIDL_PROGRAM_FILES);
+                if (programFilesFolder.Length > 0 && dir.FullName.IndexOf(programFilesFolder, StringComparison.InvariantCultureIgnoreCase) == 0)
                 {
                     return true;
                 }
@@ -436,11 +442,11 @@ namespace CyveNix
                     {
                         // Progress is reported only while at most 100 locators are found,
                         // presumably to keep the percentage argument within a sensible range. The
-                        // user state is the first three characters of the path, a drive root such
-                        // as "C:\".
+                        // user state is the root of the path, a drive root such as "C:\" or
+                        // "/".
                         if (worker != null && locatorDictionary.Count <= 100)
                         {
-                            worker.ReportProgress(locatorDictionary.Count, searchDir.FullName.Substring(0, 3));
+                            worker.ReportProgress(locatorDictionary.Count, searchDir.Root.FullName);
                         }
 
                         List<DirectoryInfo> dirs = new List<DirectoryInfo>();
@@ -525,7 +531,7 @@ namespace CyveNix
 
                                         if (worker != null && locatorDictionary.Count <= 100)
                                         {
-                                            worker.ReportProgress(locatorDictionary.Count, searchDir.FullName.Substring(0, 3));
+                                            worker.ReportProgress(locatorDictionary.Count, searchDir.Root.FullName);
                                         }
                                     }
                                     catch (Exception exx)
@@ -537,6 +543,10 @@ namespace CyveNix
                             catch (UnauthorizedAccessException)
                             {
                                 // this doesn't seem to be caught by SearchOption.TopDirectoryOnly
+                            }
+                            catch (DirectoryNotFoundException)
+                            {
+                                // the folder went away during the search (e.g. a process's folder under /proc)
                             }
                         }
                     }

@@ -126,7 +126,7 @@ namespace CyveNix
 				}
 
 				// Add the mapping for this serial
-				redirector.AddMapping(lastCommon, Path.Combine(customRestorePath, redirector.DefaultDrive.ToString()));
+				redirector.AddMapping(lastCommon, redirector.DefaultDrive == '/' ? customRestorePath : Path.Combine(customRestorePath, redirector.DefaultDrive.ToString()));
 
 				// Add the lastCommon for this serial
 				_lastCommonDictionary.Add(serial, lastCommon);
