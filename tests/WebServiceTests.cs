@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using CyveNix;
 using Xunit;
 
@@ -129,6 +130,29 @@ namespace Zalmelia.Tests
             invited = partners.GetPartner(LocalCommsType.Skype, annSkype, bobSkype);
             Assert.Equal(CommsPermission.InvitationApproved, invited.SendPermission);
             Assert.Equal(bob, invited.Email);
+        }
+
+        // A message added reaches the account (AddMessage2: AlterMessage2 answers Success only for a message the account
+        // holds); the user's delete goes there too (AlterMessage2 with a stale token clears it).
+        [Fact]
+        public void MessagesAddedAndDeletedByTheUserReachTheAccount()
+        {
+            byte[] hash;
+            logIn(newAccount("Ann", out hash), hash);
+            UserSettings settings = UserSettings.Settings;
+            int id = settings.UserMessageManager.AddCustomMessage(UserMessagePriority.LumpSum, UserMessageType.Information,
+                "Backup complete", "Your backup completed " + Guid.NewGuid(), "", "");
+            UserMessage added = settings.UserMessageManager.GetMessageList().Find(m => m.Id == id);
+            bool failedToCall, reported = false;
+            for (int i = 0; i < 50 && !(reported = CwsHelper.DeleteUserMessage(added, out failedToCall)); i++)
+                Thread.Sleep(100);
+            Assert.True(reported);
+
+            settings.ZalmeliaWebServicesToken = new byte[32];
+            settings.UserMessageManager.DeleteMessage(id);
+            for (int i = 0; i < 50 && settings.ZalmeliaWebServicesToken != null; i++)
+                Thread.Sleep(100);
+            Assert.Null(settings.ZalmeliaWebServicesToken);
         }
     }
 }

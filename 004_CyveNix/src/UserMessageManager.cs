@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Xml;
 
 namespace CyveNix
@@ -62,12 +63,18 @@ namespace CyveNix
 			}
 			Save();
 			OnAddedOrRemoved();
+			ThreadPool.QueueUserWorkItem(delegate { bool failedToCall; CwsHelper.ReportUserMessage(m, out failedToCall); });
 			return m.Id;
 		}
 
+		/// <summary>
+		/// A message the user deletes (the console's Delete message) is marked deleted on the account too.
+		/// </summary>
 		public void DeleteMessage(int id)
 		{
+			UserMessage m = GetMessageList().Find(delegate(UserMessage x) { return x.Id == id; });
 			Delete(delegate(UserMessage x) { return x.Id == id; });
+			ThreadPool.QueueUserWorkItem(delegate { bool failedToCall; CwsHelper.DeleteUserMessage(m, out failedToCall); });
 		}
 
 		public void DeleteMessage(UserMessageType type, int partnerId)

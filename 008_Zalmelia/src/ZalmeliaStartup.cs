@@ -9,6 +9,7 @@ using CyveNix;
 using ElvaTor;
 using RalbeVel;
 using RalbeVel.Properties;
+using WelteLix;
 using ZalmeliaControls;
 
 namespace Zalmelia
@@ -30,6 +31,7 @@ namespace Zalmelia
         private const int UninstallWaitMS = 10000;
 
         private static UserSettings _settings;
+        private static bool _invitationShown;
 
         /// <summary>
         /// The name shared with the command line's SingleInstanceMutex (the RalbeVel assembly), so the
@@ -126,7 +128,11 @@ namespace Zalmelia
                 ZalmeliaControl control = new ZalmeliaControl();
                 using (ZalmeliaTray tray = new ZalmeliaTray(control))
                 using (OtherInstanceChannel channel = OtherInstanceChannel.Listen(InstanceName, tray))
+                using (Control invoker = new Control())
                 {
+                    // A window handle on this thread, as the tray's, for showing invitations on it.
+                    invoker.CreateControl();
+                    control.CheckPartnerUpdates += delegate { invoker.BeginInvoke(new MethodInvoker(ShowInvitations)); };
                     control.StartZalmelia();
                     Application.Run(tray);
                 }
@@ -144,6 +150,34 @@ namespace Zalmelia
                     _settings = null;
                     UserSettings.FreeSettings();
                 }
+            }
+        }
+
+        /// <summary>
+        /// Asks about each partner whose invitation waits for an answer and whose NextResponse has
+        /// passed (BackupPartnerManager.UpdateChanges), one dialog at a time; Later's NextResponse is saved.
+        /// </summary>
+        private static void ShowInvitations()
+        {
+            UserSettings settings = UserSettings.Settings;
+            if (_invitationShown || !settings.IsSkypeAPIAttached())
+                return;
+            _invitationShown = true;
+            try
+            {
+                foreach (BackupPartner partner in settings.BackupPartnerManager.GetPartners(LocalCommsType.Skype, settings.Skype.CurrentUser.Handle))
+                {
+                    if (partner.ReceivePermission == CommsPermission.InvitationPending && DateTime.Now >= partner.NextResponse)
+                    {
+                        using (InviteResponseDialog dialog = new InviteResponseDialog(partner))
+                            dialog.ShowDialog();
+                        settings.BackupPartnerManager.Save();
+                    }
+                }
+            }
+            finally
+            {
+                _invitationShown = false;
             }
         }
 
