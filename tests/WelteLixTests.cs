@@ -128,6 +128,48 @@ namespace Zalmelia.Tests
             }
         }
 
+        // The messages the tasks post after a backup, restore, purge and verify open the log their links name.
+        [Fact]
+        public void MessageLinksOpenTheirLogOrDialog()
+        {
+            using (Form form = new Form())
+            using (UserMessageControl control = new UserMessageControl())
+            {
+                form.Controls.Add(control);
+                Timer watcher = watchModals(DialogResult.No, form);
+                form.Show();
+                LinkLabel link = (LinkLabel)control.Controls.Find("linkCustom", true)[0];
+                foreach (UserMessageType type in new[] { UserMessageType.Backup, UserMessageType.ViewMessageAndRestoreLog, UserMessageType.PurgeResult, UserMessageType.VerifyResult })
+                {
+                    UserSettings.Settings.UserMessageManager.AddCustomMessage(UserMessagePriority.LumpSum, type, "Title", "Text", String.Empty, "Link");
+                    pump(300);
+                    typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+                    pump(200);
+                }
+                watcher.Stop();
+                Assert.Equal(new[] { "ViewLogDialog", "ViewLogDialog", "ViewLogDialog", "ViewLogDialog" }, m_Dialogs.ToArray());
+            }
+        }
+
+        // A wizard widens itself when it loads: centred on the console at the top left it still opens whole on the screen.
+        [Fact]
+        public void WizardOpensOnTheScreenOverTheConsole()
+        {
+            using (Form console = new Form())
+            using (ConfigurationAssistant wizard = new ConfigurationAssistant())
+            {
+                console.StartPosition = FormStartPosition.Manual;
+                console.Bounds = new System.Drawing.Rectangle(44, 44, 584, 505);
+                console.Show();
+                wizard.Show(console);
+                pump(300);
+                Assert.True(wizard.Width > console.Width);
+                Assert.True(Screen.GetWorkingArea(wizard).Contains(wizard.Bounds), wizard.Bounds.ToString());
+                wizard.Dispose();
+            }
+        }
+
         // Backs up one file (not in the backup set) to the local index, as a local backup does.
         private void backupOneFile()
         {

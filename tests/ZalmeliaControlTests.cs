@@ -110,6 +110,30 @@ namespace Zalmelia.Tests
             Assert.Equal(ZalmeliaLocalState.Idle, control.LocalState);
         }
 
+        // A new user (the Configuration Assistant is open, Skype not running): comms wait for the assistant, so no
+        // Skype connect screen is asked for while the user may still untick Skype there.
+        [Fact]
+        public void NoSkypeScreenIsAskedForWhileTheAssistantIsOpen()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(m_Data, "user"));
+            Environment.SetEnvironmentVariable("ZALMELIA_SKYPE_DIR", Path.Combine(m_Data, "skype"));
+            UserSettings.FreeSettings();
+            UserSettings settings = UserSettings.GetSettings();
+            Assert.True(settings.IsConfigurationAssistantNeeded() && settings.CommsNeeded);
+            ZalmeliaControl control = new ZalmeliaControl();
+            List<GuiAction> actions = new List<GuiAction>();
+            control.StartZalmelia();
+            control.GuiStartupComplete();
+            for (int i = 0; i < 80; i++, Thread.Sleep(100))
+                for (GuiAction action; (action = control.NextGuiAction()) != GuiAction.None; )
+                    actions.Add(action);
+            control.RequestShutdown();
+            for (int i = 0; i < 100 && !control.IsShutdownComplete; i++)
+                Thread.Sleep(100);
+            Assert.Contains(GuiAction.ConfigurationAssistant, actions);
+            Assert.DoesNotContain(GuiAction.SkypeConnect, actions);
+        }
+
         private class Notification : IOtherInstanceNotification
         {
             public readonly ManualResetEvent Shown = new ManualResetEvent(false);

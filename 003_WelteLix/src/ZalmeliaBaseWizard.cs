@@ -314,6 +314,14 @@ namespace WelteLix
             }
             int marginHeight = ClientSize.Height - MarginTop;
             ClientSize = new Size(Math.Max(ClientSize.Width, pageLeft + width), Math.Max(ClientSize.Height, height + marginHeight));
+            // Centred at its new size and kept on the screen's working area (Mono centres after OnLoad and does not).
+            if (StartPosition == FormStartPosition.CenterParent)
+            {
+                CenterToParent();
+                StartPosition = FormStartPosition.Manual;
+            }
+            Rectangle area = Screen.GetWorkingArea(this);
+            Location = new Point(Math.Max(area.Left, Math.Min(Left, area.Right - Width)), Math.Max(area.Top, Math.Min(Top, area.Bottom - Height)));
             _loaded = true;
             int first = FindEnabledPage(0, 1);
             if (first >= 0)

@@ -435,11 +435,14 @@ namespace CyveNix
 		LastRemoteBackupIndexError,
 		SquatterIndexError,
 		ExportAdvice,
-		Backup = LastBackup,
+		Backup = BackupLog,
 		BackupAborted = PeerBackupAbort,
 		VssNotRunning = VssServiceWarning,
 		VSS = VssServiceWarning,
-		Export = ExportAdvice,
+		Export = BackupIndexExport,
+		PurgeResult = PurgeLog,
+		ViewMessageAndRestoreLog = RestoreLog,
+		VerifyResult = VerifyLog,
 		BackupFailedOffsite = 15,
 		BackupFailedPartner,
 		BackupIndex,
@@ -450,7 +453,6 @@ namespace CyveNix
 		Initialize,
 		PeerCommFailed,
 		PurgeLog,
-		PurgeResult,
 		ReleaseNotes,
 		RemoteBackupLog,
 		RemoteBadConnectionSetup,
@@ -462,8 +464,6 @@ namespace CyveNix
 		RestoreLog,
 		ServerInfo,
 		VerifyLog,
-		VerifyResult,
-		ViewMessageAndRestoreLog,
 		Warning
 	}
 

@@ -178,6 +178,20 @@ namespace Zalmelia
 
         private void timer_Tick(object sender, EventArgs e)
         {
+            if (_exiting)
+            {
+                // Under Mono a quit ends only the innermost message loop, and a dialog closed under another
+                // keeps its loop waiting: each tick ends the innermost dialog, the last one the tray's loop.
+                Form dialog = null;
+                foreach (Form form in Application.OpenForms)
+                    if (form.Modal)
+                        dialog = form;
+                if (dialog != null)
+                    dialog.Dispose();
+                else
+                    Application.ExitThread();
+                return;
+            }
             if (_control.LocalState == ZalmeliaLocalState.Paused && DateTime.Now >= _resumeAt)
             {
                 _resumeAt = DateTime.MaxValue;
@@ -333,6 +347,8 @@ namespace Zalmelia
                             break;
 
                         case GuiAction.SkypeConnect:
+                            if (!UserSettings.Settings.CommsNeeded)
+                                break;
                             try
                             {
                                 using (SkypeConnectDialog dialog = new SkypeConnectDialog(UserSettings.Settings.Skype))
@@ -384,7 +400,8 @@ namespace Zalmelia
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(50);
             }
-            ExitThread();
+            // The timer ends the open dialogs and then the message loop.
+            _timer.Start();
         }
 
         protected override void Dispose(bool disposing)

@@ -456,7 +456,8 @@ namespace ZalmeliaControls
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
         private void ConnectComms()
         {
-            if (_commsConnected || !UserSettings.Settings.CommsNeeded)
+            // Comms wait for the Configuration Assistant, where the user chooses whether Skype is used.
+            if (_commsConnected || !UserSettings.Settings.CommsNeeded || UserSettings.Settings.IsConfigurationAssistantNeeded())
                 return;
 
             try
