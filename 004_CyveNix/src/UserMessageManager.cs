@@ -72,8 +72,9 @@ namespace CyveNix
 		/// </summary>
 		public void DeleteMessage(int id)
 		{
-			UserMessage m = GetMessageList().Find(delegate(UserMessage x) { return x.Id == id; });
-			Delete(delegate(UserMessage x) { return x.Id == id; });
+			Predicate<UserMessage> match = delegate(UserMessage x) { return x.Id == id; };
+			UserMessage m = GetMessageList().Find(match);
+			Delete(match);
 			ThreadPool.QueueUserWorkItem(delegate { bool failedToCall; CwsHelper.DeleteUserMessage(m, out failedToCall); });
 		}
 
