@@ -111,6 +111,29 @@ namespace Zalmelia.Tests
             Assert.Equal(2, Directory.GetFiles(UserSettings.Settings.BackupIndexManager.GetFilesPathForSerial(serial), "*", SearchOption.AllDirectories).Length);
         }
 
+        // A file that can't be read is logged as failed and fails the run; every other file is still stored.
+        [Fact]
+        public void FileThatCannotBeReadFailsAloneAndTheRestIsStored()
+        {
+            start(true);
+            File.WriteAllText(Path.Combine(m_Src, "sub", "c.txt"), "charlie");
+            using (new FileStream(Path.Combine(m_Src, "a.txt"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                Assert.Equal(1, run("/l"));
+            Assert.Contains("BACKUP FAILED: LOCAL", m_Out.ToString());
+            string files = UserSettings.Settings.BackupIndexManager.GetFilesPathForSerial(LCFManager.GetCurrentSerialForPath(m_Src));
+            Assert.Equal(2, Directory.GetFiles(files, "*", SearchOption.AllDirectories).Length);
+        }
+
+        // The settings folder (its logs open while the backup runs) is kept out of a set that holds it.
+        [Fact]
+        public void BackupOfTheFolderHoldingTheSettingsLeavesThemOut()
+        {
+            start(true, Path.Combine("src", "user"));
+            Assert.Equal(0, run("/l"));
+            Assert.Contains("LOCAL BACKUP COMPLETED", m_Out.ToString());
+            Assert.DoesNotContain(UserSettings.Settings.BasePath, m_Out.ToString());
+        }
+
         [Fact]
         public void LocalVerifyChecksTheBackup()
         {

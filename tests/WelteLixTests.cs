@@ -235,6 +235,59 @@ namespace Zalmelia.Tests
             }
         }
 
+        // "Choose files": the backed-up file added with Add File (picked in the item dialog) enables Next, and the wizard
+        // goes on to the end.
+        [Fact]
+        public void RestoreWizardAddFileEnablesNext()
+        {
+            backupOneFile();
+            // The drive hint a backup of the set writes into the index header
+            UserSettings.Settings.BackupIndexManager.UpdateIndexHeader(m_Serial, '/', "vol", IndexHeaderVolumeAttributes.None);
+            string file = Path.Combine(s_Data, "src", "a.txt");
+            using (RestoreWizard wizard = new RestoreWizard())
+            {
+                Timer watcher = watchModals(DialogResult.Yes, wizard);
+                Timer picker = new Timer { Interval = 100 };
+                picker.Tick += delegate
+                {
+                    foreach (Form f in new List<Form>(OpenForms()))
+                        if (f is ZalmeliaItemSelectDialog && f.Visible)
+                        {
+                            // The file's node, reached from the drive node '/' a folder at a time
+                            TreeView tree = (TreeView)f.Controls.Find("treeView", true)[0];
+                            TreeNode node = null;
+                            foreach (TreeNode top in tree.Nodes)
+                                foreach (TreeNode drive in top.Nodes)
+                                    if (drive.Text.Contains("/"))
+                                        node = drive;
+                            if (node == null)
+                                continue;
+                            foreach (string part in file.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+                            {
+                                node.Expand();
+                                node = new List<TreeNode>(System.Linq.Enumerable.Cast<TreeNode>(node.Nodes)).Find(n => n.Text == part);
+                            }
+                            tree.SelectedNode = node;
+                            ((Button)f.Controls.Find("buttonOK", true)[0]).PerformClick();
+                        }
+                };
+                picker.Start();
+                Assert.Equal("RWFilesPage", walk(wizard, page =>
+                {
+                    foreach (Control c in page.Controls.Find("radioRestoreCustom", true))
+                        ((RadioButton)c).Checked = true;
+                }).FindLast(name => true));
+                Button next = (Button)wizard.Controls.Find("buttonNext", true)[0];
+                ((Button)wizard.CurrentPage.Controls.Find("buttonAddFile", true)[0]).PerformClick();
+                picker.Stop();
+                Assert.True(next.Enabled);
+                Assert.Equal(new[] { "RWFilesPage", "RWOptionsPage", "RWRestorePage" }, walk(wizard, null).ToArray());
+                pump(200);
+                watcher.Stop();
+                Assert.Equal(DialogResult.OK, wizard.DialogResult);
+            }
+        }
+
         // A file backed up to the index is not in the (empty) backup set: the preview finds it, and the wizard moves on
         // to the preview and purge pages, where Next waits for the confirmation.
         [Fact]

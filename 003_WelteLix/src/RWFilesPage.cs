@@ -553,6 +553,7 @@ namespace WelteLix
 
                     // refresh list view
                     AddRestoreItemToListView(item);
+                    UpdatePageState();
                     StartRestoreSize();
                 }
 
@@ -592,6 +593,7 @@ namespace WelteLix
 
                     // refresh list view
                     AddRestoreItemToListView(item);
+                    UpdatePageState();
                     StartRestoreSize();
                 }
             }

@@ -730,6 +730,13 @@ namespace CyveNix
                 {
                     lcfGroup.AddToExcludedFileList(0, userDesktop);
                 }
+
+                // Exclude our own settings folder (its logs are open while the backup runs)
+                string settingsFolder = UserSettings.Settings.BasePath;
+                if (MiscHelper.CaseInsensitiveCharCompare(drive, settingsFolder[0]))
+                {
+                    lcfGroup.ExcludePath(0, settingsFolder, true, true);
+                }
             }
             catch (Exception e)
             {

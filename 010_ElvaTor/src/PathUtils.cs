@@ -397,6 +397,11 @@ namespace ElvaTor
                     return false;
                 }
             }
+            // A path rooted at '/' has no drive letter and no network drive.
+            else if (!string.IsNullOrEmpty(path) && path[0] == '/')
+            {
+                return false;
+            }
             else
             {
                 throw new ArgumentException("Invalid Path: " + path, "path");
