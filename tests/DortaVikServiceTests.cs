@@ -29,15 +29,8 @@ namespace Zalmelia.Tests
         [Fact]
         public void LocalBackupRunsInTheService()
         {
-            string src = Path.Combine(m_Dir, "src"), lcf = Path.Combine(m_Dir, "set.bdg");
-            string bix = Path.Combine(m_Dir, "idx", "index.bix"), files = Path.Combine(m_Dir, "idx", "files");
-            Directory.CreateDirectory(src);
-            Directory.CreateDirectory(files);
-            File.WriteAllText(Path.Combine(src, "a.txt"), "alpha");
-            File.WriteAllText(Path.Combine(src, "b.txt"), "bravo");
-            LcfGroup group = new LcfGroup(Path.DirectorySeparatorChar, "vol", "1234");
-            group.IncludePath(src, true, true);
-            group.Save(lcf);
+            string src, lcf, bix, files;
+            makeSet(out src, out lcf, out bix, out files);
 
             DortaVikConnection connection = new DortaVikConnection(true);
             connection.ConnectClient("DortaVikClient");
@@ -65,15 +58,8 @@ namespace Zalmelia.Tests
         [Fact]
         public void RestoreAndCheckDeletedRunInTheService()
         {
-            string src = Path.Combine(m_Dir, "src"), lcf = Path.Combine(m_Dir, "set.bdg");
-            string bix = Path.Combine(m_Dir, "idx", "index.bix"), files = Path.Combine(m_Dir, "idx", "files");
-            Directory.CreateDirectory(src);
-            Directory.CreateDirectory(files);
-            File.WriteAllText(Path.Combine(src, "a.txt"), "alpha");
-            File.WriteAllText(Path.Combine(src, "b.txt"), "bravo");
-            LcfGroup group = new LcfGroup(Path.DirectorySeparatorChar, "vol", "1234");
-            group.IncludePath(src, true, true);
-            group.Save(lcf);
+            string src, lcf, bix, files;
+            makeSet(out src, out lcf, out bix, out files);
             new LcfGroup(Path.DirectorySeparatorChar, "vol", "1234").Save(Path.Combine(m_Dir, "deleted.bdg"));
             DortaVikConnection connection = new DortaVikConnection(true);
             connection.ConnectClient("DortaVikClient");
@@ -104,6 +90,22 @@ namespace Zalmelia.Tests
             ZalvoRix.BackupIndex.ReleaseBackupIndexObject(index);
             Assert.False(a.IsDeleted);
             Assert.True(b.IsDeleted);
+        }
+
+        // Two files in src, a backup set (group file) selecting src, and an empty index folder.
+        private void makeSet(out string src, out string lcf, out string bix, out string files)
+        {
+            src = Path.Combine(m_Dir, "src");
+            lcf = Path.Combine(m_Dir, "set.bdg");
+            bix = Path.Combine(m_Dir, "idx", "index.bix");
+            files = Path.Combine(m_Dir, "idx", "files");
+            Directory.CreateDirectory(src);
+            Directory.CreateDirectory(files);
+            File.WriteAllText(Path.Combine(src, "a.txt"), "alpha");
+            File.WriteAllText(Path.Combine(src, "b.txt"), "bravo");
+            LcfGroup group = new LcfGroup(Path.DirectorySeparatorChar, "vol", "1234");
+            group.IncludePath(src, true, true);
+            group.Save(lcf);
         }
 
         private static void initialise(DortaVikConnection connection, DortaVikLocalBkupCallbacks callbacks, string lcf, string bix, string files, long checksum)
