@@ -41,8 +41,7 @@ namespace Zalmelia.Tests
             Console.SetOut(m_Console);
             if (UserSettings.Settings.HasBackupIndexManager)
                 UserSettings.Settings.BackupIndexManager.UnloadAll();
-            UserSettings.FreeSettings();
-            Directory.Delete(m_Data, true);
+            CyveNixTests.FreeSettingsAndDelete(m_Data);
         }
 
         // ZalmeliaCLStartup's steps before the processor for one user (data folder under m_Data), with a backup set

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Threading;
 using BackupTasks;
 using CyveNix;
 using ElvaTor;
@@ -45,7 +46,21 @@ namespace Zalmelia.Tests
             UserSettings.FreeSettings();
             if (!s_IndexRootExisted && Directory.Exists(s_IndexRoot) && Directory.GetDirectories(s_IndexRoot).Length == 0)
                 Directory.Delete(s_IndexRoot, true);
-            Directory.Delete(s_Data, true);
+            FreeSettingsAndDelete(s_Data);
+        }
+
+        // The program may still read UserSettings.Settings on a pool thread after a test has freed them (a user
+        // message is reported to the web service, a partner update is sent), and that makes the settings folder again
+        // in the test's data folder; so settings are freed and the folder deleted until it stays gone.
+        internal static void FreeSettingsAndDelete(string folder)
+        {
+            for (int tries = 0; Directory.Exists(folder); tries++)
+            {
+                UserSettings.FreeSettings();
+                try { Directory.Delete(folder, true); }
+                catch (IOException) when (tries < 50) { }
+                Thread.Sleep(200);
+            }
         }
 
         private static UserSettings restart()

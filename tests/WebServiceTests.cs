@@ -25,9 +25,7 @@ namespace Zalmelia.Tests
 
         public void Dispose()
         {
-            UserSettings.FreeSettings();
-            if (Directory.Exists(s_Data))
-                Directory.Delete(s_Data, true);
+            CyveNixTests.FreeSettingsAndDelete(s_Data);
         }
 
         private static string newAccount(string first, out byte[] hash)

@@ -46,8 +46,7 @@ namespace Zalmelia.Tests
         {
             m_Watcher?.Stop();
             UserSettings.Settings.BackupIndexManager.UnloadAll();
-            UserSettings.FreeSettings();
-            Directory.Delete(s_Data, true);
+            CyveNixTests.FreeSettingsAndDelete(s_Data);
         }
 
         private static void pump(int ms)
@@ -238,7 +237,7 @@ namespace Zalmelia.Tests
         // "Choose files": the backed-up file added with Add File (picked in the item dialog) enables Next, and the wizard
         // goes on to the end.
         [Fact]
-        public void RestoreWizardAddFileEnablesNext()
+        public void RestoreWizardAddFileEnablesNextAndADoubleClickEditsTheRow()
         {
             backupOneFile();
             // The drive hint a backup of the set writes into the index header
@@ -281,11 +280,36 @@ namespace Zalmelia.Tests
                 ((Button)wizard.CurrentPage.Controls.Find("buttonAddFile", true)[0]).PerformClick();
                 picker.Stop();
                 Assert.True(next.Enabled);
+                // A double click on the row opens its edit dialog (under Mono through the list's MouseDoubleClick).
+                ListView list = (ListView)wizard.CurrentPage.Controls.Find("listViewBOs", true)[0];
+                list.Items[0].Selected = true;
+                typeof(ListView).GetMethod("OnMouseDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0) });
+                Assert.Contains("RestoreFileEditDialog", m_Dialogs);
                 Assert.Equal(new[] { "RWFilesPage", "RWOptionsPage", "RWRestorePage" }, walk(wizard, null).ToArray());
                 pump(200);
                 watcher.Stop();
                 Assert.Equal(DialogResult.OK, wizard.DialogResult);
             }
+        }
+
+        // The item dialog shows "Show deleted items" above the tree and the version below it; choosing a folder hides
+        // them and gives their room to the tree.
+        [Fact]
+        public void ItemDialogTreeTakesTheRoomOfTheHiddenFileOptions()
+        {
+            int[] heights = new int[2];
+            foreach (bool folder in new[] { false, true })
+                using (ZalmeliaItemSelectDialog dialog = new ZalmeliaItemSelectDialog())
+                {
+                    dialog.SetBrowseMode(folder, "Choose");
+                    Control tree = dialog.Controls.Find("treeView", true)[0];
+                    if (!folder)
+                        Assert.True(dialog.Controls.Find("checkShowDeleted", true)[0].Bottom <= tree.Top
+                            && tree.Bottom <= dialog.Controls.Find("comboVersion", true)[0].Top);
+                    heights[folder ? 1 : 0] = tree.Height;
+                }
+            Assert.True(heights[1] > heights[0]);
         }
 
         // A file backed up to the index is not in the (empty) backup set: the preview finds it, and the wizard moves on

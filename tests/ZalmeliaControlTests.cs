@@ -30,21 +30,20 @@ namespace Zalmelia.Tests
             Directory.CreateDirectory(m_IndexDir);
             File.WriteAllText(Path.Combine(m_Src, "a.txt"), "alpha");
             File.WriteAllText(Path.Combine(m_Src, "sub", "b.txt"), "bravo");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(m_Data, "user"));
         }
 
         public void Dispose()
         {
             if (UserSettings.Settings.HasBackupIndexManager)
                 UserSettings.Settings.BackupIndexManager.UnloadAll();
-            UserSettings.FreeSettings();
-            Directory.Delete(m_Data, true);
+            CyveNixTests.FreeSettingsAndDelete(m_Data);
         }
 
         // A configured user with a backup set selecting m_Src, its index in m_IndexDir, no partner comms, and the
         // last backup just done, so that only a request starts one.
         private UserSettings start()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(m_Data, "user"));
             UserSettings.FreeSettings();
             UserSettings settings = UserSettings.GetSettings();
             settings.ZalmeliaSecrets = new ZalmeliaSecrets(0, 32, 16);
@@ -115,7 +114,6 @@ namespace Zalmelia.Tests
         [Fact]
         public void NoSkypeScreenIsAskedForWhileTheAssistantIsOpen()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(m_Data, "user"));
             Environment.SetEnvironmentVariable("ZALMELIA_SKYPE_DIR", Path.Combine(m_Data, "skype"));
             UserSettings.FreeSettings();
             UserSettings settings = UserSettings.GetSettings();

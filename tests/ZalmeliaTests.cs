@@ -20,10 +20,9 @@ namespace Zalmelia.Tests
 
         public void Dispose()
         {
-            UserSettings.FreeSettings();
             Environment.SetEnvironmentVariable("ZALMELIA_SKYPE_PROFILE", null);
             Environment.SetEnvironmentVariable("ZALMELIA_SKYPE_DIR", null);
-            Directory.Delete(m_Data, true);
+            CyveNixTests.FreeSettingsAndDelete(m_Data);
         }
 
         // Each user's own settings, signed in to a new account of the stand-in.

@@ -19,8 +19,7 @@ namespace Zalmelia.Tests
 
         public void Dispose()
         {
-            UserSettings.FreeSettings();
-            Directory.Delete(m_Data, true);
+            CyveNixTests.FreeSettingsAndDelete(m_Data);
         }
 
         // /uninstall asks a running copy to close (CloseMessageReceived): with the assistant open, the program ends.

@@ -24,6 +24,23 @@ namespace WelteLix
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1003:UseGenericEventHandlerInstances")]
         public delegate void ZalmeliaDoubleClickEventHandler(object sender, CancelEventArgs e);
 
+        /// <summary>
+        /// Under Mono the rows are a child window of their own, so WM_LBUTTONDBLCLK never reaches WndProc; the double
+        /// click is raised from the list view's MouseDoubleClick instead. Mono has already toggled the selected rows'
+        /// check boxes by then, so a cancelled double click toggles them back.
+        /// </summary>
+        protected override void OnMouseDoubleClick(MouseEventArgs e)
+        {
+            CancelEventArgs ce = new CancelEventArgs();
+            if (Environment.OSVersion.Platform == PlatformID.Unix && ZalmeliaDoubleClick != null)
+                ZalmeliaDoubleClick(this, ce);
+            if (!ce.Cancel)
+                base.OnMouseDoubleClick(e);
+            else if (this.CheckBoxes)
+                foreach (ListViewItem item in this.SelectedItems)
+                    item.Checked = !item.Checked;
+        }
+
         [SecurityPermissionAttribute(SecurityAction.Demand, Unrestricted = true)]
         protected override void WndProc(ref Message m)
         {
