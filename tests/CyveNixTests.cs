@@ -23,13 +23,9 @@ namespace Zalmelia.Tests
         private static readonly string s_IndexRoot = Path.Combine("/", BackupIndexManager.DefaultRootBackupIndexFolder);
         private static readonly bool s_IndexRootExisted = Directory.Exists(s_IndexRoot);
 
-        static CyveNixTests()
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", s_Data);
-        }
-
         public CyveNixTests()
         {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", s_Data);
             Directory.CreateDirectory(m_Dir);
         }
 
