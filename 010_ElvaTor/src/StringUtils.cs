@@ -17,7 +17,7 @@ namespace ElvaTor
         public static object BinDeserialize(byte[] data)
         {
             using (MemoryStream ms = new MemoryStream(data))
-                return new BinaryFormatter().Deserialize(ms);
+                return new BinaryFormatter { Binder = new PeerDataBinder() }.Deserialize(ms);
         }
     }
 }
