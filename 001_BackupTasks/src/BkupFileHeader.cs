@@ -271,7 +271,16 @@ namespace BackupTasks
 
       try
       {
-        destFileStream = File.Open (filename, FileMode.Open, FileAccess.Write);
+        destFileStream = File.Open (filename, FileMode.Open, FileAccess.ReadWrite);
+
+        FileHeader fileHeader;
+        if (InputFilePreHeader (destFileStream, out fileHeader) == false)
+        {
+          unprocessedFileRecordLength = 0;
+          processedFileRecordLength = 0;
+          return false;
+        }
+        destFileStream.Seek (fileHeader.OffsetToFileRecord, SeekOrigin.Begin);
 
         return OutputFileRecord (destFileStream, fileRecord, fileEncryptCompress, out unprocessedFileRecordLength, out processedFileRecordLength);
       }
