@@ -102,7 +102,10 @@ namespace BackupTasks
             }
 
             // Size totals gathered by the LCF group start from zero for each task.
-            m_LcfGroup.ResetSizes();
+            if (m_LcfGroup != null)
+            {
+                m_LcfGroup.ResetSizes();
+            }
             TaskInitialised = true;
             TaskStarted = false;
             TaskCompleted = false;
@@ -316,7 +319,11 @@ namespace BackupTasks
                     newFileRecord.BkupAttributes &= ~(FileRecord.BkupAttributeCompressed);
                     // The compressed flag is already cleared, so the record matches the
                     // uncompressed data written by this call.
-                    m_FileEncryptCompress.CopyCompressEncrypt(targetFileForConvertToDiff, fullBkupPathAndFilename, false, true, newFileRecord, out copiedOriginalHash, out copiedFileHash, targetFileForBackupInfo.Length, true, true, out backupSize);
+                    success = m_FileEncryptCompress.CopyCompressEncrypt(targetFileForConvertToDiff, fullBkupPathAndFilename, false, true, newFileRecord, out copiedOriginalHash, out copiedFileHash, targetFileForBackupInfo.Length, true, true, out backupSize);
+                    if (!success)
+                    {
+                        throw new ZalmeliaException("Failed to create backup file " + fullBkupPathAndFilename);
+                    }
                 }
 
                 // Get back file sizes.
@@ -673,6 +680,10 @@ namespace BackupTasks
                 }
                 // Stored through Int16 and cast back to ushort, which keeps the same bit pattern.
                 uniqueFilesetIndexList.Add((Int16)fileSetList[i]);
+            }
+            if (fileRecord.FileSetList == null)
+            {
+                fileRecord.FileSetList = new ushort[0];
             }
             ushort[] newFilesetList = new ushort[fileRecord.FileSetList.Length + uniqueFilesetIndexList.Count];
             fileRecord.FileSetList.CopyTo(newFilesetList, 0);
