@@ -219,10 +219,18 @@ namespace BackupTasks
                 {
                     recordToConvert.BkupAttributes = recordToConvert.BkupAttributes | FileRecord.BkupAttributeCompressed;
                 }
+                else
+                {
+                    recordToConvert.BkupAttributes = recordToConvert.BkupAttributes & ~FileRecord.BkupAttributeCompressed;
+                }
 
                 if (encryptRequired)
                 {
                     recordToConvert.BkupAttributes = recordToConvert.BkupAttributes | FileRecord.BkupAttributeEncrypted;
+                }
+                else
+                {
+                    recordToConvert.BkupAttributes = recordToConvert.BkupAttributes & ~FileRecord.BkupAttributeEncrypted;
                 }
 
                 srcFileInfo = new FileInfo(deltaFile);
@@ -256,7 +264,7 @@ namespace BackupTasks
                     // The second pass writes to the same tempFilename and overwrites it. The
                     // compressed flag is cleared first because the record is also passed in and is
                     // presumably written into the header.
-                    m_FileEncryptCompress.CopyCompressEncrypt(deltaFile,
+                    successful = m_FileEncryptCompress.CopyCompressEncrypt(deltaFile,
                                         tempFilename,
                                         false,
                                         encryptRequired,
@@ -267,6 +275,10 @@ namespace BackupTasks
                                         false,
                                         true,
                                         out fileSize);
+                    if (!successful)
+                    {
+                        throw new ZalmeliaException("Failed to write converted diff file");
+                    }
                 }
 
                 tempBackupFileInfo = new FileInfo(tempFilename);
@@ -304,6 +316,11 @@ namespace BackupTasks
             }
             finally
             {
+                if (tempUnencryptedUncompressedFile != null && File.Exists(tempUnencryptedUncompressedFile))
+                {
+                    File.Delete(tempUnencryptedUncompressedFile);
+                }
+
                 //to be safe we also erase tempfilename here if the finalise flag was set
                 if (finalise && tempFilename != null && File.Exists(tempFilename))
                 {
