@@ -174,6 +174,7 @@ namespace BackupTasks
                 {
                     m_Stream.Seek(0, SeekOrigin.Begin);
                     BinaryFormatter rfh = new BinaryFormatter();
+                    rfh.Binder = new PeerDataBinder();
 
                     FileRecord[] fileRecords
                         = (FileRecord[])rfh.Deserialize(m_Stream);
@@ -475,6 +476,7 @@ namespace BackupTasks
                 {
                     m_Stream.Seek(0, SeekOrigin.Begin);
                     BinaryFormatter rfh = new BinaryFormatter();
+                    rfh.Binder = new PeerDataBinder();
 
                     System.Collections.Generic.List<RegistryRecord> registryRecords 
                         = (System.Collections.Generic.List<RegistryRecord>)rfh.Deserialize(m_Stream);
