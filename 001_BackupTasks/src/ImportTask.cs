@@ -187,6 +187,8 @@ namespace BackupTasks
                         }
                         m_LcfGroup.UpdateLcfSizesIfFileIncluded(fullSrcPathAndFilename, recordToImport.BackupFileSize, true, true);
                     }
+                    else
+                        throw new FileNotFoundException("Import data file not found", fullbackupFilename);
                     signalFileBkup(ImportTask.FileProgress.Success, fullSrcPathAndFilename, backupFilename, null, fileRecord.BackupFileSize);
                 }
                 else
