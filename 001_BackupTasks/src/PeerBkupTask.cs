@@ -242,6 +242,7 @@ namespace BackupTasks
                 {
                     FileRecord fr;
 
+                    m_CurrentFileRecord = null;
                     fr = FileRecord.Deserialize(msg.Buffer);
 
                     m_CurrentFileRecord = fr;
@@ -312,7 +313,7 @@ namespace BackupTasks
                     }
                 }
                 else
-                    signalFileBkup(FileProgress.Failed, filename, filename, null, m_CurrentFileRecord.BackupFileSize);
+                    signalFileBkup(FileProgress.Failed, filename, filename, null, m_CurrentFileRecord != null ? m_CurrentFileRecord.BackupFileSize : 0);
              }
         }
 
