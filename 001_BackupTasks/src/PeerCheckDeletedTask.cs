@@ -354,7 +354,7 @@ namespace BackupTasks
                     m_Stream.Seek(0, SeekOrigin.Begin);
 
                     receivedFileRecords =
-                        (FileRecord[])(new BinaryFormatter().Deserialize(m_Stream));
+                        (FileRecord[])(new BinaryFormatter { Binder = new PeerDataBinder() }.Deserialize(m_Stream));
 
 
                     foreach (FileRecord tfileRecord in receivedFileRecords)
