@@ -328,14 +328,14 @@ namespace BackupTasks
                         bkupFileNameAndPath, fileRecordSourceFilename, 
                         fileRecord.Version, null);
 
-                    // On a failed send, only the first record of the batch gets Started and
-                    // Failed. The rest get no signal and are dropped when the list is cleared.
+                    // On a failed send, every record of the batch gets Started and Failed, and
+                    // is dropped when the list is cleared.
                     if (result != ICommTx.SendFileResult.Success)
                     {
                         signalFileProgress(FileProgress.Failed, FileFailReason.SendFailed, fileRecord,
                             bkupFileNameAndPath, fileRecordSourceFilename, 
                             fileRecord.Version, null);
-                        break;
+                        continue;
                     }
 
                     // In the local index the partner is taken off the record's buddy list. In the
@@ -343,7 +343,10 @@ namespace BackupTasks
                     if (m_IsLocalIndex)
                         fileRecord.RemoveFromBuddyList((uint)m_CurrentBuddy);
                     else
+                    {
                         fileRecord.BkupAttributes |= FileRecord.BkupAttributeRemoved;
+                        fileRecord.IsUnavailable = true;
+                    }
 
                     //update file record's date for incremental update
                     m_BkupIndex.AddBackupFileRecord(fileRecord, true);
@@ -913,12 +916,14 @@ namespace BackupTasks
             }
 
             // The loop assumes the list runs oldest first, so it removes from the newest allowed
-            // version back to the oldest. The version argument is not used.
+            // version back to the oldest. When a version is given, only that version is removed.
             for (i = start; i >= 0; i--)
             {
                 CheckSuspend();
                 if (AbortRequested)
                     return false;
+                if (!m_PurgeParams.CanDeleteBasedOnSpecifiedVersion(fileBackups[i], version))
+                    continue;
                 try
                 {
                     if (m_IsLocalIndex)
@@ -953,11 +958,10 @@ namespace BackupTasks
                         }
 
                         //flag remote file as deleted :
-                        if (!m_IsLocalIndex)
+                        if (!m_IsLocalIndex && !m_SendRecordList.Contains(fileBackups[i]))
                         {
-                            // The record has already been queued or sent before it is flagged and
-                            // written back. A later batch failure can therefore leave it flagged
-                            // locally without the partner having received it.
+                            // Only a record already sent is flagged and written back here. One
+                            // still queued is flagged when its batch is sent successfully.
                             fileBackups[i].IsRemoved = true;
                             fileBackups[i].IsUnavailable = true;
                             //update file record's date for incremental update
@@ -966,10 +970,9 @@ namespace BackupTasks
                     }
 
                     fullSourceFilename = fileRecord.SrcFilePath + fileRecord.SrcFilename;
-                    // The size comes from the record passed in for every version purged, not from
-                    // each version's own record.
+                    // The size comes from each version's own record.
                     m_LcfGroup.UpdateLcfSizesIfFileIncluded(fullSourceFilename, 
-                        fileRecord.BackupFileSize, true, false);
+                        fileBackups[i].BackupFileSize, true, false);
                 }
                 catch (Exception e)
                 {
