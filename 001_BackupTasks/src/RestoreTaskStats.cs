@@ -29,8 +29,7 @@ namespace BackupTasks
         }
 
         /// <summary>
-        /// Copies the counts field by field; Phase is not copied, so the copy starts at the enum's
-        /// default stage rather than the source's stage.
+        /// Copies the counts and Phase field by field, so the copy keeps the source's stage.
         /// </summary>
         public virtual object Clone() 
         {
@@ -48,6 +47,7 @@ namespace BackupTasks
             restorestatCopy.m_FilesUpToDate = this.m_FilesUpToDate;
             restorestatCopy.m_LastWriteTime = this.m_LastWriteTime;
             restorestatCopy.m_FileBytes = this.m_FileBytes;
+            restorestatCopy.m_RestorePhase = this.m_RestorePhase;
 
             return restorestatCopy;
         }
