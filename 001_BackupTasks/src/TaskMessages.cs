@@ -26,9 +26,6 @@ namespace BackupTasks
           m_FileRecord = new FileRecord(fileRecord);
         else
           m_FileRecord = null;
-        // This overwrites the null-checked assignment above, so the record is always copied,
-        // including when fileRecord is null.
-        m_FileRecord = new FileRecord(fileRecord);
         m_StructureVersion = 1;
       }
 
