@@ -969,8 +969,8 @@ namespace BackupTasks
 			string fileNameFromIndex;
 
 			fileNameFromIndex = BackupIndex.GetBackupFilename(m_BkupIndex.BackupPath, fileRecord);
-			// FileShare.None means the check fails if another process has the backup file open.
-			using (FileStream backupFile = File.Open(fileNameFromIndex, FileMode.Open, FileAccess.Read, FileShare.None))
+			// FileShare.Read lets the check run while another reader has the backup file open.
+			using (FileStream backupFile = File.Open(fileNameFromIndex, FileMode.Open, FileAccess.Read, FileShare.Read))
 			{
 	
 				BkupFileHeader.InputFilePreHeader(backupFile, out fileHeader);
