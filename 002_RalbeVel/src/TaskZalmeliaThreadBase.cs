@@ -715,8 +715,8 @@ namespace RalbeVel
 			}
 			catch (Exception ex)
 			{
-				// When StartupCheck throws, the task is marked failed but the monitor thread still
-				// starts, so Initialize and RunTask still run.
+				// When StartupCheck throws, the task is marked failed and completed without
+				// starting the monitor thread, so Initialize and RunTask do not run.
 				DiagHelper.LogException(
 					DiagSeverity.Error,
 					string.Format(
@@ -726,6 +726,8 @@ namespace RalbeVel
 					ex);
 				LogUnhandledException(ex);
 				FailFromException(ex);
+				Completed = true;
+				return;
 			}
 
 			// The thread is a background thread, so a running task does not keep the process alive
