@@ -166,7 +166,6 @@ namespace WelteLix
 					if (nodeList.Count > 0)
 						{ node.Nodes.AddRange(nodeList.ToArray()); }
 						
-					treeView.EndUpdate();
 					tag.SubItemsPopulated = true;
 				}
 			}
@@ -178,6 +177,7 @@ namespace WelteLix
 			finally
 			{
 				// Runs on every exit, including when the contents were already populated.
+				treeView.EndUpdate();
 				this.Cursor = Cursors.Default;
 				_nonUserUpdate = false;
 			}
@@ -239,7 +239,7 @@ namespace WelteLix
 				{ SetNodeState(tn); }
 
 			// finally update the note visual state and all of its
-			// visible subnodes
+			// populated subnodes
 			UpdateChildren(node);
 
 			this.Cursor = Cursors.Default;
@@ -247,7 +247,7 @@ namespace WelteLix
 		}
 
 		/// <summary>
-		/// Updates the visual appearance of the subnodes in a visible part of the tree view tree.
+		/// Updates the visual appearance of the populated subnodes of the tree view tree.
 		/// Assumes that node itself has already been modified.
 		/// </summary>
 		/// <param name="node"></param>
@@ -255,14 +255,13 @@ namespace WelteLix
 		{
 			TreeViewTag tag = (node.Tag as TreeViewTag);
 
-			// only update  children if the user can see it
+			// only update  children that have been populated
 			if (tag.SubItemsPopulated && node.Nodes != null)
 			{
 				foreach (TreeNode nd in node.Nodes)
 				{
 					SetNodeState(nd);
-					if (nd.IsExpanded)
-						{ UpdateChildren(nd); }
+					UpdateChildren(nd);
 				}
 			}
 		}
