@@ -11,7 +11,7 @@ namespace WelteLix
 {
 	/// <summary>
 	/// Deletes a stored backup location's index on a background thread and closes itself with OK
-	/// when that finishes.
+	/// when that succeeds, or with Abort when it fails.
 	/// </summary>
 	public class BackupIndexDeleteDialog :
 		ZalmeliaBaseForm
@@ -55,7 +55,8 @@ namespace WelteLix
 		/// <param name="e"></param>
 		private void worker_DoWork(object sender, DoWorkEventArgs e)
 		{
-			Thread.CurrentThread.Name = "BackupIndexDeleteDialog_worker_DoWork";
+			if (Thread.CurrentThread.Name == null)
+				Thread.CurrentThread.Name = "BackupIndexDeleteDialog_worker_DoWork";
 			DiagHelper.LogThreadStart(Thread.CurrentThread);
 
 			// With no location there is nothing to delete. The half-second wait still lets the
@@ -79,7 +80,7 @@ namespace WelteLix
 			if (IsDisposed)
 				{ return; }
 
-			DialogResult = DialogResult.OK;
+			DialogResult = (e.Error == null) ? DialogResult.OK : DialogResult.Abort;
 			Close();
 		}
 		#endregion
