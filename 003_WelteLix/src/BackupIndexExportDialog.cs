@@ -229,6 +229,7 @@ namespace WelteLix
 			{
 				if (worker.IsBusy)
 				{
+					worker.CancelAsync();
 					int elapsedMS = 0;
 					while (worker.IsBusy)
 					{
@@ -336,7 +337,10 @@ namespace WelteLix
 		{
 			try
 			{
-				Thread.CurrentThread.Name = "BackupIndexExportDialog.worker_DoWork";
+				if (Thread.CurrentThread.Name == null)
+				{
+					Thread.CurrentThread.Name = "BackupIndexExportDialog.worker_DoWork";
+				}
 				DiagHelper.LogThreadStart(Thread.CurrentThread);
 
 				BackgroundWorker localWorker = sender as BackgroundWorker;
