@@ -125,11 +125,13 @@ namespace WelteLix
             {
                 if (worker.IsBusy)
                 {
+                    worker.CancelAsync();
+
                     int waitForThreadExitMS = 0;
 
                     // Polls in DefaultThreadExitWaitMS steps until the worker exits or
                     // DefaultThreadExitTimeoutMS is reached. With 100 and 5000 it gives up after
-                    // 50 passes and closes anyway.
+                    // 50 passes and keeps the form open; completion closes it later.
                     while (worker.IsBusy)
                     {
                         Application.DoEvents();
@@ -138,6 +140,7 @@ namespace WelteLix
                         if (waitForThreadExitMS >= Properties.Settings.Default.DefaultThreadExitTimeoutMS)
                         {
                             DiagHelper.LogMessage(ElvaTor.DiagSeverity.Error, "BackupIndexImportDialog_FormClosing: Timeout waiting for Background Worker to exit");
+                            e.Cancel = true;
                             break;
                         }
                     }
@@ -148,10 +151,10 @@ namespace WelteLix
                 //
                 // Restart the _zalmeliaControl instance thread
                 //
-                if (_zalmeliaControl != null)
+                if (_zalmeliaControl != null && !e.Cancel)
                 {
-                    // In finally so tasks are always allowed again, paired with PreventTasks in
-                    // the Shown handler.
+                    // In finally so tasks are allowed again whenever the form closes, paired with
+                    // PreventTasks in the Shown handler.
                     _zalmeliaControl.AllowTasks();
                 }
 
@@ -407,7 +410,8 @@ namespace WelteLix
         {
             try
             {
-                Thread.CurrentThread.Name = "BackupIndexExportDialog.worker_DoWork";
+                if (Thread.CurrentThread.Name == null)
+                    Thread.CurrentThread.Name = "BackupIndexExportDialog.worker_DoWork";
                 DiagHelper.LogThreadStart(Thread.CurrentThread);
 
                 BackgroundWorker workerThread = sender as BackgroundWorker;
