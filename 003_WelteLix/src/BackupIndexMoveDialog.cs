@@ -69,8 +69,9 @@ namespace WelteLix
 
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            Thread.CurrentThread.Name =
-                "BackupIndexMoveDialog_worker_DoWork";
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name =
+                    "BackupIndexMoveDialog_worker_DoWork";
             DiagHelper.LogThreadStart(Thread.CurrentThread);
 
             if ((_location != null) && (_newLocation != null))
