@@ -442,7 +442,7 @@ namespace WelteLix
 
                     // A pause from LocalBackup shows an empty bar, because backup progress is
                     // never drawn as a continuous bar (see the marquee branch below).
-                    if (_lastProgress == 0 || _previousLocalState == ZalmeliaLocalState.LocalBackup)
+                    if (_lastProgress == 0 || _lastProgress > _progressMax || _previousLocalState == ZalmeliaLocalState.LocalBackup)
                     {
                         progressBar.Value = 0;
                     }
