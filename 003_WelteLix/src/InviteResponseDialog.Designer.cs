@@ -58,7 +58,7 @@ namespace WelteLix
             // 
             // buttonRespond
             // 
-            this.buttonRespond.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.buttonRespond.DialogResult = System.Windows.Forms.DialogResult.None;
             resources.ApplyResources(this.buttonRespond, "buttonRespond");
             this.buttonRespond.Name = "buttonRespond";
             this.toolTip.SetToolTip(this.buttonRespond, resources.GetString("buttonRespond.ToolTip"));

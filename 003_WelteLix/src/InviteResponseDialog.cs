@@ -95,8 +95,8 @@ namespace WelteLix
             //if we're okay then go back to form that called us
             if (success)
             {
-                // The designer gives this button a Cancel result, and OK is set only here, so
-                // callers can read OK as a response that was sent.
+                // The designer gives this button no result, and OK is set only here, so callers
+                // can read OK as a response that was sent.
                 DialogResult = DialogResult.OK;
                 this.Close();
             }
