@@ -78,11 +78,10 @@ namespace WelteLix
                     restorePathSuggestion = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory),
                         Properties.Settings.Default.RestorePathRoot + restorePathCount.ToString(CultureInfo.InvariantCulture));
                 }
-                // Only the setting receives the suggestion. The text box is cleared and stays
-                // empty until the location state is updated again or a folder is browsed, even
-                // when "different location" is selected.
+                // The setting receives the suggestion, and the text box is refreshed from the
+                // location state so it shows the path when "different location" is selected.
                 UserSettings.Settings.CustomRestorePath = restorePathSuggestion;
-                textCustomLocation.Text = string.Empty;
+                UpdateCustomLocationState();
             }
         }
 
