@@ -504,6 +504,7 @@ namespace WelteLix
 
             if (!this.Visible)
             {
+                this.UpdateStateAndSettings();
                 return;
             }
 
