@@ -709,10 +709,13 @@ namespace WelteLix
             {
                 BackupPartner partner = e.Argument as BackupPartner;
 
-                // This assumes a partner was passed in; a null argument throws here and ends up as
+                // This assumes a partner was passed in; a null argument throws below and ends up as
                 // a null Result through the catch below.
-                Thread.CurrentThread.Name = String.Format(CultureInfo.InvariantCulture,
-                    "RWPreWelcomePage.worker.{0}", partner.Handle);
+                if (Thread.CurrentThread.Name == null)
+                {
+                    Thread.CurrentThread.Name = String.Format(CultureInfo.InvariantCulture,
+                        "RWPreWelcomePage.worker.{0}", partner.Handle);
+                }
 
                 DiagHelper.LogThreadStart(Thread.CurrentThread);
 
