@@ -403,7 +403,15 @@ namespace WelteLix
 				{
 					UserSettings.Settings.RestoreLCFManager.CreateInternalBackup();
 					UserSettings.Settings.DeletedLCFManager.CreateInternalBackup();
-					ConfigureRestoreAll();
+					switch (restoreType)
+					{
+						case RestoreType.All :
+							ConfigureRestoreAll();
+							break;
+						case RestoreType.Item:
+							ConfigureRestoreItem();
+							break;
+					}
 				}
 				break;
 				
