@@ -137,7 +137,10 @@ namespace WelteLix
     {
       try
       {
-        Thread.CurrentThread.Name = "SkypeConnectDialog._worker_DoWork";
+        if (Thread.CurrentThread.Name == null)
+        {
+          Thread.CurrentThread.Name = "SkypeConnectDialog._worker_DoWork";
+        }
         DiagHelper.LogThreadStart(Thread.CurrentThread);
 
         Skype skype = (Skype) e.Argument;
