@@ -227,6 +227,13 @@ namespace WelteLix
 
     private void buttonOK_Click(object sender, EventArgs e)
     {
+      // Enter in a text box reaches here without focus leaving it, so check the fields again.
+      DoValidation();
+      if (!this.buttonOK.Enabled)
+      {
+        return;
+      }
+
       bool allSuccess = false;
       bool tellPartnerAboutPermissionUpdate = false;
 
