@@ -225,7 +225,8 @@ namespace WelteLix
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
             // Since this code is on a background thread, explicitly set the background thread's data
-            System.Threading.Thread.CurrentThread.Name = "TestConnectionDialog.worker_DoWork";
+            if (System.Threading.Thread.CurrentThread.Name == null)
+                System.Threading.Thread.CurrentThread.Name = "TestConnectionDialog.worker_DoWork";
             DiagHelper.LogThreadStart(System.Threading.Thread.CurrentThread);
 
             // Argument is the ITestConnectionStep array
@@ -299,9 +300,9 @@ namespace WelteLix
             if (this.IsDisposed || _closed) return; // If the caller goes away while testing - can happen
 
             // See if we've got an advice message from the first failure
-            string advice = null;
-            // Only the first failed step's advice is shown. No failed step means success.
-            for (int i = 0; i < _steps.Length; i++)
+            string advice = e.Error != null ? e.Error.Message : null;
+            // Only the first failed step's advice is shown. No error and no failed step means success.
+            for (int i = 0; advice == null && i < _steps.Length; i++)
             {
                 if (!_steps[i].Passed)
                 {
