@@ -84,11 +84,11 @@ WelteLix
     public static bool NeedToDo()
     {
       // check about a half-configured setup
-      if (Settings.NextToDoDate == DateTime.MaxValue)
+      if (Settings.NextToDoDate > DateTime.Now)
       {
         // NextToDoDate is only ever MaxValue when "Never" was chosen, which FormClosing stores for
-        // any item with Days <= 0. No other date is checked here, so any finite NextToDoDate falls
-        // through to the checks below.
+        // any item with Days <= 0. A finite NextToDoDate still in the future also suppresses the
+        // dialog until that date passes.
         return false;
       }
 
