@@ -295,6 +295,7 @@ namespace WelteLix
                         {
                             listViewPages.SelectedIndices.Clear();
                             listViewPages.Items[_currentListViewSelection].Selected = true;
+                            _lastListViewUpdateIndex = _currentListViewSelection;
                         }
                     }
                 }
