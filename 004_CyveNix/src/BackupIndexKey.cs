@@ -123,10 +123,11 @@ namespace CyveNix
 			{
 				bool useGuid = false;
 
-				// A squatter key with a non-empty GUID compares on the GUID alone. The choice
-				// depends only on this instance, so a.Equals(b) and b.Equals(a) can differ when
+				// A squatter key with a non-empty GUID compares on type and GUID alone. The choice
+				// looks at both sides, so a.Equals(b) and b.Equals(a) agree when
 				// only one side holds a squatter GUID.
-				if (_type == BackupIndexType.SquatterIndex && _instanceGuid != System.Guid.Empty)
+				if ((_type == BackupIndexType.SquatterIndex && _instanceGuid != System.Guid.Empty)
+				    || (other.Type == BackupIndexType.SquatterIndex && other.InstanceGuid != System.Guid.Empty))
 				{
 					useGuid = true;
 				}
@@ -134,7 +135,7 @@ namespace CyveNix
 
 				if (useGuid)
 				{
-					return ((InstanceGuid == other.InstanceGuid)
+					return ((Type == other.Type) && (InstanceGuid == other.InstanceGuid)
 					);
 				}
 				else
