@@ -797,8 +797,9 @@ namespace CyveNix
                 if (data != null)
                 {
                     using (MemoryStream memoryStream = new MemoryStream(data))
+                    using (Bitmap streamBitmap = new Bitmap(memoryStream))
                     {
-                        retVal = new Bitmap(memoryStream);
+                        retVal = new Bitmap(streamBitmap);
                     }
                 }
             }
@@ -1223,6 +1224,7 @@ namespace CyveNix
             // exception into Busy. Monitor is re-entrant, so callers that already hold this lock
             // on the same thread do not wait: FindOrphanedLocations, UpgradeIndexesFor200,
             // RepairIndex and MoveIndex.
+            ZalvoRix.BackupIndex backupIndex = null;
             if(!Monitor.TryEnter(_indexOpenLock, MonitorTryEnterWait))
             {
                 throw new System.TimeoutException();
@@ -1289,13 +1291,15 @@ namespace CyveNix
                     // Save location data with this new setting
                     UserSettings.Settings.Save(PersistItems.BackupIndexManager);
                 }
+
+                backupIndex = this._backupIndexDictionary[key];
             }
             finally
             {
                 Monitor.Exit(this._indexOpenLock);
             }
 
-            return this._backupIndexDictionary[key];
+            return backupIndex;
         }
 
         /// <summary>
