@@ -1463,6 +1463,7 @@ namespace CyveNix
             {
                 if ((PartnerUpdates != null) && (!PartnerUpdateInProgress))
                 {
+                    PartnerUpdateInProgress = true;
                     ThreadPool.QueueUserWorkItem(new WaitCallback(OnPartnerUpdatesThread));
                 }
             }
