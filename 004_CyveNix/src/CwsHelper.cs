@@ -704,7 +704,7 @@ namespace CyveNix
                     result = true;
 
                     // CWS should return a partial URL
-                    tokenPage = string.Format(CultureInfo.InvariantCulture, "http://www.zalmelia.com/{0}", tokenValue);
+                    tokenPage = string.Format(CultureInfo.InvariantCulture, "https://www.zalmelia.com/{0}", tokenValue);
                 }
             }
             catch (Exception e)
