@@ -127,9 +127,16 @@ namespace CyveNix
 						string shellCmd = cmdKey.GetValue(string.Empty) as string;
 						if (shellCmd != null)
 						{
-							// Only surrounding quotes are removed, so a command with arguments
-							// after the quoted path would still include them.
-							_browserPath = shellCmd.Trim('"');
+							// A quoted path is taken up to its closing quote, so any arguments
+							// after it are left out.
+							if (shellCmd.StartsWith("\"", StringComparison.Ordinal) && shellCmd.IndexOf('"', 1) > 1)
+							{
+								_browserPath = shellCmd.Substring(1, shellCmd.IndexOf('"', 1) - 1);
+							}
+							else
+							{
+								_browserPath = shellCmd.Trim('"');
+							}
 						}
 					}
 				}
