@@ -976,7 +976,7 @@ namespace CyveNix
 
             // This runs only for the group overload, which is the only caller that passes
             // backupObjectIds. A folder that looks fully included is checked against the backup
-            // index. If any source files are counted as included there, the folder is downgraded
+            // index. If any source files are counted as excluded there, the folder is downgraded
             // to Some.
             if (result == InternalPathState.All && backupObjectIds != null)
             {
@@ -1017,7 +1017,7 @@ namespace CyveNix
                     ref sourceFolderCount, ref sourceFilesIncluded,
                     ref sourceFilesExcluded, ref totalFileCount, true);
 
-                if (sourceFilesIncluded > 0)
+                if (sourceFilesExcluded > 0)
                 {
                     // There were some files in the source that were not included
                     result = InternalPathState.Some;
