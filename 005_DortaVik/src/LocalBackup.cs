@@ -64,8 +64,8 @@ public class LocalBackup : MarshalByRefObject, IDortaVikLocalBackup, IDisposable
         string diffPathAndExeFilename,
         long checkDigit)
     {
-        // On any failure the catch drops the task reference, so later calls see no task and return
-        // defaults.
+        // On any failure the catch drops the task reference, unless the previous task is still
+        // running, so later calls see no task and return defaults.
         try
         {
             if (m_BkupTask != null)
@@ -78,8 +78,8 @@ public class LocalBackup : MarshalByRefObject, IDortaVikLocalBackup, IDisposable
                 {
                     m_BkupTask.Stop();
                     // Waits up to 60000 ms (60 s) for the old run to end. If it is still not
-                    // completed, the throw goes to the catch, which drops the reference to the old
-                    // task.
+                    // completed, the throw goes to the catch, which keeps the reference to the old
+                    // task so it can still be stopped.
                     m_BkupTask.Join(60000);
 
                     if (!m_BkupTask.TaskCompleted)
@@ -108,7 +108,7 @@ public class LocalBackup : MarshalByRefObject, IDortaVikLocalBackup, IDisposable
                     bkupIndexFilename,
                     bkupFilesPath,
                     secretData,
-                    false,
+                    disregardLcfWhenScanning,
                     fileBkupDelegate,
                     folderBkupDelegate,
                     progressDelegate,
@@ -121,7 +121,13 @@ public class LocalBackup : MarshalByRefObject, IDortaVikLocalBackup, IDisposable
         }
         catch (Exception)
         {
-            m_BkupTask = null;
+            if (!(m_BkupTask != null &&
+                  m_BkupTask.TaskInitialised &&
+                  m_BkupTask.TaskStarted &&
+                  !m_BkupTask.TaskCompleted))
+            {
+                m_BkupTask = null;
+            }
             throw;
         }
     } // LocalBackup.Initialise
