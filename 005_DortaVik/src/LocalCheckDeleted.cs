@@ -121,9 +121,16 @@ public class LocalCheckDeleted : MarshalByRefObject, IDortaVikLocalCheckDeleted,
         }
         catch(Exception)
         {
-            // Any throw, whether from the stop check or from the constructor, leaves no task.
-            // Every later call then falls back to the idle defaults below.
-            m_CheckDeletedTask = null;
+            // Any throw, whether from the stop check or from the constructor, leaves no task,
+            // unless the previous task is still running, which is kept so it can still be stopped.
+            // Without a task, every later call falls back to the idle defaults below.
+            if(!((null != m_CheckDeletedTask)
+            && (m_CheckDeletedTask.TaskInitialised)
+            && (m_CheckDeletedTask.TaskStarted)
+            &&!(m_CheckDeletedTask.TaskCompleted)))
+            {
+                m_CheckDeletedTask = null;
+            }
             throw;
         }
     }
