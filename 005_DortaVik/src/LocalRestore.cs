@@ -121,9 +121,16 @@ public class LocalRestore : MarshalByRefObject, IDortaVikLocalRestore, IDisposab
         }
         catch(Exception)
         {
-            // Any throw, whether from the stop check or from the constructor, leaves no task.
-            // Every later call then falls back to the idle defaults below.
-            m_RestoreTask = null;
+            // Any throw, whether from the stop check or from the constructor, leaves no task,
+            // unless the previous task is still running, which is kept so it can still be stopped.
+            // Without a task, every later call falls back to the idle defaults below.
+            if(!((null != m_RestoreTask)
+            && (m_RestoreTask.TaskInitialised)
+            && (m_RestoreTask.TaskStarted)
+            &&!(m_RestoreTask.TaskCompleted)))
+            {
+                m_RestoreTask = null;
+            }
             throw;
         }
     }
