@@ -134,8 +134,8 @@ namespace ElvaTor
             int byteCount;
             int length = (int) targetString->GetLength();
             if (((uint)length) <= 0x7fffffff){
-                // Two bytes per UTF-16 char, e.g. a length of 5 needs 10 bytes.
-                byteCount = length << 1;
+                // Two bytes per UTF-16 char plus two for the terminator, e.g. a length of 5 needs 12 bytes.
+                byteCount = (length << 1) + 2;
             }
             else {
                 byteCount = -1;
@@ -145,6 +145,7 @@ namespace ElvaTor
                 char ch = (char) (*(ushort*) targetString->GetCharPointer(index));
                 buffer[index] = char.ToUpperInvariant(ch);
             }
+            buffer[length] = '\0';
             // Assign is called before the temporary buffer is freed, so the data must be taken
             // from it here.
             targetString->Assign(buffer);
