@@ -346,6 +346,10 @@ namespace ElvaTor
             }
             // QueryDosDevice takes "C:", not "C:\".
             drive = rootPath.Replace("\\", "");
+            if (drive.Length != 2 || drive[1] != ':')
+            {
+                return path;
+            }
             filter = "\\??\\";
             targetPath = new StringBuilder(260);
             if (NativeMethods.QueryDosDevice(drive, targetPath, targetPath.Capacity) != 0)
