@@ -1164,8 +1164,9 @@ namespace IComm
                 {
                     throw new System.InvalidOperationException("Channel does not exist");
                 }
-                // Only the map entry is removed. Later calls with this id act as for an unknown
-                // channel.
+                // The channel is disposed and its map entry removed. Later calls with this id act
+                // as for an unknown channel.
+                m_ChannelMap[channelId].Dispose();
                 m_ChannelMap.Remove(channelId);
             }
             finally
