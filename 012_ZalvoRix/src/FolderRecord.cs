@@ -41,12 +41,12 @@ namespace ZalvoRix
 
         /// <summary>
         /// Copy constructor. The three arrays are copied, not shared. Names are copied only when
-        /// non-empty, so an empty source name leaves the copy's name null rather than empty. The
+        /// non-null, so an empty source name stays empty in the copy. The
         /// source's hash arrays and file set list must not be null.
         /// </summary>
         public FolderRecord(FolderRecord srcFolderRecord)
         {
-            if (!String.IsNullOrEmpty(srcFolderRecord.m_SubfolderName))
+            if (srcFolderRecord.m_SubfolderName != null)
             {
                 var New = srcFolderRecord.m_SubfolderName;
                 var At = String.Copy(New);
@@ -54,7 +54,7 @@ namespace ZalvoRix
 
             }
 
-            if (!String.IsNullOrEmpty(srcFolderRecord.m_ParentName))
+            if (srcFolderRecord.m_ParentName != null)
             {
                 var At = srcFolderRecord.m_ParentName;
                 var New = String.Copy(At);
