@@ -207,7 +207,7 @@ namespace ZalvoRix
             {
                 if (data2 == null)
                 {
-                    return (-1);
+                    return (1);
                 }
 
                 var len2 = data2.Length;
