@@ -56,7 +56,8 @@ namespace WelteLix
 
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            Thread.CurrentThread.Name = "PartnerSpaceUsedDialog.worker_DoWork";
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = "PartnerSpaceUsedDialog.worker_DoWork";
             int partnerId = (int)e.Argument;
             SpaceResult result = new SpaceResult();
 
