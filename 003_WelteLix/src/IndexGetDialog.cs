@@ -49,7 +49,8 @@ namespace WelteLix
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            Thread.CurrentThread.Name = "IndexGetDialog.worker_DoWork";
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = "IndexGetDialog.worker_DoWork";
             BackupIndexManager manager = UserSettings.Settings.BackupIndexManager;
             int partnerId = _partner.Id;
 
