@@ -110,7 +110,8 @@ namespace WelteLix
         // check to see if there's anything in deletedscanserialq to do detection on
         private void _worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            Thread.CurrentThread.Name = @"DeletedScanDialog._worker_DoWork";
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = @"DeletedScanDialog._worker_DoWork";
             DiagHelper.LogThreadStart(Thread.CurrentThread);
 
             // The queue is filled on the worker thread and read only in RunWorkerCompleted, after
