@@ -55,7 +55,8 @@ namespace WelteLix
 
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            Thread.CurrentThread.Name = "BackupIndexSearchDialog.worker_DoWork";
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = "BackupIndexSearchDialog.worker_DoWork";
             Dictionary<BackupIndexKey, BackupIndexLocator> found = new Dictionary<BackupIndexKey, BackupIndexLocator>();
             // A full (not quick) search of every drive.
             MiscHelper.FindLocatorFiles(false, worker, ref found);
