@@ -46,7 +46,8 @@ namespace WelteLix
 
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            Thread.CurrentThread.Name = "BackupIndexRepairDialog_worker_DoWork";
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = "BackupIndexRepairDialog_worker_DoWork";
             DiagHelper.LogThreadStart(Thread.CurrentThread);
             try
             {
