@@ -219,6 +219,7 @@ namespace BackupTasks
                 {
                     m_Stream.Seek(0, System.IO.SeekOrigin.Begin);
                     BinaryFormatter bf = new BinaryFormatter();
+                    bf.Binder = new PeerDataBinder();
                     oldFileRecs = (FileRecord[])bf.Deserialize(m_Stream);
 
                     foreach (var fileRec1 in oldFileRecs)
