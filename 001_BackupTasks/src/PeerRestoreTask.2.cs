@@ -49,7 +49,7 @@ namespace BackupTasks
 
                     TaskMessages.RestoreFileDataReq req;
                     using (MemoryStream stream = new MemoryStream(msg.Buffer, 0, msg.DataSize))
-                        req = (TaskMessages.RestoreFileDataReq)new BinaryFormatter().Deserialize(stream);
+                        req = (TaskMessages.RestoreFileDataReq)new BinaryFormatter { Binder = new PeerDataBinder() }.Deserialize(stream);
                     FileRecord wanted = req.FileRecordData;
                     FileRecord fileRecord = null;
                     string bkupFilename = null;
