@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using BackupTasks;
@@ -65,14 +66,14 @@ namespace Zalmelia.Tests
             return group;
         }
 
-        private void backup()
+        private void backup(string noCompressLcf = null)
         {
-            run(new BkupTask(false, true, true, false, m_Lcf, null, m_Bix, m_Files, m_Secrets, false,
+            run(new BkupTask(false, true, true, false, m_Lcf, noCompressLcf, m_Bix, m_Files, m_Secrets, false,
                 (p, src, bkup, e, size) => BkupTask.FileStartResult.Success, null, null, XDelta));
         }
 
-        // Backs the tree up, changes b.txt and backs up again.
-        private void backupTwice()
+        // Backs the tree up, changes b.txt and backs up again (with compression off for the tree if asked).
+        private void backupTwice(bool compressionOffTheSecondTime = false)
         {
             File.WriteAllText(Path.Combine(m_Src, "a.txt"), text("alpha", 300));
             File.WriteAllText(Path.Combine(m_Sub, "b.txt"), text("bravo", 2000));
@@ -86,7 +87,13 @@ namespace Zalmelia.Tests
             Thread.Sleep(20);
             File.WriteAllText(Path.Combine(m_Sub, "b.txt"), text("bravo", 1000) + "changed\n" + text("bravo", 1000));
             File.SetLastWriteTimeUtc(Path.Combine(m_Sub, "b.txt"), DateTime.UtcNow.AddMinutes(1));
-            backup();
+            string noCompressLcf = null;
+            if (compressionOffTheSecondTime)
+            {
+                noCompressLcf = Path.Combine(m_Dir, "nocompress.bdg");
+                group(m_Src).Save(noCompressLcf);
+            }
+            backup(noCompressLcf);
         }
 
         private static FileRecord latest(string bix, string files, string folder, string filename, out string backupFilename)
@@ -105,10 +112,13 @@ namespace Zalmelia.Tests
             }
         }
 
-        [Fact]
-        public void OlderVersionRestoresThroughRedirectorToOtherFolder()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void OlderVersionRestoresThroughRedirectorToOtherFolder(bool compressionOffTheSecondTime)
         {
-            backupTwice();
+            // With compression off, the compressed first version is rewritten as a plain diff.
+            backupTwice(compressionOffTheSecondTime);
             string bkup;
             FileRecord b = latest(m_Bix, m_Files, m_Sub, "b.txt", out bkup);
             Assert.Equal(2u, b.Version);
@@ -144,10 +154,14 @@ namespace Zalmelia.Tests
             bytes[bytes.Length - 1] ^= 0xFF;
             File.WriteAllBytes(bkupA, bytes);
             List<string> results = new List<string>();
+            string bkupB;
+            latest(m_Bix, m_Files, m_Sub, "b.txt", out bkupB);
 
-            run(new VerifyRepairTask(true, true, m_Lcf, m_Bix, m_Files, m_Secrets,
-                (status, src, bk, fr, repaired, e) => results.Add(fr.SrcFilename + ":" + fr.Version + ":" + status),
-                null, VerifyRepairTask.LocalIndexChecks, XDelta));
+            // Another reader holding an intact backup file open does not make it fail.
+            using (File.Open(bkupB, FileMode.Open, FileAccess.Read, FileShare.Read))
+                run(new VerifyRepairTask(true, true, m_Lcf, m_Bix, m_Files, m_Secrets,
+                    (status, src, bk, fr, repaired, e) => results.Add(fr.SrcFilename + ":" + fr.Version + ":" + status),
+                    null, VerifyRepairTask.LocalIndexChecks, XDelta));
 
             Assert.Contains("a.txt:1:ChecksFailed", results);
             Assert.Contains("b.txt:2:Passed", results);
@@ -277,6 +291,26 @@ namespace Zalmelia.Tests
             Assert.Equal(File.ReadAllBytes(bkup), File.ReadAllBytes(bkup2));
             latest(bix2, files2, m_Src, "a.txt", out bkup2);
             Assert.True(File.Exists(bkup2));
+
+            // An export that lacks a file's data does not report that file as imported.
+            string bkupC;
+            latest(m_Bix, m_Files, m_Sub, "c.txt", out bkupC);
+            byte[] c = File.ReadAllBytes(bkupC);
+            foreach (string exported in Directory.GetFiles(exportDir, "*", SearchOption.AllDirectories))
+            {
+                if (new FileInfo(exported).Length == c.Length && File.ReadAllBytes(exported).SequenceEqual(c))
+                    File.Delete(exported);
+            }
+            string files3 = Path.Combine(m_Dir, "idx3", "files");
+            Directory.CreateDirectory(files3);
+            List<string> imported = new List<string>();
+            ImportTask import = new ImportTask(false, true, true, m_Lcf, Path.Combine(m_Dir, "idx3", "index.bix"), files3, exportDir, m_Secrets,
+                (p, src, bk, e, size) => imported.Add(Path.GetFileName(src) + ":" + p), null, true, false);
+            import.Start();
+            import.Join();
+            Assert.IsType<FileNotFoundException>(import.LastException);
+            Assert.Contains("c.txt:Failed", imported);
+            Assert.DoesNotContain("c.txt:Success", imported);
         }
     }
 }
