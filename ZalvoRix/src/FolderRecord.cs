@@ -48,17 +48,12 @@ namespace ZalvoRix
         {
             if (srcFolderRecord.m_SubfolderName != null)
             {
-                var New = srcFolderRecord.m_SubfolderName;
-                var At = String.Copy(New);
-                m_SubfolderName = At;
-
+                m_SubfolderName = String.Copy(srcFolderRecord.m_SubfolderName);
             }
 
             if (srcFolderRecord.m_ParentName != null)
             {
-                var At = srcFolderRecord.m_ParentName;
-                var New = String.Copy(At);
-                m_ParentName = New;
+                m_ParentName = String.Copy(srcFolderRecord.m_ParentName);
             }
 
             m_FileCount = srcFolderRecord.m_FileCount;
