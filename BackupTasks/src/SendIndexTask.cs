@@ -299,8 +299,8 @@ namespace BackupTasks
                     else
                     {
                         // Inspect existing file. If an orphan has been found, remove it.
-                        Boolean removedFromIndex = false;
-                        IndexChecks.CheckForOrphanVersion(m_BkupIndex, unsortedFile2, ref removedFromIndex);
+                        Boolean startMarkingUnavailable = false;
+                        IndexChecks.CheckForOrphanVersion(m_BkupIndex, unsortedFile2, ref startMarkingUnavailable);
 
                         sentFiles.Add(unsortedFile2);
                         backupVersions = sentFiles;
