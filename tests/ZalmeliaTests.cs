@@ -95,7 +95,7 @@ namespace Zalmelia.Tests
                 {
                     dialog.Invoke(new MethodInvoker(((Button)dialog.Controls.Find("buttonLater", true)[0]).PerformClick));
                     AppDomain.CurrentDomain.SetData("asked", true);
-                    for (int i = 0; i < 100 && !dialog.IsDisposed; i++) // a close while it is modal is issue 20's item 4
+                    for (int i = 0; i < 100 && !dialog.IsDisposed; i++) // Later closes the dialog before the program is asked to exit
                         Thread.Sleep(100);
                 }
                 OtherInstanceChannel.Send(ZalmeliaStartup.InstanceName, OtherInstanceChannel.CloseMessage);
