@@ -408,7 +408,7 @@ namespace BackupTasks
 				// Each subfolder is visited only when parseFolder says it can contain files to
 				// delete. Skipped subfolders still add their FileCount to the examined count, so
 				// the progress figure keeps moving.
-				folders = m_BkupIndex.GetFoldersInFolder(parentPathAndFilename, 65535, ref folderCount, null);
+				folders = m_BkupIndex.GetFoldersInFolder(parentPathAndFilename, UInt16.MaxValue, ref folderCount, null);
 
 				if (folders != null && folderCount > 0)
 				{
@@ -438,7 +438,7 @@ namespace BackupTasks
 					return false;
 				}
 
-				fileList = m_BkupIndex.GetFilesInFolder(parentPathAndFilename, 65535, ref fileCount, null, FileRecord.BkupAttributeRemoved);
+				fileList = m_BkupIndex.GetFilesInFolder(parentPathAndFilename, UInt16.MaxValue, ref fileCount, null, FileRecord.BkupAttributeRemoved);
 
 				foreach(FileRecord fr in fileList)
 				{
@@ -592,7 +592,7 @@ namespace BackupTasks
 			UInt32 folderCount = 0;
 			ZalvoRix.FolderRecord folderRecord = null;
 
-			foreach (FolderRecord fr in m_BkupIndex.GetFoldersInFolder(".", 65535, ref folderCount, null))
+			foreach (FolderRecord fr in m_BkupIndex.GetFoldersInFolder(".", UInt16.MaxValue, ref folderCount, null))
 			{
 				folderRecord = fr;
 
