@@ -259,33 +259,33 @@ namespace BackupTasks
 
         public static uint GetFirstVersionOfFile(List<FileRecord> versionList, out uint firstAvailVersion)
         {
-            uint num = 0u;
+            uint firstVersion = 0u;
             firstAvailVersion = 0u;
-            bool flag = true;
-            for (int num2 = versionList.Count - 1; num2 >= 0; num2--)
+            bool versionsAvailable = true;
+            for (int i = versionList.Count - 1; i >= 0; i--)
             {
-                if (versionList[num2].IsUnavailable || versionList[num2].IsRemoved)
+                if (versionList[i].IsUnavailable || versionList[i].IsRemoved)
                 {
-                    flag = false;
+                    versionsAvailable = false;
                 }
-                if (versionList[num2].IsDeleted)
+                if (versionList[i].IsDeleted)
                 {
-                    if (num2 == versionList.Count - 1)
+                    if (i == versionList.Count - 1)
                     {
-                        flag = false;
+                        versionsAvailable = false;
                     }
                     else
                     {
                         break;
                     }
                 }
-                num = versionList[num2].Version;
-                if (flag)
+                firstVersion = versionList[i].Version;
+                if (versionsAvailable)
                 {
-                    firstAvailVersion = versionList[num2].Version;
+                    firstAvailVersion = versionList[i].Version;
                 }
             }
-            return num;
+            return firstVersion;
         }
 
         public static FileRecord FindMatchingRecord(List<FileRecord> fileRecords, FileRecord fileRecordToMatch)
@@ -294,16 +294,16 @@ namespace BackupTasks
             {
                 if (current.Version == fileRecordToMatch.Version)
                 {
-                    bool flag = true;
+                    bool hashesMatch = true;
                     for (int i = 0; i < current.OriginalFileHash.Length; i++)
                     {
                         if (current.OriginalFileHash[i] != fileRecordToMatch.OriginalFileHash[i])
                         {
-                            flag = false;
+                            hashesMatch = false;
                             break;
                         }
                     }
-                    if (current.OriginalFileSize == fileRecordToMatch.OriginalFileSize && current.CreationTime == fileRecordToMatch.CreationTime && flag)
+                    if (current.OriginalFileSize == fileRecordToMatch.OriginalFileSize && current.CreationTime == fileRecordToMatch.CreationTime && hashesMatch)
                     {
                         return current;
                     }
@@ -325,8 +325,7 @@ namespace BackupTasks
             this.m_VerifyProgress = 0L;
             this.m_LastReportedProgress = -1L;
             this.m_LcfGroup = lcfGroup;
-            int num = buddyId;
-            this.m_BuddyLcfGroupFilename = Path.Combine(Path.GetDirectoryName(this.m_LcfGroup.PathAndFilename), Path.GetFileNameWithoutExtension(this.m_LcfGroup.PathAndFilename) + "_" + num.ToString() + ".LAS");
+            this.m_BuddyLcfGroupFilename = Path.Combine(Path.GetDirectoryName(this.m_LcfGroup.PathAndFilename), Path.GetFileNameWithoutExtension(this.m_LcfGroup.PathAndFilename) + "_" + buddyId.ToString() + ".LAS");
             this.m_EstimatedStats = estimatedStats;
             this.m_RunSizingPhase = runSizingPhase;
             this.m_MinVersionOnThisPass = 0u;
@@ -404,17 +403,17 @@ namespace BackupTasks
         [return: MarshalAs(UnmanagedType.U1)]
         private bool backupFile(FileRecord fileRecord, FileRecord prevFileRecord, [MarshalAs(UnmanagedType.U1)] bool sendFullVersionOfFile, string previousVersionFilename, out string thisVersionFilename, [MarshalAs(UnmanagedType.U1)] bool excludedFromCompression, [MarshalAs(UnmanagedType.U1)] bool previousSendInterrupted)
         {
-            string str = null;
+            string srcPathAndFilename = null;
             string backupFilename = null;
             thisVersionFilename = null;
             bool result;
             try
             {
-                FileRecord fileRecord2 = new FileRecord(fileRecord);
-                str = fileRecord.SrcFilePath + fileRecord.SrcFilename;
+                FileRecord fileRecordToSend = new FileRecord(fileRecord);
+                srcPathAndFilename = fileRecord.SrcFilePath + fileRecord.SrcFilename;
                 backupFilename = BackupIndex.GetBackupFilename(this.m_BkupIndex.BackupPath, fileRecord);
-                this.signalFileBkup(FileProgress.Started, str, backupFilename, null, fileRecord.BackupFileSize);
-                string text = backupFilename;
+                this.signalFileBkup(FileProgress.Started, srcPathAndFilename, backupFilename, null, fileRecord.BackupFileSize);
+                string filenameToSend = backupFilename;
                 if (prevFileRecord != null)
                 {
                     if (!((prevFileRecord.BkupAttributes & FileRecord.BkupAttributeDeleted) == 0u & (prevFileRecord.BkupAttributes & FileRecord.BkupAttributeUnavailable) == 0u & (prevFileRecord.BkupAttributes & FileRecord.BkupAttributeRemoved) == 0u))
@@ -423,8 +422,8 @@ namespace BackupTasks
                     }
                     else
                     {
-                        string backupFilename2 = BackupIndex.GetBackupFilename(this.m_BkupIndex.BackupPath, prevFileRecord);
-                        if (!File.Exists(backupFilename2))
+                        string prevBackupFilename = BackupIndex.GetBackupFilename(this.m_BkupIndex.BackupPath, prevFileRecord);
+                        if (!File.Exists(prevBackupFilename))
                         {
                             sendFullVersionOfFile = true;
                         }
@@ -434,66 +433,65 @@ namespace BackupTasks
                 {
                     sendFullVersionOfFile = true;
                 }
-                bool flag = false;
+                bool isTempFile = false;
                 bool diffFailed = false;
                 if (!sendFullVersionOfFile)
                 {
-                    this.signalFileBkup(FileProgress.PreparingDiffFileForTransmission, str, backupFilename, null, fileRecord.BackupFileSize);
+                    this.signalFileBkup(FileProgress.PreparingDiffFileForTransmission, srcPathAndFilename, backupFilename, null, fileRecord.BackupFileSize);
                     try
                     {
-                        text = m_DiffCtrl.ConvertToReverseDiff(ref fileRecord2, prevFileRecord, !excludedFromCompression, true);
-                        flag = true;
+                        filenameToSend = m_DiffCtrl.ConvertToReverseDiff(ref fileRecordToSend, prevFileRecord, !excludedFromCompression, true);
+                        isTempFile = true;
                     }
                     catch (Exception ex)
                     {
-                        Exception ex2 = ex;
-                        fileRecord2 = new FileRecord(fileRecord);
+                        fileRecordToSend = new FileRecord(fileRecord);
                         diffFailed = true;
-                        uint version = fileRecord2.Version;
+                        uint version = fileRecordToSend.Version;
                         DiagHelper.LogMessage(DiagSeverity.Info, string.Concat(new string[]
                         {
                             "RDiff failed for file: ",
-                            str,
+                            srcPathAndFilename,
                             " ",
                             backupFilename,
                             " Version: ",
                             version.ToString(),
                             ": ",
-                            ex2.Message
+                            ex.Message
                         }));
                     }
                 }
                 if (sendFullVersionOfFile || diffFailed)
                 {
-                    this.signalFileBkup(FileProgress.PreparingFullFileForTransmission, str, backupFilename, null, fileRecord.BackupFileSize);
+                    this.signalFileBkup(FileProgress.PreparingFullFileForTransmission, srcPathAndFilename, backupFilename, null, fileRecord.BackupFileSize);
                     string tempTxBackupFilename = BackupIndex.GetTempTxBackupFilename(this.m_BkupIndex.BackupPath, fileRecord);
-                    bool flag2 = true;
+                    bool needsConversion = true;
                     if (previousSendInterrupted && File.Exists(tempTxBackupFilename))
                     {
-                        FileRecord fileRecord3 = null;
-                        BkupFileHeader.InputFileHeader(tempTxBackupFilename, out fileRecord3, this.m_FileEncryptCompress, out BkupFileHeader.FileHeader fileHeader);
+                        FileRecord tempTxFileRecord = null;
+                        BkupFileHeader.InputFileHeader(tempTxBackupFilename, out tempTxFileRecord, this.m_FileEncryptCompress, out BkupFileHeader.FileHeader fileHeader);
                         FileInfo fileInfo = new FileInfo(tempTxBackupFilename);
-                        if (fileRecord3 != null && (fileRecord3.BkupAttributes & FileRecord.BkupAttributeDifference) == 0u && fileInfo.Length == fileRecord3.BackupFileSize)
+                        if (tempTxFileRecord != null && (tempTxFileRecord.BkupAttributes & FileRecord.BkupAttributeDifference) == 0u && fileInfo.Length == tempTxFileRecord.BackupFileSize)
                         {
-                            fileRecord2 = fileRecord3;
-                            text = tempTxBackupFilename;
-                            flag = true;
-                            flag2 = false;
+                            fileRecordToSend = tempTxFileRecord;
+                            filenameToSend = tempTxBackupFilename;
+                            isTempFile = true;
+                            needsConversion = false;
                         }
                     }
-                    if (flag2 && (fileRecord.BkupAttributes & FileRecord.BkupAttributeDifference) != 0u)
+                    if (needsConversion && (fileRecord.BkupAttributes & FileRecord.BkupAttributeDifference) != 0u)
                     {
-                        text = this.m_DiffCtrl.ConvertToFull(fileRecord2, !excludedFromCompression, true);
-                        flag = true;
+                        filenameToSend = this.m_DiffCtrl.ConvertToFull(fileRecordToSend, !excludedFromCompression, true);
+                        isTempFile = true;
                     }
                 }
                 fileRecord.AddToBuddyList((uint)this.m_CurrentBuddy);
-                fileRecord2.AddToBuddyList((uint)this.m_CurrentBuddy);
-                FileRecord obj = fileRecord2.CloneEncrypted(this.m_SecretData);
+                fileRecordToSend.AddToBuddyList((uint)this.m_CurrentBuddy);
+                FileRecord encryptedRecord = fileRecordToSend.CloneEncrypted(this.m_SecretData);
                 RegistryKeys.SetFileCurrentlyBeingBackedUpRemotely(this.m_BkupIndex, fileRecord, this.m_CurrentBuddy);
-                this.signalFileBkup(FileProgress.SendingFileToPeer, str, backupFilename, null, fileRecord.BackupFileSize);
-                ICommTx.SendFileResult sendFileResult2 = this.m_Proxy.SendFile(this.m_ChannelId, text, obj.Serialize(), out ICommTx.SendFileResult sendFileResult);
-                if (sendFileResult2 == ICommTx.SendFileResult.Success)
+                this.signalFileBkup(FileProgress.SendingFileToPeer, srcPathAndFilename, backupFilename, null, fileRecord.BackupFileSize);
+                ICommTx.SendFileResult sendResult = this.m_Proxy.SendFile(this.m_ChannelId, filenameToSend, encryptedRecord.Serialize(), out ICommTx.SendFileResult lastSendResult);
+                if (sendResult == ICommTx.SendFileResult.Success)
                 {
                     fileRecord.IsChecked = true;
                     if (!this.m_BkupIndex.AddBackupFileRecord(fileRecord, true, null, null))
@@ -501,32 +499,32 @@ namespace BackupTasks
                         throw new ZalmeliaException("Failed to add backup file record");
                     }
                     RegistryKeys.DeleteRBFileInProgressDataFlag(this.m_BkupIndex, this.m_CurrentBuddy);
-                    if (flag && text != null && File.Exists(text) && !RegistryKeys.IsFileCurrentlyBeingBackedUpRemotely(this.m_BkupIndex, fileRecord, true))
+                    if (isTempFile && filenameToSend != null && File.Exists(filenameToSend) && !RegistryKeys.IsFileCurrentlyBeingBackedUpRemotely(this.m_BkupIndex, fileRecord, true))
                     {
-                        File.Delete(text);
+                        File.Delete(filenameToSend);
                     }
-                    this.m_LcfGroup.UpdateLcfSizesIfFileIncluded(str, fileRecord.BackupFileSize, true, true);
-                    this.signalFileBkup(FileProgress.Success, str, backupFilename, null, fileRecord.BackupFileSize);
+                    this.m_LcfGroup.UpdateLcfSizesIfFileIncluded(srcPathAndFilename, fileRecord.BackupFileSize, true, true);
+                    this.signalFileBkup(FileProgress.Success, srcPathAndFilename, backupFilename, null, fileRecord.BackupFileSize);
                 }
                 else
                 {
-                    this.m_LastPeerResponse = sendFileResult;
+                    this.m_LastPeerResponse = lastSendResult;
                     ZalmeliaException.Type errType = ZalmeliaException.Type.FatalError;
-                    if (sendFileResult == ICommTx.SendFileResult.ConnectionLost)
+                    if (lastSendResult == ICommTx.SendFileResult.ConnectionLost)
                     {
                         errType = ZalmeliaException.Type.FileSkipped;
                     }
                     this.m_LastException = new ZalmeliaException(string.Concat(new string[]
                     {
                         "SendFile failure: ",
-                        sendFileResult2.ToString(),
+                        sendResult.ToString(),
                         ":",
-                        sendFileResult.ToString()
+                        lastSendResult.ToString()
                     }), errType, this.m_LastException);
-                    this.signalFileBkup(FileProgress.Failed, str, backupFilename, this.m_LastException, fileRecord.BackupFileSize);
+                    this.signalFileBkup(FileProgress.Failed, srcPathAndFilename, backupFilename, this.m_LastException, fileRecord.BackupFileSize);
                 }
-                bool result2 = sendFileResult2 == ICommTx.SendFileResult.Success;
-                switch (sendFileResult2)
+                bool success = sendResult == ICommTx.SendFileResult.Success;
+                switch (sendResult)
                 {
                     case ICommTx.SendFileResult.Success:
                     case ICommTx.SendFileResult.Busy:
@@ -535,11 +533,11 @@ namespace BackupTasks
                         this.InternalAbortRequested = true;
                         break;
                 }
-                return result2;
+                return success;
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                this.signalFileBkup(FileProgress.Failed, str, backupFilename, ex3, fileRecord.BackupFileSize);
+                this.signalFileBkup(FileProgress.Failed, srcPathAndFilename, backupFilename, ex, fileRecord.BackupFileSize);
                 this.InternalAbortRequested = true;
                 result = false;
             }
@@ -550,163 +548,163 @@ namespace BackupTasks
         private bool backupFileVersions(FileRecord fileRecord, int maxVersions)
         {
             List<FileRecord> fileRecords = null;
-            RemoteBkupTaskStats a = new RemoteBkupTaskStats();
-            uint num = 0u;
+            RemoteBkupTaskStats actualStats = new RemoteBkupTaskStats();
+            uint numVersions = 0u;
             FileRecord prevFileRecord = null;
             string previousVersionFilename = null;
             string thisVersionFilename = null;
-            FileRecord fileRecord25 = null;
-            uint num4;
-            uint num3;
+            FileRecord remoteFileRecord = null;
+            uint lastVersion;
+            uint firstAvailVersion;
             try
             {
                 fileRecords = this.m_BkupIndex.GetFileBackupVersions(fileRecord.SrcFilePath, fileRecord.SrcFilename, -1);
                 IndexChecks.CheckForOrphanVersions(this.m_BkupIndex, fileRecords, false);
                 RemoteBkupTaskStats expectedStats = this.calcFileStats(fileRecords, false, maxVersions);
-                uint num2 = RemoteBkupTask.GetFirstVersionOfFile(fileRecords, out num3);
-                this.sendGetDataMsg(fileRecord, num2);
-                uint num5;
-                this.waitForGetDataRespMsg(out fileRecord25, out num4, out num5);
-                num = 0u;
-                num5 = 0u;
-                bool flag8 = false;
-                bool flag7 = false;
-                bool flag6 = false;
+                uint firstVersionOfThisFile = RemoteBkupTask.GetFirstVersionOfFile(fileRecords, out firstAvailVersion);
+                this.sendGetDataMsg(fileRecord, firstVersionOfThisFile);
+                uint firstVersion;
+                this.waitForGetDataRespMsg(out remoteFileRecord, out lastVersion, out firstVersion);
+                numVersions = 0u;
+                firstVersion = 0u;
+                bool sendFullVersion = false;
+                bool previousSendInterrupted = false;
+                bool remoteRecordMatches = false;
                 bool upToDate = false;
                 bool checkFirstAvailVersion;
-                if (fileRecord25 != null)
+                if (remoteFileRecord != null)
                 {
-                    flag7 = ((fileRecord25.BkupAttributes & FileRecord.BkupAttributePartial) != 0u);
-                    flag6 = (RemoteBkupTask.FindMatchingRecord(fileRecords, fileRecord25) != null);
+                    previousSendInterrupted = ((remoteFileRecord.BkupAttributes & FileRecord.BkupAttributePartial) != 0u);
+                    remoteRecordMatches = (RemoteBkupTask.FindMatchingRecord(fileRecords, remoteFileRecord) != null);
                 }
-                if (fileRecord25 != null && flag6 && num4 != 0u && num4 >= num2)
+                if (remoteFileRecord != null && remoteRecordMatches && lastVersion != 0u && lastVersion >= firstVersionOfThisFile)
                 {
-                    if ((fileRecord25.BkupAttributes & FileRecord.BkupAttributePartial) != 0u)
+                    if ((remoteFileRecord.BkupAttributes & FileRecord.BkupAttributePartial) != 0u)
                     {
-                        num = fileRecord.Version + (1u - num4);
-                        num5 = num4;
-                        flag8 = false;
+                        numVersions = fileRecord.Version + (1u - lastVersion);
+                        firstVersion = lastVersion;
+                        sendFullVersion = false;
                     }
-                    else if (num4 == fileRecord.Version)
+                    else if (lastVersion == fileRecord.Version)
                     {
-                        num = 0u;
+                        numVersions = 0u;
                         upToDate = true;
                     }
                     else
                     {
-                        num = fileRecord.Version - num4;
-                        num5 = num4 + 1u;
-                        flag8 = false;
+                        numVersions = fileRecord.Version - lastVersion;
+                        firstVersion = lastVersion + 1u;
+                        sendFullVersion = false;
                     }
-                    checkFirstAvailVersion = num > 0u;
+                    checkFirstAvailVersion = numVersions > 0u;
                 }
                 else
                 {
-                    num = 1u;
-                    num5 = fileRecord.Version;
-                    flag8 = true;
+                    numVersions = 1u;
+                    firstVersion = fileRecord.Version;
+                    sendFullVersion = true;
                     checkFirstAvailVersion = true;
                 }
                 if (!upToDate)
                 {
-                    if (checkFirstAvailVersion && (num3 == 0u || num5 < num3))
+                    if (checkFirstAvailVersion && (firstAvailVersion == 0u || firstVersion < firstAvailVersion))
                     {
-                        num = 1u;
-                        num5 = fileRecord.Version;
-                        flag8 = true;
+                        numVersions = 1u;
+                        firstVersion = fileRecord.Version;
+                        sendFullVersion = true;
                     }
-                    if (num > (uint)maxVersions)
+                    if (numVersions > (uint)maxVersions)
                     {
-                        num = (uint)maxVersions;
+                        numVersions = (uint)maxVersions;
                     }
                 }
-                this.sendVersionCountMsg(num, num5, !flag6);
+                this.sendVersionCountMsg(numVersions, firstVersion, !remoteRecordMatches);
                 this.waitForVersionCountRespMsg();
-                string b = fileRecord.SrcFilePath + fileRecord.SrcFilename;
-                bool excludedFromCompression = this.m_CompressionExclusionList.IsFileIncluded(b);
-                if (num >= 1u)
+                string srcPathAndFilename = fileRecord.SrcFilePath + fileRecord.SrcFilename;
+                bool excludedFromCompression = this.m_CompressionExclusionList.IsFileIncluded(srcPathAndFilename);
+                if (numVersions >= 1u)
                 {
-                    uint num6 = 0u;
+                    uint numVersionsSent = 0u;
                     int i = 0;
                     while (i < fileRecords.Count)
                     {
-                        if (fileRecords[i].Version >= num5)
+                        if (fileRecords[i].Version >= firstVersion)
                         {
-                            bool flag5 = flag8;
-                            if (fileRecords[i].Version != num2 && (!flag7 || (fileRecord25.BkupAttributes & FileRecord.BkupAttributeDifference) != 0u || fileRecords[i].Version != fileRecord25.Version))
+                            bool sendFullVersionOfFile = sendFullVersion;
+                            if (fileRecords[i].Version != firstVersionOfThisFile && (!previousSendInterrupted || (remoteFileRecord.BkupAttributes & FileRecord.BkupAttributeDifference) != 0u || fileRecords[i].Version != remoteFileRecord.Version))
                             {
                                 prevFileRecord = fileRecords[i - 1];
                             }
                             else
                             {
                                 prevFileRecord = null;
-                                flag5 = true;
+                                sendFullVersionOfFile = true;
                             }
-                            bool flag4 = this.backupFile(fileRecords[i], prevFileRecord, flag5, previousVersionFilename, out thisVersionFilename, excludedFromCompression, flag7);
-                            if (a.VersionCount == 0L)
+                            bool fileBackedUp = this.backupFile(fileRecords[i], prevFileRecord, sendFullVersionOfFile, previousVersionFilename, out thisVersionFilename, excludedFromCompression, previousSendInterrupted);
+                            if (actualStats.VersionCount == 0L)
                             {
-                                a.FileCount += 1L;
+                                actualStats.FileCount += 1L;
                             }
-                            a.VersionCount += 1L;
-                            a.OriginalFileBytes = fileRecords[i].OriginalFileSize + a.OriginalFileBytes;
-                            a.BackupFileBytes = fileRecords[i].BackupFileSize + a.BackupFileBytes;
-                            if (!flag4)
+                            actualStats.VersionCount += 1L;
+                            actualStats.OriginalFileBytes = fileRecords[i].OriginalFileSize + actualStats.OriginalFileBytes;
+                            actualStats.BackupFileBytes = fileRecords[i].BackupFileSize + actualStats.BackupFileBytes;
+                            if (!fileBackedUp)
                             {
                                 return false;
                             }
-                            num6 += 1u;
+                            numVersionsSent += 1u;
                             if (previousVersionFilename != null && File.Exists(previousVersionFilename))
                             {
                                 File.Delete(previousVersionFilename);
                             }
                             previousVersionFilename = thisVersionFilename;
                             thisVersionFilename = null;
-                            if (num6 == num)
+                            if (numVersionsSent == numVersions)
                             {
                                 break;
                             }
                         }
                         i++;
                     }
-                    if (num6 != num)
+                    if (numVersionsSent != numVersions)
                     {
                         throw new ZalmeliaException("Found less versions to send than expected");
                     }
                 }
                 else
                 {
-                    bool flag2 = fileRecord.IsInBuddyList((uint)this.m_CurrentBuddy);
-                    if (!flag2 || !fileRecord.IsChecked)
+                    bool inBuddyList = fileRecord.IsInBuddyList((uint)this.m_CurrentBuddy);
+                    if (!inBuddyList || !fileRecord.IsChecked)
                     {
                         string backupFilename = BackupIndex.GetBackupFilename(this.m_BkupIndex.BackupPath, fileRecord);
-                        if (!flag2)
+                        if (!inBuddyList)
                         {
-                            this.signalFileBkup(FileProgress.Started, b, backupFilename, null, fileRecord.BackupFileSize);
+                            this.signalFileBkup(FileProgress.Started, srcPathAndFilename, backupFilename, null, fileRecord.BackupFileSize);
                         }
                         try
                         {
                             fileRecord.AddToBuddyList((uint)this.m_CurrentBuddy);
                             fileRecord.IsChecked = true;
                             this.m_BkupIndex.AddBackupFileRecord(fileRecord, true, null, null);
-                            if (!flag2)
+                            if (!inBuddyList)
                             {
-                                this.signalFileBkup(FileProgress.Success, b, backupFilename, null, fileRecord.BackupFileSize);
+                                this.signalFileBkup(FileProgress.Success, srcPathAndFilename, backupFilename, null, fileRecord.BackupFileSize);
                             }
                         }
                         catch (Exception ex)
                         {
                             this.m_LastException = ex;
-                            this.signalFileBkup(FileProgress.Failed, b, backupFilename, this.m_LastException, fileRecord.OriginalFileSize);
+                            this.signalFileBkup(FileProgress.Failed, srcPathAndFilename, backupFilename, this.m_LastException, fileRecord.OriginalFileSize);
                         }
-                        a.FileCount += 1L;
+                        actualStats.FileCount += 1L;
                     }
                 }
-                this.adjustEstimatedStats(a, expectedStats);
+                this.adjustEstimatedStats(actualStats, expectedStats);
                 return true;
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                this.m_LastException = new ZalmeliaException("BackupFile failure", ex3);
+                this.m_LastException = new ZalmeliaException("BackupFile failure", ex);
                 if (!this.AbortRequested)
                 {
                     this.StopInternal(true);
@@ -752,9 +750,9 @@ namespace BackupTasks
         [return: MarshalAs(UnmanagedType.U1)]
         private bool backupFiles(FolderRecord folder)
         {
-            uint num2 = 0u;
-            uint num3 = 0u;
-            string text = null;
+            uint numFolders = 0u;
+            uint numFiles = 0u;
+            string folderName = null;
             if (!this.checkPeerConnectionState())
             {
                 return false;
@@ -768,29 +766,29 @@ namespace BackupTasks
             {
                 if (string.Compare(folder.ParentName, ".") == 0)
                 {
-                    text = folder.SubfolderName;
+                    folderName = folder.SubfolderName;
                 }
                 else
                 {
-                    text = folder.ParentName + folder.SubfolderName;
+                    folderName = folder.ParentName + folder.SubfolderName;
                 }
-                this.signalFolderBkup(FolderProgress.Started, text, null);
-                List<FolderRecord> foldersInFolder = this.m_BkupIndex.GetFoldersInFolder(text, 65535u, ref num2, null);
+                this.signalFolderBkup(FolderProgress.Started, folderName, null);
+                List<FolderRecord> foldersInFolder = this.m_BkupIndex.GetFoldersInFolder(folderName, UInt16.MaxValue, ref numFolders, null);
                 List<FileRecord> fileRecords = null;
-                if (foldersInFolder != null && num2 > 0u)
+                if (foldersInFolder != null && numFolders > 0u)
                 {
-                    foreach (FolderRecord current in foldersInFolder)
+                    foreach (FolderRecord subfolder in foldersInFolder)
                     {
-                        if (this.parseFolder(current))
+                        if (this.parseFolder(subfolder))
                         {
-                            if (!this.backupFiles(current))
+                            if (!this.backupFiles(subfolder))
                             {
                                 return false;
                             }
                         }
                         else
                         {
-                            this.m_Stats.FilesChecked += current.FileCount;
+                            this.m_Stats.FilesChecked += subfolder.FileCount;
                         }
                     }
                 }
@@ -798,28 +796,27 @@ namespace BackupTasks
                 {
                     return false;
                 }
-                fileRecords = this.m_BkupIndex.GetFilesInFolder(text, 65535u, ref num3, null, FileRecord.BkupAttributeRemoved);
-                foreach (FileRecord current2 in fileRecords)
+                fileRecords = this.m_BkupIndex.GetFilesInFolder(folderName, UInt16.MaxValue, ref numFiles, null, FileRecord.BkupAttributeRemoved);
+                foreach (FileRecord fileRecord in fileRecords)
                 {
                     this.CheckSuspend();
                     if (this.AbortRequested)
                     {
                         return false;
                     }
-                    if (!this.backupFileIfRequired(current2, 65535))
+                    if (!this.backupFileIfRequired(fileRecord, 65535))
                     {
-                        this.signalFolderBkup(FolderProgress.Failed, text, this.m_LastException);
+                        this.signalFolderBkup(FolderProgress.Failed, folderName, this.m_LastException);
                         return false;
                     }
                     this.updateProgress();
                 }
-                this.signalFolderBkup(FolderProgress.Success, text, null);
+                this.signalFolderBkup(FolderProgress.Success, folderName, null);
                 return true;
             }
             catch (Exception ex)
             {
-                Exception ex2 = ex;
-                this.signalFolderBkup(FolderProgress.Failed, text, ex2);
+                this.signalFolderBkup(FolderProgress.Failed, folderName, ex);
                 return true;
             }
         }
@@ -864,16 +861,16 @@ namespace BackupTasks
 
         private void updateProgress(long newProgress)
         {
-            long num = newProgress;
+            long progress = newProgress;
             if (newProgress < 0L)
             {
-                num = 0L;
+                progress = 0L;
             }
             else
             {
                 if (newProgress > 100L)
                 {
-                    num = 100L;
+                    progress = 100L;
                 }
             }
             RemoteBkupPhase phase = this.m_Stats.Phase;
@@ -883,87 +880,87 @@ namespace BackupTasks
                 {
                     if (phase == RemoteBkupPhase.Verify)
                     {
-                        this.m_VerifyProgress = num;
+                        this.m_VerifyProgress = progress;
                     }
                 }
                 else
                 {
-                    this.m_NormalBackupProgress = num;
+                    this.m_NormalBackupProgress = progress;
                 }
             }
             else
             {
-                this.m_SizingProgress = num;
+                this.m_SizingProgress = progress;
             }
             if (this.m_ReportSinglePercentageOnly)
             {
-                num = this.m_VerifyProgressTotal * this.m_VerifyProgress / 100L + this.m_NormalBackupProgressTotal * this.m_NormalBackupProgress / 100L + this.m_SizingProgressTotal * this.m_SizingProgress / 100L;
+                progress = this.m_VerifyProgressTotal * this.m_VerifyProgress / 100L + this.m_NormalBackupProgressTotal * this.m_NormalBackupProgress / 100L + this.m_SizingProgressTotal * this.m_SizingProgress / 100L;
             }
-            if (this.m_LastReportedProgress < num)
+            if (this.m_LastReportedProgress < progress)
             {
-                this.m_LastReportedProgress = num;
-                this.signalProgress((uint)num);
+                this.m_LastReportedProgress = progress;
+                this.signalProgress((uint)progress);
             }
         }
 
         private void updateProgress()
         {
             RemoteBkupTaskStats stats = this.m_Stats;
-            long num2;
+            long progress;
             if (stats.Phase == RemoteBkupPhase.Sizing)
             {
-                long num = this.m_TotalFilesInIndex;
-                if (num <= 0L)
+                long totalFiles = this.m_TotalFilesInIndex;
+                if (totalFiles <= 0L)
                 {
-                    num2 = 100L;
+                    progress = 100L;
                 }
                 else
                 {
-                    num2 = stats.FilesChecked * 100L / num;
-                    if (num2 > 100L)
+                    progress = stats.FilesChecked * 100L / totalFiles;
+                    if (progress > 100L)
                     {
-                        num2 = 100L;
+                        progress = 100L;
                     }
                 }
-                this.m_SizingProgress = num2;
+                this.m_SizingProgress = progress;
             }
             else if (stats.Phase == RemoteBkupPhase.NormalBackup)
             {
-                long num = 1L;
+                long totalBytes = 1L;
                 RemoteBkupTaskStats estimatedStats = this.m_EstimatedStats;
                 if (estimatedStats.BackupFileBytes > 0L)
                 {
-                    num = estimatedStats.BackupFileBytes;
+                    totalBytes = estimatedStats.BackupFileBytes;
                 }
-                num2 = stats.BackupFileBytes * 100L / num;
-                if (num2 > 100L)
+                progress = stats.BackupFileBytes * 100L / totalBytes;
+                if (progress > 100L)
                 {
-                    num2 = 100L;
+                    progress = 100L;
                 }
-                this.m_NormalBackupProgress = num2;
+                this.m_NormalBackupProgress = progress;
             }
             else if (stats.Phase == RemoteBkupPhase.Verify)
             {
                 RemoteBkupTaskStats estimatedStats2 = this.m_EstimatedStats;
                 if (estimatedStats2.AllIncludedFileCount <= 0L)
                 {
-                    num2 = 100L;
+                    progress = 100L;
                 }
                 else
                 {
-                    num2 = stats.FileCount * 100L / estimatedStats2.AllIncludedFileCount;
-                    if (num2 > 100L)
+                    progress = stats.FileCount * 100L / estimatedStats2.AllIncludedFileCount;
+                    if (progress > 100L)
                     {
-                        num2 = 100L;
+                        progress = 100L;
                     }
                 }
-                this.m_VerifyProgress = num2;
+                this.m_VerifyProgress = progress;
             }
             else
             {
                 return;
             }
-            this.updateProgress(num2);
+            this.updateProgress(progress);
         }
 
         private void signalFileBkup(FileProgress progress, string fullSrcPathAndFilename, string fullBkupPathAndFilename, Exception exception, long filesize)
@@ -1110,12 +1107,12 @@ namespace BackupTasks
             ICommCtrlMsg.RxResult rxResult = this.m_Proxy.WaitForMsg(this.m_ChannelId, msgTypes, this.m_PeerTimeout, out msgResponse, true);
             if (rxResult != ICommCtrlMsg.RxResult.OK)
             {
-                string text = "RemoteBkupTask wait for GetFileDataResp failed: " + rxResult.ToString();
+                string errorMessage = "RemoteBkupTask wait for GetFileDataResp failed: " + rxResult.ToString();
                 if (msgResponse != null)
                 {
-                    text = text + ":" + msgResponse.Result.ToString();
+                    errorMessage = errorMessage + ":" + msgResponse.Result.ToString();
                 }
-                throw new ZalmeliaException(text, ZalmeliaException.Type.FatalError, this.m_LastException);
+                throw new ZalmeliaException(errorMessage, ZalmeliaException.Type.FatalError, this.m_LastException);
             }
             if (msgResponse == null)
             {
@@ -1156,12 +1153,12 @@ namespace BackupTasks
             ICommCtrlMsg.RxResult rxResult = this.m_Proxy.WaitForMsg(this.m_ChannelId, msgTypes, this.m_PeerTimeout, out msgResponse, true);
             if (rxResult != ICommCtrlMsg.RxResult.OK)
             {
-                string text = "RemoteBkupTask wait for VersionCountResp failed: " + rxResult.ToString();
+                string errorMessage = "RemoteBkupTask wait for VersionCountResp failed: " + rxResult.ToString();
                 if (msgResponse != null)
                 {
-                    text = text + ":" + msgResponse.Result.ToString();
+                    errorMessage = errorMessage + ":" + msgResponse.Result.ToString();
                 }
-                throw new ZalmeliaException(text, ZalmeliaException.Type.FatalError, this.m_LastException);
+                throw new ZalmeliaException(errorMessage, ZalmeliaException.Type.FatalError, this.m_LastException);
             }
             if (msgResponse == null)
             {
@@ -1178,11 +1175,11 @@ namespace BackupTasks
         private bool sendGetDataMsg(FileRecord fileRecord, uint firstVersionOfThisFile)
         {
             TaskMessages.GetDataMsg getDataMsg = new TaskMessages.GetDataMsg(fileRecord.CloneEncrypted(this.m_SecretData), firstVersionOfThisFile);
-            byte[] array = StringUtils.BinSerialize(getDataMsg);
-            PeerMsg peerMsg = new PeerMsg(PeerMsg.Msg.GetFileData, 1, array.Length);
-            peerMsg.DataSize = array.Length;
+            byte[] msgData = StringUtils.BinSerialize(getDataMsg);
+            PeerMsg peerMsg = new PeerMsg(PeerMsg.Msg.GetFileData, 1, msgData.Length);
+            peerMsg.DataSize = msgData.Length;
             peerMsg.Result = PeerMsg.MsgResult.Success;
-            Array.Copy(array, peerMsg.Buffer, array.Length);
+            Array.Copy(msgData, peerMsg.Buffer, msgData.Length);
             ICommCtrlMsg.TxResult txResult = this.m_Proxy.SendCtrlMsg(this.m_ChannelId, peerMsg, true, this.m_PeerTimeout);
             if (txResult != ICommCtrlMsg.TxResult.OK)
             {
@@ -1195,11 +1192,11 @@ namespace BackupTasks
         private bool sendVersionCountMsg(uint numVersions, uint firstVersion, [MarshalAs(UnmanagedType.U1)] bool overwrite)
         {
             TaskMessages.VersionCountMsg versionCountMsg = new TaskMessages.VersionCountMsg(numVersions, firstVersion, overwrite);
-            byte[] array = StringUtils.BinSerialize(versionCountMsg);
-            PeerMsg peerMsg = new PeerMsg(PeerMsg.Msg.VersionCount, 1, array.Length);
-            peerMsg.DataSize = array.Length;
+            byte[] msgData = StringUtils.BinSerialize(versionCountMsg);
+            PeerMsg peerMsg = new PeerMsg(PeerMsg.Msg.VersionCount, 1, msgData.Length);
+            peerMsg.DataSize = msgData.Length;
             peerMsg.Result = PeerMsg.MsgResult.Success;
-            Array.Copy(array, peerMsg.Buffer, array.Length);
+            Array.Copy(msgData, peerMsg.Buffer, msgData.Length);
             ICommCtrlMsg.TxResult txResult = this.m_Proxy.SendCtrlMsg(this.m_ChannelId, peerMsg, true, this.m_PeerTimeout);
             if (txResult != ICommCtrlMsg.TxResult.OK)
             {
@@ -1304,30 +1301,30 @@ namespace BackupTasks
             bool result;
             try
             {
-                bool flag = true;
+                bool success = true;
                 FileRecord fileRecord = null;
                 this.m_FileInProgress = RegistryKeys.GetFileCurrentlyBeingBackedUpRemotely(this.m_BkupIndex, this.m_CurrentBuddy);
                 if (this.m_FileInProgress != null)
                 {
                     string folderNameAndFilename = this.m_FileInProgress.Folder + this.m_FileInProgress.Filename;
                     fileRecord = null;
-                    FileRecord fileRecord2 = null;
-                    if (this.m_BkupIndex.GetFileData(folderNameAndFilename, 0L, out fileRecord2))
+                    FileRecord latestFileRecord = null;
+                    if (this.m_BkupIndex.GetFileData(folderNameAndFilename, 0L, out latestFileRecord))
                     {
-                        if (fileRecord2.Version != this.m_FileInProgress.Version)
+                        if (latestFileRecord.Version != this.m_FileInProgress.Version)
                         {
                             this.m_BkupIndex.GetFileDataVersion(folderNameAndFilename, this.m_FileInProgress.Version, out fileRecord);
                         }
                         else
                         {
-                            fileRecord = fileRecord2;
+                            fileRecord = latestFileRecord;
                         }
                         if (fileRecord != null)
                         {
                             if (this.m_LcfGroup.IsFileIncluded(folderNameAndFilename))
                             {
                                 this.signalPhase(RemoteBkupPhase.NormalBackup, RemoteBkupSubphase.ResumingInterruptedFile);
-                                flag = this.backupFileIfRequired(fileRecord2, 1);
+                                success = this.backupFileIfRequired(latestFileRecord, 1);
                             }
                             else
                             {
@@ -1344,7 +1341,7 @@ namespace BackupTasks
                         }
                     }
                 }
-                result = flag;
+                result = success;
             }
             catch (Exception lastException)
             {
@@ -1377,8 +1374,8 @@ namespace BackupTasks
             }
             MemoryStream memoryStream = new MemoryStream();
             new BinaryFormatter().Serialize(memoryStream, registryRecords);
-            ICommTx.SendFileResult sendFileResult2 = this.m_Proxy.SendStream(this.m_ChannelId, memoryStream, null, out ICommTx.SendFileResult sendFileResult);
-            if (sendFileResult2 != ICommTx.SendFileResult.Success)
+            ICommTx.SendFileResult sendResult = this.m_Proxy.SendStream(this.m_ChannelId, memoryStream, null, out ICommTx.SendFileResult lastSendResult);
+            if (sendResult != ICommTx.SendFileResult.Success)
             {
                 int count = registryRecords.Count;
                 throw new ZalmeliaException(string.Concat(new string[]
@@ -1386,9 +1383,9 @@ namespace BackupTasks
                     "Unable to send registry records: ",
                     count.ToString(),
                     ":",
-                    sendFileResult2.ToString(),
+                    sendResult.ToString(),
                     ":",
-                    sendFileResult.ToString()
+                    lastSendResult.ToString()
                 }));
             }
             this.setLastRegistrySendTime();
@@ -1397,13 +1394,13 @@ namespace BackupTasks
 
         private RemoteBkupTaskStats calcFileStats(List<FileRecord> fileRecords, [MarshalAs(UnmanagedType.U1)] bool signalFileBkupDelegate, int maxVersions)
         {
-            uint num;
-            RemoteBkupTask.GetFirstVersionOfFile(fileRecords, out num);
-            bool flag = false;
+            uint firstAvailVersion;
+            RemoteBkupTask.GetFirstVersionOfFile(fileRecords, out firstAvailVersion);
+            bool needsBackup = false;
             RemoteBkupTaskStats remoteBkupTaskStats = new RemoteBkupTaskStats();
             foreach (FileRecord current in fileRecords)
             {
-                if (current.Version >= num)
+                if (current.Version >= firstAvailVersion)
                 {
                     if (!current.IsInBuddyList((uint)this.m_CurrentBuddy))
                     {
@@ -1412,7 +1409,7 @@ namespace BackupTasks
                             this.signalFileBkup(FileProgress.Success, current.PathAndFilename, BackupIndex.GetBackupFilename(this.m_BkupIndex.BackupPath, current), null, current.BackupFileSize);
                             this.m_LcfGroup.UpdateLcfSizesIfFileIncluded(current.PathAndFilename, current.BackupFileSize, true, true);
                         }
-                        flag = true;
+                        needsBackup = true;
                         remoteBkupTaskStats.VersionCount += 1L;
                         remoteBkupTaskStats.BackupFileBytes = current.BackupFileSize + remoteBkupTaskStats.BackupFileBytes;
                         remoteBkupTaskStats.OriginalFileBytes = current.OriginalFileSize + remoteBkupTaskStats.OriginalFileBytes;
@@ -1424,7 +1421,7 @@ namespace BackupTasks
                 }
             }
             remoteBkupTaskStats.AllIncludedFileCount += 1L;
-            if (flag)
+            if (needsBackup)
             {
                 remoteBkupTaskStats.FileCount += 1L;
             }
@@ -1483,7 +1480,7 @@ namespace BackupTasks
                 result = true;
                 return result;
             }
-            byte result2;
+            byte success;
             try
             {
                 this.signalPhase(RemoteBkupPhase.Verify, RemoteBkupSubphase.None);
@@ -1500,11 +1497,11 @@ namespace BackupTasks
                 FolderRecord folderRecord;
                 if (!this.backupRootFolders())
                 {
-                    result2 = 0;
+                    success = 0;
                 }
                 else
                 {
-                    result2 = 1;
+                    success = 1;
                 }
             }
             finally
@@ -1515,7 +1512,7 @@ namespace BackupTasks
                     this.setCheckInProgressFlag(false);
                 }
             }
-            return result2 != 0;
+            return success != 0;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -1534,8 +1531,8 @@ namespace BackupTasks
                 registryRecord.ID = registryKey;
                 registryRecord.Type = (uint)this.m_CurrentBuddy;
                 registryRecord.SubType = 0u;
-                bool flag = this.m_BkupIndex.AddRegistryRecord(registryRecord);
-                result = flag;
+                bool added = this.m_BkupIndex.AddRegistryRecord(registryRecord);
+                result = added;
             }
             finally
             {
@@ -1556,16 +1553,16 @@ namespace BackupTasks
 
         private void calculateProgressWeightings()
         {
-            int num;
+            int verifyPhaseFlag;
             if (!this.m_RunVerifyPhase && !this.m_CheckInProgress)
             {
-                num = 0;
+                verifyPhaseFlag = 0;
             }
             else
             {
-                num = 1;
+                verifyPhaseFlag = 1;
             }
-            bool flag = (byte)num != 0;
+            bool runVerifyPhase = (byte)verifyPhaseFlag != 0;
             if (this.m_CalculateBackupSizeOnly)
             {
                 this.m_SizingProgressTotal = 100L;
@@ -1573,7 +1570,7 @@ namespace BackupTasks
                 this.m_VerifyProgressTotal = 0L;
                 return;
             }
-            if (flag)
+            if (runVerifyPhase)
             {
                 if (this.m_RunSizingPhase)
                 {
