@@ -6,7 +6,6 @@ namespace BackupTasks
     using IComm;
     using ZalvoRix;
     using System.Threading;
-    using System.Runtime.Serialization.Formatters.Binary;
 
     public partial class GetBkupIndexTask : ZalmeliaThread, IDisposable
     {
@@ -173,11 +172,8 @@ namespace BackupTasks
                 if (m_Stream.Length != 0)
                 {
                     m_Stream.Seek(0, SeekOrigin.Begin);
-                    BinaryFormatter rfh = new BinaryFormatter();
-                    rfh.Binder = new PeerDataBinder();
-
                     FileRecord[] fileRecords
-                        = (FileRecord[])rfh.Deserialize(m_Stream);
+                        = (FileRecord[])StringUtils.BinDeserialize(m_Stream);
 
                     foreach(FileRecord encryptedFileRecord in fileRecords)
                     {
@@ -475,11 +471,8 @@ namespace BackupTasks
                 if (m_Stream.Length != 0)
                 {
                     m_Stream.Seek(0, SeekOrigin.Begin);
-                    BinaryFormatter rfh = new BinaryFormatter();
-                    rfh.Binder = new PeerDataBinder();
-
                     System.Collections.Generic.List<RegistryRecord> registryRecords 
-                        = (System.Collections.Generic.List<RegistryRecord>)rfh.Deserialize(m_Stream);
+                        = (System.Collections.Generic.List<RegistryRecord>)StringUtils.BinDeserialize(m_Stream);
 
                     foreach (RegistryRecord encryptedRegistryRecord in registryRecords)
                     {

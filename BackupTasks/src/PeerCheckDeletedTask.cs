@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using ZalvoRix;
 using ElvaTor;
@@ -354,7 +353,7 @@ namespace BackupTasks
                     m_Stream.Seek(0, SeekOrigin.Begin);
 
                     receivedFileRecords =
-                        (FileRecord[])(new BinaryFormatter { Binder = new PeerDataBinder() }.Deserialize(m_Stream));
+                        (FileRecord[])StringUtils.BinDeserialize(m_Stream);
 
 
                     foreach (FileRecord tfileRecord in receivedFileRecords)

@@ -2,7 +2,6 @@
 
 using System.IO;
 using ZalvoRix;
-using System.Runtime.Serialization.Formatters.Binary;
 using IComm;
 using System.Runtime.InteropServices;
 using ElvaTor;
@@ -218,9 +217,7 @@ namespace BackupTasks
                 if (m_Stream.Length > 0)
                 {
                     m_Stream.Seek(0, System.IO.SeekOrigin.Begin);
-                    BinaryFormatter bf = new BinaryFormatter();
-                    bf.Binder = new PeerDataBinder();
-                    oldFileRecs = (FileRecord[])bf.Deserialize(m_Stream);
+                    oldFileRecs = (FileRecord[])StringUtils.BinDeserialize(m_Stream);
 
                     foreach (var fileRec1 in oldFileRecs)
                     {

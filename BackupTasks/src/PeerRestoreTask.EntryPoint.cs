@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
 using IComm;
 using ElvaTor;
 using ZalvoRix;
@@ -49,7 +48,7 @@ namespace BackupTasks
 
                     TaskMessages.RestoreFileDataReq req;
                     using (MemoryStream stream = new MemoryStream(msg.Buffer, 0, msg.DataSize))
-                        req = (TaskMessages.RestoreFileDataReq)new BinaryFormatter { Binder = new PeerDataBinder() }.Deserialize(stream);
+                        req = (TaskMessages.RestoreFileDataReq)StringUtils.BinDeserialize(stream);
                     FileRecord wanted = req.FileRecordData;
                     FileRecord fileRecord = null;
                     string bkupFilename = null;

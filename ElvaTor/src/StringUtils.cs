@@ -17,7 +17,12 @@ namespace ElvaTor
         public static object BinDeserialize(byte[] data)
         {
             using (MemoryStream ms = new MemoryStream(data))
-                return new BinaryFormatter { Binder = new PeerDataBinder() }.Deserialize(ms);
+                return BinDeserialize(ms);
+        }
+
+        public static object BinDeserialize(Stream stream)
+        {
+            return new BinaryFormatter { Binder = new PeerDataBinder() }.Deserialize(stream);
         }
     }
 }
