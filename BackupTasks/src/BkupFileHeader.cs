@@ -393,8 +393,7 @@ namespace BackupTasks
 
         memoryStream_PreProcessedHeader = new MemoryStream (processedFileRecordBytes);
 
-        BinaryFormatter binaryFormatter = new BinaryFormatter();
-        fileRecord = (ZalvoRix.FileRecord)binaryFormatter.Deserialize (memoryStream_PreProcessedHeader);
+        fileRecord = (ZalvoRix.FileRecord)ElvaTor.StringUtils.BinDeserialize (memoryStream_PreProcessedHeader);
       }
       finally
       {

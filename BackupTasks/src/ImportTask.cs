@@ -219,7 +219,7 @@ namespace BackupTasks
                     // Deserialize process info to import
                     if (fs.Length != 0)
                     {
-                        fileIndex = (List<FileRecord>)new BinaryFormatter().Deserialize(fs);
+                        fileIndex = (List<FileRecord>)StringUtils.BinDeserialize(fs);
 
                         foreach (FileRecord fileRecord in fileIndex)
                         {
@@ -261,7 +261,7 @@ namespace BackupTasks
                     // Deserialize process info to import
                     if (fs.Length != 0)
                     {
-                        registryIndex = (List<RegistryRecord>)new BinaryFormatter().Deserialize(fs);
+                        registryIndex = (List<RegistryRecord>)StringUtils.BinDeserialize(fs);
 
                         foreach (RegistryRecord registryRecord in registryIndex)
                         {
@@ -314,7 +314,7 @@ namespace BackupTasks
                     // Deserialize process info to import
                     if (fs.Length != 0)
                     {
-                        headerRecord = (HeaderRecord)new BinaryFormatter().Deserialize(fs);
+                        headerRecord = (HeaderRecord)StringUtils.BinDeserialize(fs);
 
                         numFiles = (int)headerRecord.NumFiles;
                         SetHeaderRecord setHeaderRecord = new SetHeaderRecord(headerRecord);

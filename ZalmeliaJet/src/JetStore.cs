@@ -83,7 +83,7 @@ namespace ZalmeliaJet
         {
             using (FileStream fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                JetStore store = (JetStore)new BinaryFormatter().Deserialize(fs);
+                JetStore store = (JetStore)ElvaTor.StringUtils.BinDeserialize(fs);
                 store.Filename = filename;
                 return store;
             }
