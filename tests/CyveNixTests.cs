@@ -190,13 +190,15 @@ namespace Zalmelia.Tests
             settings.RedirectorManager.UpdateCustomRestorePath(serial, custom, true);
             RestoreTask restore = new RestoreTask(false, false, true, true, settings.RestoreLCFManager.GetGroupPathForSerial(serial),
                 settings.DeletedLCFManager.GetGroupPathForSerial(serial), indexes.GetIndexPathForSerial(serial), indexes.GetFilesPathForSerial(serial),
-                settings.ZalmeliaSecrets, true, false, 0, null, null, null, settings.RedirectorManager.GetRedirectorForSerial(serial), "/usr/bin/xdelta3");
+                settings.ZalmeliaSecrets, true, false, 0, new TaskRestoreDelegates(new TaskLocalRestore(serial)).RestoreTask_FileDelegate, null, null,
+                settings.RedirectorManager.GetRedirectorForSerial(serial), "/usr/bin/xdelta3");
             restore.Start();
             Assert.True(restore.Join(30000) && restore.LastException == null);
 
             Assert.Equal("alpha", File.ReadAllText(Path.Combine(custom, "a.txt")));
             Assert.Equal("bravo", File.ReadAllText(Path.Combine(custom, "sub", "b.txt")));
             Assert.Equal(2, Directory.GetFiles(custom, "*", SearchOption.AllDirectories).Length);
+            Assert.Equal(2, settings.BackupStats.GetPartnerStats(-1).SessionRestoreFiles); // what the restore's end reports
         }
 
         // The partner's copy of the index is given a location as IndexGetDialog and TaskRemoteGetIndex give it, after

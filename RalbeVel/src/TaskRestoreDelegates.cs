@@ -63,17 +63,20 @@ namespace RalbeVel
             {
                 case RestoreTask.FileProgress.Started:
                 case RestoreTask.FileProgress.Unwrapping:
-                case RestoreTask.FileProgress.Success:
                 case RestoreTask.FileProgress.FileUpToDate:
                     log = false;
                     break;
+
+                // Counted in restore statistics as a restored file of the original size.
+                case RestoreTask.FileProgress.Success:
+                    log = false;
+                    UserSettings.Settings.BackupStats.RecordRestoreFile(_taskZalmeliaThreadBase.PartnerId, fileSize);
+                    break;
                 
-                // Counted in restore statistics as a restored file of the original size and logged
-                // as information, not as an error.
+                // Logged as information, not as an error.
                 case RestoreTask.FileProgress.GettingFilesFromPeer:
                     isInformation = true;
                     log = true;
-                    UserSettings.Settings.BackupStats.RecordRestoreFile(_taskZalmeliaThreadBase.PartnerId, fileSize);
                     break;
 
                 case RestoreTask.FileProgress.FileExistsNoOverwrite:
