@@ -127,7 +127,8 @@ namespace Zalmelia.Tests
             }
         }
 
-        // The messages the tasks post after a backup, restore, purge and verify open the log their links name.
+        // The messages the tasks post after a backup, restore, purge and verify open the log their links name; the export
+        // advice opens the export dialog.
         [Fact]
         public void MessageLinksOpenTheirLogOrDialog()
         {
@@ -138,7 +139,7 @@ namespace Zalmelia.Tests
                 Timer watcher = watchModals(DialogResult.No, form);
                 form.Show();
                 LinkLabel link = (LinkLabel)control.Controls.Find("linkCustom", true)[0];
-                foreach (UserMessageType type in new[] { UserMessageType.Backup, UserMessageType.ViewMessageAndRestoreLog, UserMessageType.PurgeResult, UserMessageType.VerifyResult })
+                foreach (UserMessageType type in new[] { UserMessageType.Backup, UserMessageType.ViewMessageAndRestoreLog, UserMessageType.PurgeResult, UserMessageType.VerifyResult, UserMessageType.Export })
                 {
                     UserSettings.Settings.UserMessageManager.AddCustomMessage(UserMessagePriority.LumpSum, type, "Title", "Text", String.Empty, "Link");
                     pump(300);
@@ -147,7 +148,7 @@ namespace Zalmelia.Tests
                     pump(200);
                 }
                 watcher.Stop();
-                Assert.Equal(new[] { "ViewLogDialog", "ViewLogDialog", "ViewLogDialog", "ViewLogDialog" }, m_Dialogs.ToArray());
+                Assert.Equal(new[] { "ViewLogDialog", "ViewLogDialog", "ViewLogDialog", "ViewLogDialog", "BackupIndexExportDialog" }, m_Dialogs.ToArray());
             }
         }
 

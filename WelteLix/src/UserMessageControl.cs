@@ -201,13 +201,13 @@ namespace WelteLix
                 // clicked.
                 switch (_messages[_currentMessageIndex].Type)
                 {
-                    case UserMessageType.BackupIndexImport:
+                    case UserMessageType.BackupIndexExport:
                         using (BackupIndexExportDialog dialog = new BackupIndexExportDialog(_zalmeliaControl))
                         {
                             dialog.ShowDialog(this);
                         }
                         break;
-                    case UserMessageType.BackupIndexExport:
+                    case UserMessageType.BackupIndexImport:
                         using (BackupIndexDialog dialog = new BackupIndexDialog(_zalmeliaControl))
                         {
                             // OK keeps what was changed in the index dialog by saving all
