@@ -70,6 +70,12 @@ namespace Zalmelia.Tests
 
             // The Redirector goes to the service with each request.
             File.Delete(Path.Combine(src, "a.txt"));
+            // Sizing the restore only writes no file.
+            connection.DortaVikLocalRestore.Initialise(true, true, true, lcf, Path.Combine(m_Dir, "deleted.bdg"), bix, files, ZalmeliaSecrets.Default(),
+                true, true, 0, null, null, null, new Redirector(Path.DirectorySeparatorChar), null, "/usr/bin/xdelta3");
+            connection.DortaVikLocalRestore.Start();
+            Assert.True(connection.DortaVikLocalRestore.Join(30000));
+            Assert.False(File.Exists(Path.Combine(src, "a.txt")));
             connection.DortaVikLocalRestore.Initialise(false, true, true, lcf, Path.Combine(m_Dir, "deleted.bdg"), bix, files, ZalmeliaSecrets.Default(),
                 true, true, 0, null, null, null, new Redirector(Path.DirectorySeparatorChar), null, "/usr/bin/xdelta3");
             connection.DortaVikLocalRestore.Start();

@@ -39,14 +39,14 @@ namespace BackupTasks
         /// The form the DortaVik service uses: the 15-argument form with filenames in place of the
         /// LCF group and index objects.
         /// </summary>
-        public RestoreTask(bool separateThread, bool isBackgroundTask, string lcfGroupFilename, string deletedLcfGroupFilename, string bkupIndexFilename, string bkupFilesPath, ZalmeliaSecrets secretData, bool createFolders, bool overwriteFiles, long restoreTime, FileRestoreDelegate fileRestoreDelegate, FolderRestoreDelegate folderRestoreDelegate, ProgressDelegate progressDelegate, Redirector redirector, string alternateRestorePath, string diffPathAndExeFilename, ICommTxRxProxy proxy, int channelId, int currentBuddy, ushort sessionId) :
+        public RestoreTask(bool separateThread, bool isBackgroundTask, string lcfGroupFilename, string deletedLcfGroupFilename, string bkupIndexFilename, string bkupFilesPath, ZalmeliaSecrets secretData, bool createFolders, bool overwriteFiles, long restoreTime, FileRestoreDelegate fileRestoreDelegate, FolderRestoreDelegate folderRestoreDelegate, ProgressDelegate progressDelegate, Redirector redirector, string alternateRestorePath, string diffPathAndExeFilename, ICommTxRxProxy proxy, int channelId, int currentBuddy, ushort sessionId, bool calcRestoreSizeOnly) :
             base(separateThread, isBackgroundTask, "RestoreTask")
         {
             m_BkupIndexFilename = bkupIndexFilename;
             m_BkupFilesPath = bkupFilesPath;
             m_SessionId = sessionId;
 
-            initialise(false, true, new LocalCtrl.LcfGroup(lcfGroupFilename), new LocalCtrl.LcfGroup(deletedLcfGroupFilename), null, secretData,
+            initialise(calcRestoreSizeOnly, true, new LocalCtrl.LcfGroup(lcfGroupFilename), new LocalCtrl.LcfGroup(deletedLcfGroupFilename), null, secretData,
                        createFolders, overwriteFiles, restoreTime, fileRestoreDelegate, folderRestoreDelegate, progressDelegate, redirector, diffPathAndExeFilename,
                        proxy, channelId, DefaultPeerTimeout, currentBuddy, false, null, null, false);
         }
@@ -134,7 +134,7 @@ namespace BackupTasks
             try
             {
                 using (MemoryStream stream = new MemoryStream(records[0].Data))
-                    return (RestoreTaskStats)new BinaryFormatter().Deserialize(stream);
+                    return (RestoreTaskStats)StringUtils.BinDeserialize(stream);
             }
             catch (SerializationException)
             {

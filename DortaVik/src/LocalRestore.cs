@@ -117,7 +117,7 @@ public class LocalRestore : MarshalByRefObject, IDortaVikLocalRestore, IDisposab
             }
             // Every call builds a fresh task, so a state change delegate or flag set on the
             // previous task is not carried over. Set them again after this returns.
-            m_RestoreTask = new RestoreTask(separateThread, isBackgroundTask, lcfGroupFilename, deletedLcfGroupFilename, bkupIndexFilename, bkupFilesPath, secretData, createFolders, overwriteFiles, restoreTime, fileRestoreDelegate, folderRestoreDelegate, progressDelegate, redirector, alternateRestorePath, diffPathAndExeFilename, null, 0, 0, 0);
+            m_RestoreTask = new RestoreTask(separateThread, isBackgroundTask, lcfGroupFilename, deletedLcfGroupFilename, bkupIndexFilename, bkupFilesPath, secretData, createFolders, overwriteFiles, restoreTime, fileRestoreDelegate, folderRestoreDelegate, progressDelegate, redirector, alternateRestorePath, diffPathAndExeFilename, null, 0, 0, 0, calculateRestoreSizeOnly);
         }
         catch(Exception)
         {
