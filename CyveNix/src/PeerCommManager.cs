@@ -1995,7 +1995,12 @@ namespace CyveNix
 
         Object GetPeerLockObject(Int32 partnerId)
         {
-            if (!_peerLocks.ContainsKey(partnerId))
+            // The dictionary itself guards each read and the add, so no read meets an add on
+            // another thread; nothing else is taken while it is held.
+            bool known;
+            lock (_peerLocks)
+                known = _peerLocks.ContainsKey(partnerId);
+            if (!known)
             {
                 if (!Monitor.TryEnter(_lock, LockTimeoutMS))
                 {
@@ -2006,9 +2011,12 @@ namespace CyveNix
                     // Checked again under _lock so two threads cannot both add an entry. Lock
                     // objects are never removed, so a partner id keeps the same object for the
                     // manager's lifetime and Enter and Exit on it always pair up.
-                    if (!_peerLocks.ContainsKey(partnerId))
+                    lock (_peerLocks)
                     {
-                        _peerLocks.Add(partnerId, new Object());
+                        if (!_peerLocks.ContainsKey(partnerId))
+                        {
+                            _peerLocks.Add(partnerId, new Object());
+                        }
                     }
                 }
                 finally
@@ -2016,7 +2024,8 @@ namespace CyveNix
                     Monitor.Exit(_lock);
                 }
             }
-            return _peerLocks[partnerId];
+            lock (_peerLocks)
+                return _peerLocks[partnerId];
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Globalization",
