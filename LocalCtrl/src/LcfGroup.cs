@@ -2612,7 +2612,7 @@ namespace LocalCtrl
             writer.WriteStartDocument();
 
             // Update the Local Control Files stream.
-            Save(writer);
+            retVal = Save(writer);
 
             // Write the XML document's ending footer.
             writer.WriteEndDocument();
