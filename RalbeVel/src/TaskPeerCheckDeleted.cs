@@ -69,8 +69,8 @@ namespace RalbeVel {
 		}
 
 		protected override void Initialize() {
-			// The key uses the inbound index type, so this check reads the index that incoming
-			// backups from this partner write.
+			// The key uses the squatter index type, so this check reads the index that this
+			// partner's backups write here.
 			BackupIndexKey key = new BackupIndexKey(_peerTaskEventArgs.Serial, this.PartnerId, BackupIndexType.Squatter, _peerTaskEventArgs.InstanceGuid);
         
 			this.ZalmeliaThread = new PeerCheckDeletedTask(
