@@ -5,7 +5,6 @@ using System.Text;
 
 using ElvaTor;
 using ZalvoRix;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.InteropServices;
 
 namespace BackupTasks

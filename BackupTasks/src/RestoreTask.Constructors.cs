@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Formatters.Binary;
 using IComm;
 using ElvaTor;
 using LanleVik;
@@ -36,8 +35,8 @@ namespace BackupTasks
         }
 
         /// <summary>
-        /// The form the DortaVik service uses: the 15-argument form with filenames in place of the
-        /// LCF group and index objects.
+        /// The form the DortaVik service uses: filenames in place of the LCF group and index objects,
+        /// and the service's size-only flag.
         /// </summary>
         public RestoreTask(bool separateThread, bool isBackgroundTask, string lcfGroupFilename, string deletedLcfGroupFilename, string bkupIndexFilename, string bkupFilesPath, ZalmeliaSecrets secretData, bool createFolders, bool overwriteFiles, long restoreTime, FileRestoreDelegate fileRestoreDelegate, FolderRestoreDelegate folderRestoreDelegate, ProgressDelegate progressDelegate, Redirector redirector, string alternateRestorePath, string diffPathAndExeFilename, ICommTxRxProxy proxy, int channelId, int currentBuddy, ushort sessionId, bool calcRestoreSizeOnly) :
             base(separateThread, isBackgroundTask, "RestoreTask")
